@@ -1,0 +1,7 @@
+/// <summary>
+/// Holds no behaviour.
+/// </summary>
+public class NodeGridBuilder
+{
+
+}

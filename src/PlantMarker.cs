@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class PlantMarker : MonoBehaviour
+{
+
+	[SerializeField]
+	private Transform _editorSetWorldPosition;
+	
+}

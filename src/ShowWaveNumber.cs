@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+[RequireComponent(typeof(Text))]
+public class ShowWaveNumber : MonoBehaviour
+{
+    private Text _text;
+    private void Start()
+    {
+        _text = GetComponent<Text>();
+        // Subscribes in Start, so a wave that starts before this object's Start is not shown. Wave
+        // numbers arrive zero-based and are displayed from 1, e.g. 0 shows "1".
+        WaveManager.Instance.WaveStart += UpdateText;
+    }
+
+    /// <summary>
+    /// Unity does not call a method named Destroy on its own, so this unsubscribe runs only when
+    /// something calls it explicitly.
+    /// </summary>
+    private void Destroy()
+    {
+        WaveManager.Instance.WaveStart -= UpdateText;
+    }
+
+    private void UpdateText(int waveNumber)
+    {
+        _text.text = (waveNumber + 1).ToString();
+    }
+}
