@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using THResources;
+using static THResources;
 using PathologicalGames;
 
 public class DestroyableObject : MonoBehaviour, IPointerDownHandler

@@ -1,5 +1,5 @@
 using System.Collections;
-using THResources;
+using static THResources;
 using THUtils;
 
 public class EndCustsceneWaypoint : TutorialWaypoint

@@ -381,7 +381,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
                     EnemySpawn.Instance.DelayExec(1, () => {
 
                         if(EnemySpawn.Instance.Active)
-                            EnemySpawn.Instance.SpawnEnemyOfType(this._type);
+                            EnemySpawn.Instance.StartCoroutine(EnemySpawn.Instance.SpawnEnemyOfType(this._type));
                     });
                 }
             }

@@ -241,10 +241,10 @@ public class EnemyWorm : EnemyBase
                                                                                                         position:
                                                                                                             transform
                                                                                                                 .position,
-                                                                                                        worldPosition:
+                                                                                                        lookDirection:
                                                                                                             transform
                                                                                                                 .position,
-                                                                                                        orientation:
+                                                                                                        rotationOffset:
                                                                                                             Quaternion
                                                                                                                 .Euler(90,
                                                                                                                        0,

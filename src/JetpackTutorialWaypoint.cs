@@ -1,6 +1,6 @@
 using System.Collections;
 using RALVONO.Pickup;
-using THResources;
+using static THResources;
 using THUtils;
 using UnityEngine;
 

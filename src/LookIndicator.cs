@@ -115,6 +115,8 @@ class MenuDummy : IMenuScreen {
 		get { return false; }
 	}
 
+	public bool IsVisible => false;
+
 	public void Hide() {
 	}
 

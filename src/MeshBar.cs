@@ -4,6 +4,7 @@ using DG.Tweening.Plugins;
 using DG.Tweening.Plugins.Core;
 using DG.Tweening.Plugins.Core.PathCore;
 using DG.Tweening.Plugins.Options;
+using THUtils;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -342,6 +342,38 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	[Inspect]
 	private void BakeNodeGrid()
 	{
+		// One node per distinct vertex of the unit-sphere mesh, lifted to the planet surface; seam
+		// duplicates share a node. Children are the nodes across each triangle edge.
+		var vertices = _mesh.vertices;
+		var triangles = _mesh.triangles;
+		var nodeOfPosition = new Dictionary<Vector3, int>();
+		var nodeOfVertex = new int[vertices.Length];
+		var nodes = new List<GridNode>();
+		for (var i = 0; i < vertices.Length; i++)
+		{
+			if (!nodeOfPosition.TryGetValue(vertices[i], out nodeOfVertex[i]))
+			{
+				nodeOfVertex[i] = nodeOfPosition[vertices[i]] = nodes.Count;
+				nodes.Add(new GridNode {Position = vertices[i].normalized * PlanetRadius});
+			}
+		}
+
+		var children = nodes.Select(n => new HashSet<int>()).ToArray();
+		for (var i = 0; i < triangles.Length; i++)
+		{
+			int from = nodeOfVertex[triangles[i]], to = nodeOfVertex[triangles[i % 3 == 2 ? i - 2 : i + 1]];
+			if (from != to)
+			{
+				children[from].Add(to);
+				children[to].Add(from);
+			}
+		}
+
+		_nodeGrid = nodes.ToArray();
+		for (var i = 0; i < _nodeGrid.Length; i++)
+		{
+			_nodeGrid[i].SetChildIndexes(children[i].ToArray());
+		}
 	}
 	#endregion
 }
@@ -374,8 +406,8 @@ public class ColliderDestroyRequest : IPathfindingTask
 						var layerMask = 0;
 						foreach (var i1 in PathFindingManager.CollidersPerLayer[node])
 						{
-							// Rebuilds the mask from the remaining dictionary keys.
-							layerMask |= i1.Key;
+							// Rebuilds the mask from the remaining layers (keys are layer indexes).
+							layerMask |= 1 << i1.Key;
 						}
 						node.CollisionMask = layerMask;
 						if (PathFindingManager.CollidersPerLayer[node].Count == 0)

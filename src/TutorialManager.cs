@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using THResources;
+using static THResources;
 using THUtils;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using MiveRix;
 using UnityEngine;
 
 /// <summary>

@@ -201,7 +201,7 @@ namespace RALVONO.Pickup
 				if (ShouldSpawnPickups)
 					SpawnWeapon(weaponType, enemy.transform, damageDirection);
 
-				_nextWeaponTime = UnityUtils.RandomBetween(_weaponTimeRange);
+				_nextWeaponTime = UnityUtils.RandomBetween(_weaponTimeRange) / SingletonAutoInstance<GlobalModifier>.Instance.WeaponDroprateMultiplier;
 			}
 			else if(_nextHealthTime < 0f || _forceRespawnHealth)
 			{

@@ -1,0 +1,6 @@
+public enum NavPathRequestStatus
+{
+	Sceduled,
+	InProgress,
+	Done
+}

@@ -1,0 +1,5 @@
+public enum NavPathResult
+{
+	Success,
+	Error
+}

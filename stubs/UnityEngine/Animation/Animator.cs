@@ -1,0 +1,71 @@
+// Stand-in for Unity's engine API (UnityEngine): Animator as parameters plus animation events (no poses are animated).
+// Stand-in only, for the host in place of an AnimatorController:
+//   public class AnimatorClip { public float Length; public bool Loop; public List<(float time, string method, object arg)> Events; }
+//   Animator.EntryClip                          played from its start each time the Animator is enabled (if no clip is running)
+//   Animator.TriggerClips[triggerName] = clip   SetTrigger(triggerName) starts that clip from 0 (other triggers are just stored)
+// The running clip advances in Update by Time.deltaTime * speed. When its time passes an event's time, the event's method is
+// called on the MonoBehaviours of the Animator's GameObject (with arg if the method takes one), as Unity's animation events
+// are. A looping clip wraps; a non-looping clip fires the events at its end and stops.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AnimatorClip
+    {
+        public float Length;
+        public bool Loop;
+        public List<(float time, string method, object arg)> Events = new List<(float time, string method, object arg)>();
+    }
+
+    public class Animator : Behaviour
+    {
+        public AnimatorClip EntryClip;
+        public Dictionary<string, AnimatorClip> TriggerClips = new Dictionary<string, AnimatorClip>();
+        public float speed = 1;
+        public bool applyRootMotion;
+        [NonSerialized] Dictionary<string, float> _params;
+        [NonSerialized] AnimatorClip _clip;
+        [NonSerialized] float _time;
+
+        Dictionary<string, float> Params => _params ?? (_params = new Dictionary<string, float>());
+        float Param(string name) => Params.TryGetValue(name, out var v) ? v : 0;
+
+        public void SetTrigger(string name)
+        {
+            if (TriggerClips != null && TriggerClips.TryGetValue(name, out var clip)) { _clip = clip; _time = 0; }
+            else Params[name] = 1;
+        }
+        public void SetBool(string name, bool value) => Params[name] = value ? 1 : 0;
+        public bool GetBool(string name) => Param(name) != 0;
+        public void SetFloat(string name, float value) => Params[name] = value;
+        public float GetFloat(string name) => Param(name);
+        public void SetInteger(string name, int value) => Params[name] = value;
+        public int GetInteger(string name) => (int)Param(name);
+
+        void OnEnable() { if (_clip == null && EntryClip != null) { _clip = EntryClip; _time = 0; } }
+        void OnDisable() => _clip = null;
+
+        void Update()
+        {
+            var clip = _clip;
+            if (clip == null) return;
+            float from = _time;
+            _time += Time.deltaTime * speed;
+            while (true)
+            {
+                bool end = _time >= clip.Length;
+                foreach (var e in clip.Events.ToArray())
+                {
+                    if (e.time < from || e.time >= _time && !(end && !clip.Loop && e.time <= clip.Length)) continue;
+                    gameObject.SendEngineMessage(e.method, e.arg);
+                    if (_clip != clip) return;
+                }
+                if (!end) return;
+                if (!clip.Loop || clip.Length <= 0) { _clip = null; return; }
+                _time -= clip.Length;
+                from = 0;
+            }
+        }
+    }
+}
