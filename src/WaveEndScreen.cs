@@ -90,7 +90,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
         {
             if (_sequence != null && _sequence.IsPlaying())
             {
-                _sequence.Complete();
+                _sequence.Complete(true);
             }
         }
     }

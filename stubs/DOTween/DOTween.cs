@@ -66,7 +66,7 @@ namespace DG.Tweening
             if (!ReferenceEquals(Target, null) && !Target) { Killed = true; return; }
             Elapsed += dt;
             try { if (Goto(Elapsed, true)) { Killed = true; OnCompleteCb?.Invoke(); } }
-            catch (Exception e) { Killed = true; Debug.LogWarning("DOTween: a tween was killed by an error: " + e); }
+            catch (Exception e) { Killed = true; Debug.LogWarning("DOTween safe mode killed a tween: " + e.GetType().Name + ": " + e.Message); }
         }
     }
 

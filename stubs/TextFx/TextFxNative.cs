@@ -26,7 +26,7 @@ namespace TextFx
                 {
                     _mesh = new Mesh();
                     var filter = GetComponent<MeshFilter>();
-                    if (filter != null) filter.mesh = _mesh;
+                    if (filter != null) filter.sharedMesh = _mesh;
                 }
                 return _mesh;
             }

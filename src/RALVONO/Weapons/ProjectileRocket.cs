@@ -5,17 +5,16 @@ using UnityEngine;
 namespace RALVONO.Weapons
 {
     /// <summary>
-    /// Rocket from the Projectiles pool. It starts straight up from the planet and curves, ever
-    /// more sharply, onto its target: an enemy it follows while the enemy is active, or a point
-    /// (the target's position at launch). There, or after _lifetime seconds, it explodes with
-    /// radial damage on the enemy layers (with _hitsPlayer on the player) and raises Exploded.
+    /// Rocket from the Projectiles pool. It flies at its speed along an arc that rises _arcHeight
+    /// above its launch point and comes down on its target: an enemy it follows while the enemy is
+    /// active, or a point (the target's position at launch). There it explodes with radial damage
+    /// on the enemy layers (with _hitsPlayer on the player) and raises Exploded.
     /// </summary>
     public class ProjectileRocket : MonoBehaviour, IProjectile
     {
         [SerializeField] private bool _hitsPlayer;
         [SerializeField] private float _explosionRadius = 3f;
-        [SerializeField] private float _turnSpeed = 2f;
-        [SerializeField] private float _lifetime = 5f;
+        [SerializeField] private float _arcHeight = 10f;
         [SerializeField] private ParticleSystem _explosionParticle;
         [SerializeField] private AudioClip _explosionSound;
 
@@ -23,10 +22,10 @@ namespace RALVONO.Weapons
         private float _speed;
         private Transform _target;
         private bool _followTarget;
+        private Vector3 _start;
+        private Vector3 _control;
         private Vector3 _targetPoint;
-        private Vector3 _direction;
-        private float _turn;
-        private float _explodeTime;
+        private float _progress;
 
         /// <summary>
         /// Raised with the target on explosion. Pooled rockets are reused, so Init drops the
@@ -42,33 +41,38 @@ namespace RALVONO.Weapons
             _target = target;
             _followTarget = target.GetComponent<IDamagable>() != null;
             _targetPoint = target.position;
-            _direction = transform.position.normalized;
-            _turn = _turnSpeed;
-            _explodeTime = Time.time + _lifetime;
+            _start = transform.position;
+            _control = _start + _start.normalized * _arcHeight;
+            _progress = 0;
         }
 
         private void Update()
         {
-            if (_followTarget && _target.gameObject.activeInHierarchy)
-            {
-                _targetPoint = _target.position;
-            }
-            var toTarget = _targetPoint - transform.position;
             float step = _speed * Time.deltaTime;
-            if (toTarget.magnitude <= step || Time.time > _explodeTime)
-            {
-                Explode();
-                return;
-            }
             if (step <= 0)
             {
                 return;
             }
+            if (_followTarget && _target.gameObject.activeInHierarchy)
+            {
+                _targetPoint = _target.position;
+            }
 
-            _turn += _turnSpeed * Time.deltaTime;
-            _direction = Vector3.Lerp(_direction, toTarget.normalized, Mathf.Min(1, _turn * Time.deltaTime)).normalized;
-            transform.position += _direction * step;
-            transform.rotation = Quaternion.LookRotation(_direction, transform.position);
+            // A quadratic Bezier from the launch point over the control point onto the target; the
+            // progress step is the flown distance over the curve's approximate length.
+            _progress = Mathf.Min(1, _progress + step / (Vector3.Distance(_start, _control) + Vector3.Distance(_control, _targetPoint)));
+            float t = _progress;
+            var next = (1 - t) * (1 - t) * _start + 2 * (1 - t) * t * _control + t * t * _targetPoint;
+            var delta = next - transform.position;
+            if (delta.sqrMagnitude > 0)
+            {
+                transform.rotation = Quaternion.LookRotation(delta, next);
+            }
+            transform.position = next;
+            if (_progress >= 1)
+            {
+                Explode();
+            }
         }
 
         private void Explode()

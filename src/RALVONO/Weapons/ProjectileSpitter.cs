@@ -25,6 +25,7 @@ namespace RALVONO.Weapons
         {
             // A reused glob must not keep its last flight's speed before the new throw.
             _rigidbody = GetComponent<Rigidbody>();
+            _rigidbody.useGravity = false;
             _rigidbody.velocity = Vector3.zero;
             _landTime = Time.time + _lifetime;
         }

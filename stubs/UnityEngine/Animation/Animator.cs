@@ -1,7 +1,8 @@
 // Stand-in for Unity's engine API (UnityEngine): Animator as parameters plus animation events (no poses are animated).
 // Stand-in only, for the host in place of an AnimatorController:
 //   public class AnimatorClip { public float Length; public bool Loop; public List<(float time, string method, object arg)> Events; }
-//   Animator.EntryClip                          played from its start each time the Animator is enabled (if no clip is running)
+//   Animator.EntryClip                          played from its start at the first Update after each enabling, unless a
+//                                               trigger's clip was started before
 //   Animator.TriggerClips[triggerName] = clip   SetTrigger(triggerName) starts that clip from 0 (other triggers are just stored)
 // The running clip advances in Update by Time.deltaTime * speed. When its time passes an event's time, the event's method is
 // called on the MonoBehaviours of the Animator's GameObject (with arg if the method takes one), as Unity's animation events
@@ -27,6 +28,7 @@ namespace UnityEngine
         [NonSerialized] Dictionary<string, float> _params;
         [NonSerialized] AnimatorClip _clip;
         [NonSerialized] float _time;
+        [NonSerialized] bool _entered;
 
         Dictionary<string, float> Params => _params ?? (_params = new Dictionary<string, float>());
         float Param(string name) => Params.TryGetValue(name, out var v) ? v : 0;
@@ -43,11 +45,13 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => Params[name] = value;
         public int GetInteger(string name) => (int)Param(name);
 
-        void OnEnable() { if (_clip == null && EntryClip != null) { _clip = EntryClip; _time = 0; } }
+        void OnEnable() => _entered = false;
         void OnDisable() => _clip = null;
 
         void Update()
         {
+            if (!_entered && _clip == null) { _clip = EntryClip; _time = 0; }
+            _entered = true;
             var clip = _clip;
             if (clip == null) return;
             float from = _time;

@@ -126,7 +126,7 @@ namespace UnityEngine
             if (_loading || go._destroyed) return;
             foreach (var c in go._components.ToArray()) c.EngineRefresh();
             if (!go.activeInHierarchy)
-                foreach (var c in go._components) if (c is MonoBehaviour mb) foreach (var r in mb._routines.ToArray()) r.Stop();
+                foreach (var c in go._components) (c as MonoBehaviour)?.StopAllCoroutines();
             if (deep) foreach (var t in go.transform._children.ToArray()) Refresh(t._go);
         }
 
@@ -245,7 +245,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { _owner = owner, _method = method, _root = routine };
+            var c = new Coroutine { _owner = owner, _method = method };
             c._stack.Push(routine);
             owner._routines.Add(c);
             _routines.Add(c);
@@ -320,7 +320,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour _owner;
         internal string _method;
-        internal IEnumerator _root;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object _wait;
         internal double _until;

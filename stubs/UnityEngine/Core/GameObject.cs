@@ -14,12 +14,7 @@ namespace UnityEngine
         [NonSerialized] internal bool _activeSelf = true, _prefab, _keep, _dying;
         [NonSerialized] internal int _layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool rect)
         {
             this.name = name;
@@ -29,7 +24,6 @@ namespace UnityEngine
             Engine._objects.Add(this);
         }
 
-        public GameObject gameObject => this;
         public Transform transform => (Transform)_components[0];
         public int layer { get => _layer; set => _layer = value; }
         public bool activeSelf => _activeSelf;
@@ -143,7 +137,7 @@ namespace UnityEngine
             bool want = _awoken && !_dying && _go.activeInHierarchy && Engine.IsEnabled(this);
             // A stand-in component that switched its own `enabled` may be out of step: it gets OnDisable when it goes
             // inactive in any case.
-            if (want == _enabledSent && (want || this is Behaviour || _go.activeInHierarchy && !_dying)) return;
+            if (!_awoken || want == _enabledSent && (want || this is Behaviour || _go.activeInHierarchy && !_dying)) return;
             _enabledSent = want;
             Engine.Send(this, want ? "OnEnable" : "OnDisable");
         }
@@ -175,10 +169,6 @@ namespace UnityEngine
             return Engine.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine._owner == this) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _routines.ToArray()) if (c._root == routine) c.Stop();
-        }
         public void StopCoroutine(string methodName)
         {
             foreach (var c in _routines.ToArray()) if (c._method == methodName) c.Stop();

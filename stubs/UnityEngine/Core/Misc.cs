@@ -45,8 +45,8 @@ namespace UnityEngine
         }
         public static void Clear() => _assets.Clear();
 
-        static Object As(Object a, Type t) =>
-            t.IsInstanceOfType(a) ? a : a is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : null;
+        static Object As(Object a, Type t) => t.IsInstanceOfType(a) ? a
+            : a is Component c ? As(c.gameObject, t) : a is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : null;
         public static T Load<T>(string path) where T : Object => _assets.TryGetValue(path, out var a) ? (T)As(a, typeof(T)) : null;
         public static T[] LoadAll<T>(string path) where T : Object => _assets
             .Where(kv => path == "" || kv.Key.StartsWith(path.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))

@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine API (UnityEngine): ParticleSystem as state (no particles are simulated). It plays for
 // `duration` seconds of Time.time times playbackSpeed (forever if it loops); its particles stay alive startLifetime
 // seconds longer, or after a Stop or Emit. playOnAwake plays it each time it is enabled; disabling stops and clears it.
-// The host sets duration/loop/playOnAwake/startLifetime through `main`, as in Unity.
+// The host sets duration/loop/playOnAwake/startLifetime through `main`, as in Unity (defaults as Unity: 5 s, looping, playOnAwake, 5 s).
 using System;
 using System.Collections.Generic;
 

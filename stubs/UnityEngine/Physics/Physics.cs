@@ -84,10 +84,10 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Cast(ray.GetPoint(0), ray.GetPoint(1) - ray.GetPoint(0), 0, maxDistance, layerMask, queryTriggerInteraction, out _);
+            Cast(ray.origin, ray.direction, 0, maxDistance, layerMask, queryTriggerInteraction, out _);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
-            Cast(ray.GetPoint(0), ray.GetPoint(1) - ray.GetPoint(0), 0, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
+            Cast(ray.origin, ray.direction, 0, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             Cast(origin, direction, radius, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
@@ -158,7 +158,7 @@ namespace UnityEngine
         internal static void Remove(Collider c)
         {
             Colliders.RemoveAll(x => ReferenceEquals(x, c));
-            foreach (var p in _inside.Where(p => p.Value.a.Id == c.Id || p.Value.b.Id == c.Id).ToList())
+            foreach (var p in _inside.Where(p => ReferenceEquals(p.Value.a, c) || ReferenceEquals(p.Value.b, c)).ToList())
             {
                 _inside.Remove(p.Key);
                 Trigger("OnTriggerExit", p.Value.a, p.Value.b);
@@ -176,7 +176,7 @@ namespace UnityEngine
 
         static long Key(Collider a, Collider b)
         {
-            long x = a.Id, y = b.Id;
+            long x = a.GetInstanceID(), y = b.GetInstanceID();
             return x < y ? x << 32 | y : y << 32 | x;
         }
 

@@ -1,0 +1,67 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    /// <summary>
+    /// The start, as the Unity player: layers, assets, scenes, then 60 frames per game second.
+    /// dotnet run --project host -- [--scene NAME] [--seconds N] [--input FILE] [--prefs FILE] [--seed N]
+    /// </summary>
+    public static class Program
+    {
+        public const float FrameTime = 1f / 60;
+
+        public static int Main(string[] args)
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            string scene = "Menu", input = null, prefs = null;
+            float seconds = 60;
+            int seed = 1;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--scene": scene = args[i + 1]; break;
+                    case "--seconds": seconds = float.Parse(args[i + 1]); break;
+                    case "--input": input = args[i + 1]; break;
+                    case "--prefs": prefs = args[i + 1]; break;
+                    case "--seed": seed = int.Parse(args[i + 1]); break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+                }
+            }
+
+            Start(scene, seed, prefs);
+            var script = new InputScript(input);
+            var screen = new Screen();
+            int frames = (int)Math.Round(seconds * 60);
+            for (int frame = 0; frame < frames && !script.Quit; frame++)
+            {
+                script.Apply(frame * FrameTime);
+                Engine.Step(FrameTime);
+                if ((frame + 1) % 60 == 0) screen.Print((frame + 1) / 60);
+            }
+            PlayerPrefs.Save();
+            return 0;
+        }
+
+        /// <summary>
+        /// Everything before the first frame: the layer table, the random seed, the prefs file, the
+        /// assets and the scene builders; the start scene loads at the end of the first frame.
+        /// </summary>
+        public static void Start(string scene, int seed = 1, string prefs = null)
+        {
+            LayerMask.SetLayers(Enum.GetValues(typeof(THLayers)).Cast<THLayers>().ToDictionary(l => l.ToString(), l => (int)l));
+            UnityEngine.Random.InitState(seed);
+            PlayerPrefs.Open(prefs);
+            Assets.RegisterAll();
+            SceneManager.RegisterScene("Menu", MenuScene.Build);
+            SceneManager.RegisterScene("Credits", CreditsScene.Build);
+            SceneManager.RegisterScene("MASTERscene", MasterScene.Build);
+            SceneManager.RegisterScene("Tutorial", TutorialScene.Build);
+            SceneManager.LoadScene(scene);
+        }
+    }
+}
