@@ -33,23 +33,26 @@ namespace Host
                 }
             }
 
+            var screen = new Screen();
             Start(scene, seed, prefs);
             var script = new InputScript(input);
-            var screen = new Screen();
             int frames = (int)Math.Round(seconds * 60);
-            for (int frame = 0; frame < frames && !script.Quit; frame++)
+            // A command acts at the end of the first frame that reaches its time (after that frame's Start
+            // messages, where Unity's event system acts), so the controller state it sets is read by the next frame.
+            for (int frame = 1; frame <= frames && !script.Quit; frame++)
             {
-                script.Apply(frame * FrameTime);
                 Engine.Step(FrameTime);
-                if ((frame + 1) % 60 == 0) screen.Print((frame + 1) / 60);
+                script.Apply(frame * FrameTime);
+                if (frame % 60 == 0) screen.Print(frame / 60);
             }
             PlayerPrefs.Save();
+            Engine.Reset(); // destroys UnityUpdateHelper, which stops the pathfinding thread
             return 0;
         }
 
         /// <summary>
         /// Everything before the first frame: the layer table, the random seed, the prefs file, the
-        /// assets and the scene builders; the start scene loads at the end of the first frame.
+        /// assets, the scene builders and the start scene (loaded by an empty frame of no time).
         /// </summary>
         public static void Start(string scene, int seed = 1, string prefs = null)
         {
@@ -62,6 +65,7 @@ namespace Host
             SceneManager.RegisterScene("MASTERscene", MasterScene.Build);
             SceneManager.RegisterScene("Tutorial", TutorialScene.Build);
             SceneManager.LoadScene(scene);
+            Engine.Step(0);
         }
     }
 }

@@ -39,6 +39,8 @@ public class LoadingManager : Singleton<LoadingManager>
         // The old scene's listeners go with it; the new scene's objects subscribe while it loads.
         LoadingRequested = null;
         LoadingFinished = null;
+        // The time scale outlives the scene, so a load from the pause menu would start frozen.
+        Time.timeScale = 1;
         SceneManager.LoadScene(scene.ToString());
     }
 

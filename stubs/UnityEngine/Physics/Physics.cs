@@ -154,15 +154,15 @@ namespace UnityEngine
                 if (name == "OnTriggerExit" || _inside.ContainsKey(Key(a, b))) Trigger(name, a, b);
         }
 
-        /// <summary>A collider leaves the world (disabled, deactivated, destroyed): Exit for every trigger pair it was in.</summary>
+        /// <summary>
+        /// A collider leaves the world (disabled, deactivated, destroyed): its trigger pairs are dropped without
+        /// OnTriggerExit, as in Unity 5; overlapping again later sends OnTriggerEnter again.
+        /// </summary>
         internal static void Remove(Collider c)
         {
             Colliders.RemoveAll(x => ReferenceEquals(x, c));
             foreach (var p in _inside.Where(p => ReferenceEquals(p.Value.a, c) || ReferenceEquals(p.Value.b, c)).ToList())
-            {
                 _inside.Remove(p.Key);
-                Trigger("OnTriggerExit", p.Value.a, p.Value.b);
-            }
         }
 
         static void Trigger(string name, Collider a, Collider b) { Send(name, a, b); Send(name, b, a); }
