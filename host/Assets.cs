@@ -26,6 +26,7 @@ namespace Host
         public static void RegisterAll()
         {
             CollisionMatrix();
+            _clips.Clear(); // a second start (the tests) lists its clips in its new AudioClipSettings
             _audio = Asset<AudioClipSettings>("AudioClipSettings");
             _audio.MenuButtonHoverEnter = Clip("MenuHoverEnter");
             _audio.MenuButtonHoverExit = Clip("MenuHoverExit");
@@ -46,10 +47,19 @@ namespace Host
                 var path = (string)r.GetType().BaseType.GetField("_path", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r);
                 Fx(Prefab(path.Substring(8), path));
             }
-            var destruction = Resources.Load<GameObject>("Effects/FXEnvironmentDestruction");
-            destruction.AddComponent<LevelStructureDestroyParticle>().Set("_mainParticles", destruction).Set("_rockParticles", Fx(Go("Rocks", destruction.transform)))
-                .Set("_templeParticles", Fx(Go("Temple", destruction.transform))).Set("_plantParticles", Fx(Go("Plants", destruction.transform)));
+            foreach (var name in new[] { "FXEnvironmentDestruction", "FXEnvironmentDestructionMenu" }) // structures' and the menu rock's debris
+            {
+                var destruction = Resources.Load<GameObject>("Effects/" + name);
+                destruction.AddComponent<LevelStructureDestroyParticle>().Set("_mainParticles", destruction).Set("_rockParticles", Fx(Go("Rocks", destruction.transform)))
+                    .Set("_templeParticles", Fx(Go("Temple", destruction.transform))).Set("_plantParticles", Fx(Go("Plants", destruction.transform)));
+            }
             Resources.Load<GameObject>("Effects/FXLightningPropagation").AddComponent<LightningPropagation>();
+            var blood = Resources.Load<GameObject>("Effects/FXEnemyMeleeDeathDecal"); // a melee enemy's blood turns the footsteps red
+            blood.layer = BombTriggerLayer;
+            var splatter = blood.AddComponent<SphereCollider>();
+            splatter.isTrigger = true;
+            splatter.radius = 2;
+            blood.AddComponent<BloodSplatterTrigger>();
 
             Asset<MaterialSettings>("MaterialSettings").Set("_levelStructureMaterial", Mat("LevelStructure")).Set("_levelStructureBatchMaterial", Mat("LevelStructureBatch"))
                 .Set("_planetMaterial", Mat("Planet")).Set("_fogmapSetups", new List<MaterialSettings.FogmapSetup>
@@ -129,6 +139,12 @@ namespace Host
                 if (special) go.AddComponent<SpecialDestructible>();
                 return structure;
             }
+            var crack = S("LavaCrack", 3, 1); // a filler whose crack sits on one of its anchors, picked anew each time
+            var anchors = Enumerable.Range(0, 3).Select(i => Go("Anchor" + i, crack.transform).transform).ToArray();
+            for (int i = 0; i < anchors.Length; i++) anchors[i].localPosition = new Vector3(i - 1, 0, 0);
+            var crackMesh = Go("Crack", crack.transform);
+            Rend(crackMesh);
+            crack.gameObject.AddComponent<EnviObjectPosition>().Set("_objectToPlace", crackMesh.transform).Set("_positions", anchors);
             var blockerPrefab = Prefab("PlayerBlocker");
             var at = Go("Placement", blockerPrefab.transform);
             var sphere = Go<SphereCollider>("PlacementBlocker", at.transform);
@@ -142,6 +158,7 @@ namespace Host
                 {
                     new LevelGenerationSetup.SmallFiller { LevelStructure = S("SmallRock", 3, 1) },
                     new LevelGenerationSetup.SmallFiller { LevelStructure = S("GroundPlantSmall", 3, 1, plants: true) },
+                    new LevelGenerationSetup.SmallFiller { LevelStructure = crack },
                 })
                 .Set("_playerBlocker", blockerPrefab.AddComponent<LevelStructure>().Set("_placementBlocker", new[] { sphere }).Set("_placementObject", at.transform));
         }

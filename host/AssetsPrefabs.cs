@@ -87,6 +87,7 @@ namespace Host
             W<EnemyStandardWeapon>(GSWeapons.rowIds.EnemyShooter, enemyBullet);
             W<EnemyRocketLauncherWeapon>(GSWeapons.rowIds.EnemyRocketLauncher, Shot("EnemyRocket", true, typeof(ProjectileRocket)));
             W<EnemyStandardWeapon>(GSWeapons.rowIds.WalkingBombGun, enemyBullet).Set("_weaponType", GSWeapons.rowIds.WalkingBombGun);
+            W<BigShooterWeapon>(GSWeapons.rowIds.EnemyTank, enemyBullet).Set("_weaponType", GSWeapons.rowIds.EnemyTank);
             Asset<WeaponSettings>("WeaponSettings").Set("_weapons", entries);
         }
 
@@ -131,7 +132,7 @@ namespace Host
                 E<EnemyMelee>(GSEnemies.rowIds.Melee, 1.5f, false).Set("_jumpAnimTrigger", "jump").Set("_big", true),
                 E<EnemyMelee>(GSEnemies.rowIds.MeleeSmall, 1.2f, false).Set("_jumpAnimTrigger", "jump").Set("_small", true),
                 Shooter<EnemyShooter>(GSEnemies.rowIds.Shooter, 1.5f, GSWeapons.rowIds.EnemyShooter),
-                Shooter<EnemyTank>(GSEnemies.rowIds.Tank, 3, GSWeapons.rowIds.EnemyShooter, true),
+                Shooter<EnemyTank>(GSEnemies.rowIds.Tank, 3, GSWeapons.rowIds.EnemyTank, true),
                 Shooter<EnemySpitter>(GSEnemies.rowIds.Spitter, 2, GSWeapons.rowIds.Spitter, true),
                 Shooter<EnemyJetpack>(GSEnemies.rowIds.Jetpack, 1.5f, GSWeapons.rowIds.EnemyShooter),
                 Shooter<EnemyJetpackBoss>(GSEnemies.rowIds.JetpackBoss, 3, GSWeapons.rowIds.EnemyShooter, true)

@@ -123,7 +123,12 @@ namespace Host
             var perkTutorial = Go("PerkTutorial", pc);
             var buttons = Go<LayoutElement>("PerkButtons", pc);
             var selected = Go("SelectedPerks", pc).transform;
-            perks.Set("_perkTutorialParent", perkTutorial).Set("_tutoriaslContinueButton", Btn("PerkTutorialContinueButton", perkTutorial.transform, null, "Got it"))
+            var gotIt = Btn("PerkTutorialContinueButton", perkTutorial.transform, null, "Got it");
+            var press = perkTutorial.AddComponent<ControllerButtonPressEvent>(); // a controller click also closes the perk tutorial
+            var onPress = new UnityEngine.Events.UnityEvent();
+            onPress.AddListener(() => gotIt.onClick.Invoke());
+            press.Set("_onPress", onPress);
+            perks.Set("_perkTutorialParent", perkTutorial).Set("_tutoriaslContinueButton", gotIt)
                 .Set("_perkButtonsLayoutElement", buttons).Set("_pickAPerkLayoutElement", Go<LayoutElement>("PickAPerk", pc))
                 .Set("_allPerksChosenLayoutElement", Go<LayoutElement>("AllPerksChosen", pc))
                 .Set("_perkUIButtons", Enumerable.Range(1, 3).Select(i => Perk("PerkButton" + i, buttons.transform)).ToList())

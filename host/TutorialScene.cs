@@ -88,7 +88,12 @@ namespace Host
                 var animator = Go<Animator>(name);
                 animator.gameObject.AddComponent<TutorialAnimationEvents>();
                 animator.gameObject.AddComponent<AnimationActivation>();
+                var engine = animator.gameObject.AddComponent<AudioSource>(); // the ship's engine, started by the clip
+                engine.playOnAwake = false;
+                engine.clip = Assets.Clip(name + "Engine", 3);
+                animator.gameObject.AddComponent<PlayAudioSourceAnimEvent>().Set("_audio", engine);
                 animator.TriggerClips["Start"] = new AnimatorClip { Length = 6, Events = new List<(float, string, object)>(events) };
+                animator.TriggerClips["Start"].Events.Insert(0, (0.1f, "Play", null));
                 return animator;
             }
             manager.Set("_waypoints", waypoints)

@@ -49,6 +49,13 @@ namespace Host
             w.Planet.AddComponent<MeshRenderer>().sharedMaterial = (Material)Get(MaterialSettings.Instance, "_planetMaterial");
             w.Planet.AddComponent<MeshCollider>().sharedMesh = Assets.Planet;
             w.Planet.AddComponent<CraterManager>();
+            // Lava fountains at the craters; the plume hurts and pushes back what touches it.
+            var lava = Assets.Fx(Go("LavaFountain"), 2).gameObject;
+            lava.AddComponent<LavaParticle>().Set("_waitDuration", new AdvancedInspector.RangeFloat(1, 3));
+            var plume = lava.AddComponent<SphereCollider>();
+            plume.isTrigger = true;
+            plume.radius = 14; // from 12 below the surface to just above it
+            lava.AddComponent<DamageStatic>();
             Assets.Rend(Go("PlanetSurface", w.Planet.transform));
             PathFindingManager.Instance.Set("_mesh", Assets.Planet);
             typeof(PathFindingManager).GetMethod("BakeNodeGrid", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(PathFindingManager.Instance, null);
@@ -57,7 +64,7 @@ namespace Host
             var pt = w.Player.transform;
 
             var drone = Go<PlayerDrone>("PlayerDrone");
-            Assets.Rend(drone.gameObject);
+            Assets.Rend(Go<LookAtPlayer>("Model", drone.transform).gameObject); // the drone's face turns to the player
             var beam = Go("DefuseBeam", drone.transform);
             var extra = Go("AdditionalDefusalParticle", beam.transform);
             extra.SetActive(false);

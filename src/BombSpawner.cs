@@ -36,6 +36,7 @@ public class BombSpawner : Singleton<BombSpawner>
     private Dictionary<Bomb, Transform> _noBombspawns = new Dictionary<Bomb, Transform>();
 
     private bool _active;
+    private bool _spawning;
 
     public bool Active
     {
@@ -123,6 +124,7 @@ public class BombSpawner : Singleton<BombSpawner>
         _totalBombs = 0;
         _defusedBombs = 0;
         _active = true;
+        _spawning = true;
 
         StartCoroutine(DoBombSpawning(bombsToSpawn, overrideSpawnPos));
     }
@@ -187,8 +189,8 @@ public class BombSpawner : Singleton<BombSpawner>
     {
         ActiveBombs.Remove(bomb);
         _defusedBombs++;
-        // TotalBombs counts bombs spawned so far, not the count the wave was started with.
-        if (DefusedBombs == TotalBombs)
+        // All are defused only once the wave's last bomb has been launched.
+        if (!_spawning && DefusedBombs == TotalBombs)
         {
             StopActive();
             OnAllBombsDefused();
@@ -338,11 +340,19 @@ public class BombSpawner : Singleton<BombSpawner>
             // Bomb types are drawn from the table built by UpdateSpawnProbabilities.
             var bombToSpawn = _bombProbabilities.ChooseRandom();
             SpawnBomb(bombToSpawn, spawnPos[i], checkPosition);
+            _spawning = i < bombsToSpawn - 1;
             // The wait also follows the last bomb, so LastBombLaunched comes one interval after
             // it.
             yield return new WaitForSeconds(_spawnTimeRange.RandomBetween());
         }
+        _spawning = false;
         OnLastBombLaunched();
+        // An aborted spawning may leave every launched bomb defused already.
+        if (_active && TotalBombs > 0 && DefusedBombs == TotalBombs)
+        {
+            StopActive();
+            OnAllBombsDefused();
+        }
         Debug.Log("SphereCastCount: " + sphereCastCount);
     }
 
@@ -352,6 +362,7 @@ public class BombSpawner : Singleton<BombSpawner>
         _landedBombsCount++;
         // The landing-spot placeholder goes back to the pool once its bomb is down.
         PoolManager.Objects.Despawn(_noBombspawns[bomb]);
+        _noBombspawns.Remove(bomb); // the pool may hand this bomb out again in the same wave
     }
 
     protected virtual void OnLastBombLaunched()

@@ -20,7 +20,7 @@ public class JetpackBar : DisplayBar<JetpackBar>
 
     private void Start()
     {
-        // Captured before any upgrade recolour, so later resets return to the original bar colour.
+        // The colour Update keeps the bar at; the faster-refuel upgrade replaces it.
         _baseColor = _bar.Color;
         _blinkColor = _alarmColor;
     }
@@ -52,6 +52,6 @@ public class JetpackBar : DisplayBar<JetpackBar>
         _solarFuelEffectInstance.transform.localRotation = Quaternion.identity;
         _solarFuelEffectInstance.transform.localScale = Vector3.one;
 
-        _bar.SetColor(jetpackUpgradeColor);
+        _baseColor = jetpackUpgradeColor;
     }
 }

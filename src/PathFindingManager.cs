@@ -41,9 +41,10 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	public static NavPathRequest CurrentPathfindingRequest;
 
 	private static int _threadCounter;
+	private static int _generation;
 
 	#region Threading
-	private static void DoPathfindingJobs(GridNode[] nodeGrid)
+	private static void DoPathfindingJobs(GridNode[] nodeGrid, int generation)
 	{
 		// Only one worker is expected; a second one is reported on the main thread, since Unity
 		// logging is posted there.
@@ -60,7 +61,8 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 			nodeGrid[i].CollisionMask = 0;
 		}
 
-		while (!_stopThread)
+		// A worker that missed the stop flag before a restart cleared it ends when a newer one starts.
+		while (!_stopThread && generation == _generation)
 		{
 			try
 			{
@@ -262,7 +264,8 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 
 		_stopThread = false;
 		// The worker gets the same array, so nodes are shared between threads.
-		_thread = new Thread(() => DoPathfindingJobs(NodeGrid)){Priority = System.Threading.ThreadPriority.BelowNormal};
+		var generation = ++_generation;
+		_thread = new Thread(() => DoPathfindingJobs(NodeGrid, generation)){Priority = System.Threading.ThreadPriority.BelowNormal};
 		_thread.Start();
 		_initialized = true;
 		SingletonAutoInstance<UnityUpdateHelper>.Instance.OnUpdate += Update;

@@ -7,12 +7,12 @@ namespace Google2u
 	/// Shotgun [0] cone angle in degrees, [1] full-damage distance, [2] damage at Range,
 	/// [3] pushback on survivors; Electro [0] chain range, [1] enemy speed factor, [2] cooldown
 	/// after a kill, [3] delay before the first damage; Spitter [0] acid radius, [1] acid seconds;
-	/// EnemyShooter (when fired by a BigShooterWeapon) [0] burst size, [1] pause after a burst.
+	/// EnemyTank (the tank's BigShooterWeapon) [0] burst size, [1] pause after a burst.
 	/// </summary>
 	public sealed class GSWeapons : GSTable<GSWeaponsRow, GSWeapons.rowIds>
 	{
 		public enum rowIds {
-			Default, Shotgun, Gatling, Electro, RocketLauncher, DroneGun, Spitter, EnemyShooter, EnemyRocketLauncher, WalkingBombGun
+			Default, Shotgun, Gatling, Electro, RocketLauncher, DroneGun, Spitter, EnemyShooter, EnemyRocketLauncher, WalkingBombGun, EnemyTank
 		};
 
 		public static GSWeapons Instance { get; } = new GSWeapons();
@@ -27,9 +27,10 @@ namespace Google2u
 			Rows.Add(new GSWeaponsRow("RocketLauncher",      "60", "60", "2", "60", "10", ""));
 			Rows.Add(new GSWeaponsRow("DroneGun",            "5", "40", "3", "120", "100000", ""));
 			Rows.Add(new GSWeaponsRow("Spitter",             "10", "50", "0.4", "40", "100000", "6,5"));
-			Rows.Add(new GSWeaponsRow("EnemyShooter",        "5", "60", "1", "50", "100000", "4,2.5"));
+			Rows.Add(new GSWeaponsRow("EnemyShooter",        "5", "60", "1", "50", "100000", ""));
 			Rows.Add(new GSWeaponsRow("EnemyRocketLauncher", "15", "80", "0.5", "35", "100000", ""));
 			Rows.Add(new GSWeaponsRow("WalkingBombGun",      "4", "80", "6", "60", "100000", ""));
+			Rows.Add(new GSWeaponsRow("EnemyTank",           "8", "60", "2", "50", "100000", "4,2.5"));
 		}
 	}
 }

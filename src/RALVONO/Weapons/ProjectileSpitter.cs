@@ -11,7 +11,7 @@ namespace RALVONO.Weapons
     [RequireComponent(typeof(Rigidbody))]
     public class ProjectileSpitter : MonoBehaviour
     {
-        [SerializeField] private float _gravity = 20f;
+        [SerializeField] private float _gravity = 30f;
         [SerializeField] private float _landHeight = 0.5f;
         [SerializeField] private float _lifetime = 5f;
 

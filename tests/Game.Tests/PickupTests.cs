@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+using Google2u;
+using RALVONO.Pickup;
+using THUtils;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PickupTests : PlayTest
+    {
+        static List<T> Lying<T>() where T : PickupBase => Host.Screen.Active<T>().ToList();
+
+        [Fact]
+        public void J16_kills_drop_a_weapon_then_health_the_player_collects_them_and_a_lost_pickup_drops_again()
+        {
+            LoadWave(3);
+            // A full game makes the manager at the first wave's start; it hears the wave starts after that.
+            Assert.NotNull(PickupManager.Instance);
+            UntilActive(); // both drop timers have run out when the wave starts
+            P.Damage(40, Vector3.zero, DamageType.Default);
+            float hurt = P.Health;
+            Kill(Spawn(GSEnemies.rowIds.Melee, 0)); // at the player: the pickup falls back on them
+            Assert.Single(Lying<WeaponPickup>());
+            Assert.Empty(Lying<HealthPickup>());
+            var weapon = Lying<WeaponPickup>()[0].WeaponType;
+            Assert.True((float)typeof(GSWavesRow).GetField(weapon + "WeaponProbability").GetValue(W.CurrentWaveSettings) > 0, weapon + " has no weight in this wave");
+            Kill(Spawn(GSEnemies.rowIds.Melee, 0));
+            Assert.Single(Lying<HealthPickup>());
+            RunUntil(() => P.ActiveWeapon.WeaponType == weapon && P.Health > hurt, 4, "both pickups collected");
+            RunUntil(() => Lying<PickupBase>().Count == 0, 1, "the collected pickups flying in");
+
+            PickupManager.Instance.SpawnHealth(-P.transform.position, 25); // on the far side
+            RunUntil(() => Lying<HealthPickup>().Count == 0, 2, "the far pickup taken back");
+            Kill(Spawn(GSEnemies.rowIds.Melee, 0)); // the timers run again, but the lost pickup comes back
+            Assert.Single(Lying<HealthPickup>());
+            Assert.Empty(Lying<WeaponPickup>());
+        }
+
+        [Fact]
+        public void Pickups_are_refused_at_full_health_or_for_the_same_full_weapon_and_none_drop_in_the_first_wave()
+        {
+            ToActive(0);
+            Kill(Spawn(GSEnemies.rowIds.Melee, 0));
+            Assert.Empty(Lying<PickupBase>());
+            var health = PickupManager.Instance.SpawnHealth(P.transform.position, 25);
+            Run(3); // back on the player after its flight
+            Assert.True(health.gameObject.activeSelf, "collected at full health");
+            P.Damage(10, Vector3.zero, DamageType.Default);
+            RunUntil(() => !health.gameObject.activeSelf, 1, "the health pickup collected");
+            Assert.Equal(P.MaxHealth, P.Health);
+
+            P.EquipWeapon(GSWeapons.rowIds.Shotgun);
+            PickupManager.Instance.SpawnWeapon(GSWeapons.rowIds.Shotgun, P.transform);
+            Run(3);
+            Assert.Single(Lying<WeaponPickup>());
+            P.ActiveWeapon.CurrentAvailableTime -= 1; // a shell spent
+            RunUntil(() => Lying<WeaponPickup>().Count == 0, 1, "the shotgun pickup collected");
+            Assert.Equal(P.ActiveWeapon.AvailableTime, P.ActiveWeapon.CurrentAvailableTime);
+        }
+
+        [Fact]
+        public void ChooseRandom_picks_by_weight_and_never_an_excluded_or_weightless_item()
+        {
+            Random.InitState(3);
+            var none = new ProbabilityItem<string>(0, "none");
+            var light = new ProbabilityItem<string>(1, "light");
+            var heavy = new ProbabilityItem<string>(3, "heavy");
+            var items = new List<ProbabilityItem<string>> { none, light, heavy };
+            var picks = Enumerable.Range(0, 4000).Select(_ => items.ChooseRandom()).ToList();
+            Assert.DoesNotContain("none", picks);
+            Assert.InRange(picks.Count(p => p == "heavy"), 2800, 3200);
+            Assert.All(Enumerable.Range(0, 100).Select(_ => items.ChooseRandom(heavy)), p => Assert.Equal("light", p));
+            Assert.Equal("none", items.ChooseRandom(light, heavy)); // nothing weighted left: the first remaining item
+            Assert.Null(items.ChooseRandom(none, light, heavy));
+        }
+    }
+}
