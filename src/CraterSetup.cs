@@ -1,3 +1,4 @@
+using ProceduralToolkit;
 using THUtils;
 using UnityEngine;
 
@@ -15,7 +16,7 @@ public class CraterSetup : ScriptableSingleton<CraterSetup>
     public void SpawnCraterDecals(Transform crater)
     {
         if (_craterDecals.Length == 0) return;
-        var decal = Instantiate(_craterDecals[Random.Range(0, _craterDecals.Length)], crater);
+        var decal = Instantiate(_craterDecals.GetRandom(), crater);
         decal.transform.localPosition = Vector3.zero;
         decal.transform.localRotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
     }

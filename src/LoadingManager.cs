@@ -27,11 +27,6 @@ public class LoadingManager : Singleton<LoadingManager>
         SceneManager.sceneLoaded += SceneManagerOnSceneLoaded;
     }
 
-    private void Start()
-    {
-        StartCoroutine(RaiseLoadingFinished());
-    }
-
     public void LoadScene(THScenes scene)
     {
         var handler = LoadingRequested;

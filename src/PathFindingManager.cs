@@ -33,7 +33,6 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	private static ConcurrentQueue<IPathfindingTask> _tasks;
 	private static ConcurrentQueue<IPathfindingTask> _doneRequests;
 	
-	private static bool _stopThread;
 	private static Dictionary<MonoBehaviour, List<GridNode>> _blockedPaths;
 	private static Dictionary<MonoBehaviour, float> _blockedPathWeight;
 	public static Dictionary<GridNode, Dictionary<int,List<Collider>>> CollidersPerLayer;
@@ -61,8 +60,8 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 			nodeGrid[i].CollisionMask = 0;
 		}
 
-		// A worker that missed the stop flag before a restart cleared it ends when a newer one starts.
-		while (!_stopThread && generation == _generation)
+		// A worker runs until it is stopped or a newer one has started: either moves the generation on.
+		while (generation == _generation)
 		{
 			try
 			{
@@ -262,7 +261,6 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 		}
 		_doneRequests = new ConcurrentQueue<IPathfindingTask>();
 
-		_stopThread = false;
 		// The worker gets the same array, so nodes are shared between threads.
 		var generation = ++_generation;
 		_thread = new Thread(() => DoPathfindingJobs(NodeGrid, generation)){Priority = System.Threading.ThreadPriority.BelowNormal};
@@ -336,7 +334,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	private void StopPathfinding()
 	{
 		// The worker ends only after its current task and sleep.
-		_stopThread = true;
+		_generation++;
 	}
 	#endregion
 

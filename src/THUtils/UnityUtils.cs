@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using ProceduralToolkit;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using RangeFloat = AdvancedInspector.RangeFloat;
@@ -120,9 +121,7 @@ namespace THUtils
             var result = new List<T>();
             while (result.Count < amount && left.Count > 0)
             {
-                var i = Random.Range(0, left.Count);
-                result.Add(left[i]);
-                left.RemoveAt(i);
+                result.Add(left.PopRandom());
             }
             return result;
         }

@@ -77,9 +77,8 @@ namespace RALVONO.Weapons
 
         private void Explode()
         {
-            // 813760512 is the enemy layer mask RocketLauncher picks its targets with.
             DamageHelper.RadialDamageExplosion(transform.position, _explosionRadius, Mathf.RoundToInt(_damage),
-                _hitsPlayer ? LayerMask.GetMask("Player", "Player_CombatJetpack") : 813760512, _explosionParticle, -1f);
+                _hitsPlayer ? LayerMask.GetMask("Player", "Player_CombatJetpack") : Mask.RocketTarget, _explosionParticle, -1f);
             AudioManager.Instance.PlayEffect(_explosionSound, transform.position);
             if (Exploded != null)
             {
