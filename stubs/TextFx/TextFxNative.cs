@@ -15,6 +15,7 @@ namespace TextFx
         [SerializeField] private string m_text = "";
         private TextFxAnimationManager _animationManager;
         private Mesh _mesh;
+        private static readonly int[] Quad = { 0, 2, 1, 1, 2, 3 }; // the two triangles of a character's quad
 
         public TextFxAnimationManager AnimationManager => _animationManager ?? (_animationManager = new TextFxAnimationManager());
 
@@ -49,8 +50,7 @@ namespace TextFx
                         vertices[i * 4 + v] = new Vector3(i + v % 2, v / 2, 0);
                         colors[i * 4 + v] = m_textColour;
                     }
-                    int[] quad = { 0, 2, 1, 1, 2, 3 };
-                    for (int t = 0; t < 6; t++) triangles[i * 6 + t] = i * 4 + quad[t];
+                    for (int t = 0; t < 6; t++) triangles[i * 6 + t] = i * 4 + Quad[t];
                 }
                 var mesh = MMesh;
                 mesh.triangles = new int[0];

@@ -41,9 +41,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Params[name] = value ? 1 : 0;
         public bool GetBool(string name) => Param(name) != 0;
         public void SetFloat(string name, float value) => Params[name] = value;
-        public float GetFloat(string name) => Param(name);
         public void SetInteger(string name, int value) => Params[name] = value;
-        public int GetInteger(string name) => (int)Param(name);
 
         void OnEnable() => _entered = false;
         void OnDisable() => _clip = null;
@@ -59,8 +57,9 @@ namespace UnityEngine
             while (true)
             {
                 bool end = _time >= clip.Length;
-                foreach (var e in clip.Events.ToArray())
+                for (int n = 0; n < clip.Events.Count; n++)
                 {
+                    var e = clip.Events[n];
                     if (e.time < from || e.time >= _time && !(end && !clip.Loop && e.time <= clip.Length)) continue;
                     gameObject.SendEngineMessage(e.method, e.arg);
                     if (_clip != clip) return;

@@ -54,8 +54,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in _objects.ToArray())
-                if (!go._destroyed && !go._prefab && go.transform._parent == null) DestroyNow(go);
+            DestroyRoots(true);
             _destroy.Clear();
             foreach (var c in _routines) c._done = true;
             _routines.Clear();
@@ -72,7 +71,6 @@ namespace UnityEngine
 
         // Messages, found by reflection on the most-derived type, private ones and base-class ones too.
         static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
-        static readonly Dictionary<Type, PropertyInfo> _enabled = new Dictionary<Type, PropertyInfo>();
 
         static MethodInfo Msg(Type type, string name, int args)
         {
@@ -99,18 +97,6 @@ namespace UnityEngine
                 if (m.Invoke(target, args) is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        }
-
-        internal static bool IsEnabled(Component c)
-        {
-            if (c is Behaviour b) return b._enabled;
-            Type t = c.GetType();
-            if (!_enabled.TryGetValue(t, out var p))
-            {
-                p = t.GetProperty("enabled", BindingFlags.Instance | BindingFlags.Public);
-                _enabled[t] = p = p?.PropertyType == typeof(bool) && p.CanRead ? p : null;
-            }
-            return p == null || (bool)p.GetValue(c);
         }
 
         internal static void Awoken(Component c)
@@ -220,11 +206,17 @@ namespace UnityEngine
             foreach (var t in go.transform._children.ToArray()) Kill(t._go);
         }
 
+        // Destroys every live root object but prefab assets, and with all also the DontDestroyOnLoad ones.
+        static void DestroyRoots(bool all)
+        {
+            foreach (var go in _objects.ToArray())
+                if (!go._destroyed && !go._prefab && (all || !go._keep) && go.transform._parent == null) DestroyNow(go);
+        }
+
         // Scene load: destroys the scene's objects, runs the builder with Awake/OnEnable held back, then sends them.
         internal static void Load(Action build)
         {
-            foreach (var go in _objects.ToArray())
-                if (!go._destroyed && !go._keep && !go._prefab && go.transform._parent == null) DestroyNow(go);
+            DestroyRoots(false);
             Compact();
             Time._levelLoad = Time._time;
             int first = _objects.Count;

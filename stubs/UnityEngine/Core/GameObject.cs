@@ -111,6 +111,8 @@ namespace UnityEngine
     {
         [NonSerialized] internal GameObject _go;
         [NonSerialized] internal bool _awoken, _enabledSent, _started, _dying;
+        // Behaviours and stand-in components with their own `enabled` answer it; the rest count as enabled.
+        internal virtual bool EnabledSelf => true;
 
         public GameObject gameObject => _go;
         public Transform transform => _go?.transform;
@@ -134,10 +136,8 @@ namespace UnityEngine
                 Engine.Send(this, "Awake");
                 if (_destroyed) return;
             }
-            bool want = _awoken && !_dying && _go.activeInHierarchy && Engine.IsEnabled(this);
-            // A stand-in component that switched its own `enabled` may be out of step: it gets OnDisable when it goes
-            // inactive in any case.
-            if (!_awoken || want == _enabledSent && (want || this is Behaviour || _go.activeInHierarchy && !_dying)) return;
+            bool want = _awoken && !_dying && _go.activeInHierarchy && EnabledSelf;
+            if (!_awoken || want == _enabledSent) return;
             _enabledSent = want;
             Engine.Send(this, want ? "OnEnable" : "OnDisable");
         }
@@ -146,6 +146,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool _enabled = true;
+        internal override bool EnabledSelf => _enabled;
         public bool enabled
         {
             get => _enabled;

@@ -7,6 +7,7 @@
 //   hover: ExecuteEvents.Execute(old, data, ExecuteEvents.pointerExitHandler); ExecuteEvents.Execute(go, data, ExecuteEvents.pointerEnterHandler);
 // Stand-in only: PointerEventData/BaseEventData are made without an EventSystem argument.
 using System;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -48,9 +49,9 @@ namespace UnityEngine.EventSystems
         {
             var found = false;
             if (target == null) return false;
-            foreach (var h in target.transform.GetComponentsInChildren<T>(true))
+            foreach (var h in target._components.OfType<T>().ToArray())
             {
-                if (!(h is Behaviour b) || b.gameObject != target || !b.isActiveAndEnabled) continue;
+                if (!(h is Behaviour b) || !b.isActiveAndEnabled) continue;
                 found = true;
                 try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); }
             }

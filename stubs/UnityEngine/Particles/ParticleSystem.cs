@@ -31,7 +31,7 @@ namespace UnityEngine
         public bool isPlaying => _on && (_loop || Elapsed < _duration);
         bool Alive => isPlaying || Time.time < _aliveUntil || _on && Elapsed < _duration + _startLifetime;
 
-        IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
         public void Play(bool withChildren = true)
         {

@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             if (!_registered) return;
             _registered = false;
-            Physics.Bodies.RemoveAll(b => ReferenceEquals(b, this));
+            Physics.Bodies.Remove(this);
         }
 
         void OnDestroy() => OnDisable();

@@ -22,7 +22,7 @@ namespace UnityEngine
         public Color32[] colors32 { get => Copy(_colors); set => _colors = Copy(value); }
         public Color[] colors
         {
-            get => Array.ConvertAll(_colors, c => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f));
+            get => Array.ConvertAll(_colors, c => (Color)c);
             set => _colors = value == null ? new Color32[0] : Array.ConvertAll(value, c => (Color32)c);
         }
         public int vertexCount => _vertices.Length;

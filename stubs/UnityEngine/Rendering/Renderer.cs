@@ -71,10 +71,7 @@ namespace UnityEngine
         public Vector2 mainTextureScale { get => Get("_MainTex.scale", new Vector2(1, 1)); set => _props["_MainTex.scale"] = value; }
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetColor(string name, Color value) => _props[name] = value;
-        public float GetFloat(string name) => Get(name, 0f);
         public void SetFloat(string name, float value) => _props[name] = value;
-        public Vector4 GetVector(string name) => Get(name, default(Vector4));
-        public void SetVector(string name, Vector4 value) => _props[name] = value;
     }
 
     public class Shader : Object
@@ -94,12 +91,10 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width, height;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class TextMesh : Component

@@ -8,13 +8,12 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color _color = Color.white;
-        float _crossFadeAlpha = 1;
         public bool raycastTarget = true;
 
         public virtual Color color { get => _color; set { _color = value; SetVerticesDirty(); } }
 
-        // Unity fades the CanvasRenderer's alpha (not color) over duration; here it is set at once.
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => _crossFadeAlpha = alpha;
+        // Unity fades the CanvasRenderer's alpha (not color); nothing is drawn here, so there is nothing to fade.
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
 
         // Nothing is rebuilt: there is no canvas to draw.
         public virtual void SetMaterialDirty() { }
