@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALVONO.Pickup;
 using RALVONO.Weapons;
 using UnityEngine;
@@ -22,6 +21,9 @@ namespace Host
         /// <summary>The unit icosphere of the planets (the planet object is scaled to its radius).</summary>
         public static Mesh Planet { get; private set; }
 
+        /// <summary>The AudioManager's effect prefab (an AudioSource that does not play on awake), made once for all scenes.</summary>
+        public static AudioSource AudioEffect { get; private set; }
+
         /// <summary>Fills the registry once, before the first scene.</summary>
         public static void RegisterAll()
         {
@@ -31,6 +33,8 @@ namespace Host
             _audio.MenuButtonHoverEnter = Clip("MenuHoverEnter");
             _audio.MenuButtonHoverExit = Clip("MenuHoverExit");
             _audio.MenuButtonClick = Clip("MenuClick");
+            AudioEffect = Prefab("AudioEffect").AddComponent<AudioSource>();
+            AudioEffect.playOnAwake = false;
             Planet = Icosphere(4);
             Asset<PathFindingManager>("PathFindingManager");
             Asset<MeshUVScaleSettings>("MeshUVScaleSettings");
@@ -44,7 +48,7 @@ namespace Host
 
             foreach (var r in THResources.Effects.GetContents())
             {
-                var path = (string)r.GetType().BaseType.GetField("_path", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r);
+                var path = (string)Get(r, "_path");
                 Fx(Prefab(path.Substring(8), path));
             }
             foreach (var name in new[] { "FXEnvironmentDestruction", "FXEnvironmentDestructionMenu" }) // structures' and the menu rock's debris
@@ -56,9 +60,7 @@ namespace Host
             Resources.Load<GameObject>("Effects/FXLightningPropagation").AddComponent<LightningPropagation>();
             var blood = Resources.Load<GameObject>("Effects/FXEnemyMeleeDeathDecal"); // a melee enemy's blood turns the footsteps red
             blood.layer = BombTriggerLayer;
-            var splatter = blood.AddComponent<SphereCollider>();
-            splatter.isTrigger = true;
-            splatter.radius = 2;
+            blood.Trigger(2);
             blood.AddComponent<BloodSplatterTrigger>();
 
             Asset<MaterialSettings>("MaterialSettings").Set("_levelStructureMaterial", Mat("LevelStructure")).Set("_levelStructureBatchMaterial", Mat("LevelStructureBatch"))
@@ -75,9 +77,7 @@ namespace Host
             {
                 var acid = Prefab(name, "Prefabs/" + name);
                 acid.AddComponent<Acid>();
-                var pool = acid.AddComponent<SphereCollider>();
-                pool.isTrigger = true;
-                pool.radius = 1;
+                acid.Trigger(1); // the pool
                 Fx(Go("AcidParticles", acid.transform), large ? 3 : 2);
             }
             Perks();
@@ -112,7 +112,7 @@ namespace Host
             var (filter, renderer) = Rend(holder);
             Asset<LevelStructureManager>("LevelStructureManager").Set("_meshHolderPrefab", holder.AddComponent<LevelStructureMeshRenderer>()
                 .Set("_filter", filter).Set("_renderer", renderer)).Set("_environmentMaterial", Mat("Environment"));
-            var paths = THResources.StructureAssets.GetContents().Select(r => (string)r.GetType().GetField("_path", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).ToList();
+            var paths = THResources.StructureAssets.GetContents().Select(r => (string)Get(r, "_path")).ToList();
             int next = 0;
             LevelStructure S(string name, float radius, int parts, bool special = false, bool plants = false)
             {
@@ -223,14 +223,13 @@ namespace Host
             return ps;
         }
 
-        /// <summary>A particle system that waits to be played (looping unless told otherwise).</summary>
-        public static ParticleSystem Ps(string name, Transform parent, bool loop = true)
+        /// <summary>A looping particle system that waits to be played.</summary>
+        public static ParticleSystem Ps(string name, Transform parent)
         {
             var ps = Go<ParticleSystem>(name, parent);
             var main = ps.main;
             main.playOnAwake = false;
-            main.loop = loop;
-            if (!loop) main.duration = 1;
+            main.loop = true;
             return ps;
         }
 

@@ -49,9 +49,7 @@ namespace Host
             GameObject Shot(string name, bool hitsPlayer, Type type = null)
             {
                 var go = Prefab(name);
-                var c = go.AddComponent<SphereCollider>();
-                c.isTrigger = true;
-                c.radius = 0.5f;
+                go.Trigger(0.5f);
                 var body = go.AddComponent<Rigidbody>();
                 body.useGravity = false;
                 body.isKinematic = type != typeof(ProjectileSpitter);
@@ -116,9 +114,7 @@ namespace Host
                     .Set("_weaponParent", Go("WeaponParent", e.transform).transform);
             }
             var worm = E<EnemyWorm>(GSEnemies.rowIds.Worm, 3, true);
-            var attack = Go<SphereCollider>("AttackCollider", worm.transform);
-            attack.isTrigger = true;
-            attack.radius = 6;
+            var attack = Go("AttackCollider", worm.transform).Trigger(6);
             var source = Go<AudioSource>("MovementSound", worm.transform);
             source.playOnAwake = false;
             source.loop = true;
@@ -142,21 +138,13 @@ namespace Host
             };
 
             NoBombSpawn = Prefab("NoBombSpawn", null, "NoBombSpawning");
-            var zone = NoBombSpawn.AddComponent<SphereCollider>();
-            zone.isTrigger = true;
-            zone.radius = 8;
+            NoBombSpawn.Trigger(8);
 
             // The mine: an outer trigger starts the countdown, an inner one explodes it at once.
             Mine = Prefab("Mine");
             Rend(Go("Mesh", Mine.transform));
-            SphereCollider Trigger(string name, float radius)
-            {
-                var t = Go<SphereCollider>(name, Mine.transform);
-                t.isTrigger = true;
-                t.radius = radius;
-                return t;
-            }
-            Mine.AddComponent<Mine>().Set("_activationTrigger", Trigger("ActivationTrigger", 8)).Set("_instantExplodeCollider", Trigger("InstantExplodeTrigger", 2))
+            Mine.AddComponent<Mine>().Set("_activationTrigger", Go("ActivationTrigger", Mine.transform).Trigger(8))
+                .Set("_instantExplodeCollider", Go("InstantExplodeTrigger", Mine.transform).Trigger(2))
                 .Set("_explosionCountdownTime", 2f).Set("_warningSignal", Ps("WarningSignal", Mine.transform)).Set("_activation", Clip("MineActivation", 2))
                 .Set("_explosion", Clip("MineExplosion")).Set("_animator", Go<Animator>("Model", Mine.transform));
 
@@ -170,10 +158,8 @@ namespace Host
             capsule.direction = 2;
             Go<Animator>("BombModel", bb.transform);
             var defuseParent = Go("DefuseParent", bb.transform);
-            var defuse = Go<SphereCollider>("DefuseTrigger", defuseParent.transform);
+            var defuse = Go("DefuseTrigger", defuseParent.transform).Trigger(6);
             defuse.gameObject.layer = BombTriggerLayer;
-            defuse.isTrigger = true;
-            defuse.radius = 6;
             var ring = Go<CircularBar>("DefuseBar", bb.transform);
             ring.Set("_renderer", Rend(ring.gameObject).renderer);
             var light = Go("LightEndMarker", bb.transform);
@@ -203,30 +189,22 @@ namespace Host
         static EnemyWalkingBomb WalkingBomb(EnemyWalkingBomb boss)
         {
             var t = boss.transform;
-            GameObject Trigger(string name, Transform parent, float radius, int layer = 0)
-            {
-                var c = Go<SphereCollider>(name, parent);
-                c.isTrigger = true;
-                c.radius = radius;
-                c.gameObject.layer = layer;
-                return c.gameObject;
-            }
             var lasers = Go<WalkingBombLasersRotating>("Lasers", t);
             var laser = Go<BombLaser>("Laser", lasers.transform);
             laser.gameObject.AddComponent<Rigidbody>().isKinematic = true;
             Go<DamageLaserMarker>("LaserBeam", laser.transform);
             var second = Go("SecondLaser", laser.transform);
             Go<DamageLaserMarker>("LaserBeam", second.transform);
-            lasers.Set("_laserParent", laser).Set("_secondLaser", second).Set("_swooshParticles", Ps("Swoosh", lasers.transform))
-                .Set("_fastDamageTriggerObject", Trigger("FastDamageTrigger", lasers.transform, 12, NoCollisionLayer));
+            lasers.Set("_laserParent", laser).Set("_secondLaser", second).Set("_swooshParticles", Ps("Swoosh", lasers.transform));
+            var fast = Go("FastDamageTrigger", lasers.transform).Trigger(12);
+            fast.gameObject.layer = NoCollisionLayer;
+            lasers.Set("_fastDamageTriggerObject", fast.gameObject);
             var damage = new[] { Go("Damage1", t), Go("Damage2", t), Go("Damage3", t), Ps("Smoke", t).gameObject };
             foreach (var d in damage) d.SetActive(false);
             var legs = Enumerable.Range(1, 4).Select(i => Ps("Leg" + i, t)).ToArray();
             foreach (var leg in legs)
             {
-                var c = leg.gameObject.AddComponent<SphereCollider>();
-                c.isTrigger = true;
-                c.radius = 2;
+                leg.gameObject.Trigger(2);
                 leg.gameObject.layer = NoCollisionLayer;
             }
             var shield = Go("Shield", t);
@@ -234,7 +212,7 @@ namespace Host
             return boss.Set("_shooting", Go<WalkingBombShooting>("Gun", t)).Set("_lasers", lasers).Set("_rockets", Go<WalkingBombRockets>("Rockets", t))
                 .Set("_shield", shield).Set("_damageObjects", damage).Set("_animator", boss.GetComponentInChildren<Animator>(true)).Set("_legDustParticles", legs)
                 .Set("_warningBar", Rend(Go("WarningBar", t)).renderer).Set("_warningAlphaBlink", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1)))
-                .Set("_phaseChangeParticles", Ps("PhaseChange", t)).Set("_footstepTrigger", new[] { Trigger("FootstepLeft", t, 1), Trigger("FootstepRight", t, 1) });
+                .Set("_phaseChangeParticles", Ps("PhaseChange", t)).Set("_footstepTrigger", new[] { Go("FootstepLeft", t).Trigger(1).gameObject, Go("FootstepRight", t).Trigger(1).gameObject });
         }
 
         /// <summary>A MeshBar (a renderer whose x scale shows the fill).</summary>

@@ -99,7 +99,7 @@ namespace Host
         {
             if (go == null) return;
             var selectable = go.GetComponent<Selectable>();
-            if ((selectable != null && !selectable.interactable) || !CanvasGroup.AllowsInteraction(go))
+            if (selectable != null ? !selectable.IsInteractable() : !CanvasGroup.AllowsInteraction(go))
             {
                 Debug.LogWarning("input: " + name + " is not interactable");
                 return;
@@ -136,11 +136,6 @@ namespace Host
         {
             var player = PhysicsPlayer.Instance;
             if (player == null) return;
-            if (!_steer)
-            {
-                Run("release");
-                return;
-            }
             var d = player.transform.InverseTransformDirection(_steer.transform.position - player.transform.position);
             var pad = new Vector2(-d.z, -d.x);
             float distance = pad.magnitude;

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using WhiteCat.Paths;
 using static Host.Assets;
 using static Host.Build;
+using static Host.World;
 
 namespace Host
 {
@@ -119,7 +119,7 @@ namespace Host
             boss.Set("_bar", MeshBar("Bar", boss.transform));
 
             // Menu screens, each a MenuScreen with its content under a CanvasGroup.
-            var (perks, pc) = Panel<PerkSelectScreen>(w, "PerkSelectScreen");
+            var (perks, pc) = w.Panel<PerkSelectScreen>("PerkSelectScreen");
             var perkTutorial = Go("PerkTutorial", pc);
             var buttons = Go<LayoutElement>("PerkButtons", pc);
             var selected = Go("SelectedPerks", pc).transform;
@@ -134,8 +134,8 @@ namespace Host
                 .Set("_perkUIButtons", Enumerable.Range(1, 3).Select(i => Perk("PerkButton" + i, buttons.transform)).ToList())
                 .Set("_selectedPerkUIButtons", Enumerable.Range(1, 6).Select(i => Perk("SelectedPerk" + i, selected)).ToList());
 
-            var (end, ec) = Panel<WaveEndScreen>(w, "WaveEndScreen");
-            var tally = World.New(end, "_defuse");
+            var (end, ec) = w.Panel<WaveEndScreen>("WaveEndScreen");
+            var tally = New(end, "_defuse");
             foreach (var row in new[] { "BombsDefused", "BossPoints", "DefusalBonus", "StabilityLeft", "TotalScore", "WaveTime" }) tally.Set(row, Go<Text>(row + "Text", ec));
             var endPerks = Go("YourPerks", ec).transform;
             end.Set("_bossDefetedObject", Go("BossDefeated", ec)).Set("_bombsDefusedObject", Go("BombsDefusedRow", ec))
@@ -146,13 +146,9 @@ namespace Host
                 .Set("_newHighscore", Go("NewHighscore", ec)).Set("_newTop10Score", Go("NewTop10Score", ec)).Set("_upgradeUnlockedSound", Clip("UpgradeUnlocked"))
                 .Set("_bombCountSuccessColor", new Color(0, 1, 0)).Set("_bombCountFailColor", Color.red);
 
-            var (pause, pausec) = Panel<PauseManager>(w, "PauseMenu");
-            var disconnected = Go<CanvasGroup>("ControllerDisconnected", pause.transform);
-            disconnected.alpha = 0;
-            pause.Set("_pauseMenu", pausec.gameObject).Set("_continueButton", Btn("ContinueButton", pausec, null, "Continue")).Set("_disconnectedControllerPannel", disconnected);
-            Btn("BackToMenuButton", pausec, pause.BackToMenu, "Back to menu");
+            w.PauseMenu("Continue", "Back to menu");
 
-            var (over, oc) = Panel<GameOverScreen>(w, "GameOverScreen");
+            var (over, oc) = w.Panel<GameOverScreen>("GameOverScreen");
             var entries = Enumerable.Range(1, HighscoreManager.MaxEntries).Select(i =>
             {
                 var e = Go<HighscoreEntryUI>("HighscoreEntry" + i, oc);
@@ -170,7 +166,7 @@ namespace Host
                 button.onClick.AddListener(button.gameObject.AddComponent<LoadScene>().Set("_sceneType", scene).Load);
             }
 
-            var (enter, nc) = Panel<HighscoreEnterName>(w, "HighscoreEnterName");
+            var (enter, nc) = w.Panel<HighscoreEnterName>("HighscoreEnterName");
             enter.Set("_initialsText", Go<Text>("EnteredInitials", nc)).Set("_scoreText", Go<Text>("EnterNameScore", nc));
             for (char c = 'A'; c <= 'Z'; c++) Btn("Letter" + c, nc, null, c.ToString()).gameObject.AddComponent<HighscoreLetterButton>();
         }
@@ -219,24 +215,6 @@ namespace Host
             var t = Go<TextMesh>(name, parent);
             t.text = text;
             return Rend(t.gameObject).renderer;
-        }
-
-        // A menu screen under the menu canvas: the screen's component and its content (CanvasGroup, hidden by its Awake).
-        static (T screen, Transform content) Panel<T>(World w, string name) where T : Component
-        {
-            var screen = Go<T>(name, w.Menu);
-            var group = Go<CanvasGroup>(name + "Content", screen.transform);
-            screen.Set("_canvasGroup", group).Set("_fadeDuration", 0.3f);
-            return (screen, group.transform);
-        }
-
-        static Button Btn(string name, Transform parent, UnityAction onClick = null, string label = null)
-        {
-            var button = Go<Button>(name, parent);
-            button.gameObject.AddComponent<Image>();
-            Go<Text>(name + "Label", button.transform).text = label ?? "";
-            if (onClick != null) button.onClick.AddListener(onClick);
-            return button;
         }
 
         static PerkButton Perk(string name, Transform parent)

@@ -15,12 +15,7 @@ namespace Host
         public static void Build()
         {
             Common(new Vector3(0, 0, -235));
-            var planet = Go("Planet", null, "Ground");
-            planet.AddComponent(typeof(LoadScene).Assembly.GetType("PlanetMarker")); // an internal class of the game
-            planet.transform.localScale = Vector3.one * World.PlanetRadius; // PlanetMarker.Radius is read once for all scenes
-            planet.AddComponent<MeshFilter>().sharedMesh = Assets.Planet;
-            planet.AddComponent<MeshRenderer>().sharedMaterial = (Material)Get(MaterialSettings.Instance, "_planetMaterial"); // the easter egg recolours it
-            planet.AddComponent<SphereCollider>().radius = 1;
+            World.MakePlanet().AddComponent<SphereCollider>().radius = 1;
 
             var canvas = Go<Canvas>("MainMenuCanvas").transform;
             var start = MenuButton("StartButton", canvas, LoadScene.SceneType.Ingame, "Menu.Button.StartGame", 60);
@@ -78,11 +73,6 @@ namespace Host
             Go<LoadingManager>("LoadingManager");
 
             var audio = Go<AudioManager>("AudioManager");
-            var prefab = Go("AudioEffect");
-            prefab.SetActive(false);
-            Resources.Register(null, prefab);
-            var effect = prefab.AddComponent<AudioSource>();
-            effect.playOnAwake = false;
             var moods = new[] { "NormalGameplay", "Battle", "IntenseBattle", "BossBattle", "CalmAtmo", "MainMenu", "Tutorial" };
             foreach (var mood in moods) audio.Set("_" + char.ToLower(mood[0]) + mood.Substring(1), new AudioMixerSnapshot { name = mood });
             var music = new AudioSource[moods.Length];
@@ -93,7 +83,7 @@ namespace Host
                 music[i].loop = true;
                 music[i].playOnAwake = false;
             }
-            audio.Set("_effectPrefab", effect).Set("_audioMixer", new AudioMixer { name = "Master" })
+            audio.Set("_effectPrefab", Assets.AudioEffect).Set("_audioMixer", new AudioMixer { name = "Master" })
                 .Set("_pausePitches", new[] { "PitchMusic", "PitchEffects" }).Set("_syncAudioSources", music)
                 .Set("_fadeCurve", new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)));
 

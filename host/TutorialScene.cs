@@ -33,10 +33,8 @@ namespace Host
             {
                 var waypoint = Go<T>(name + "Waypoint");
                 waypoint.transform.position = Surface(angle);
-                var trigger = waypoint.gameObject.AddComponent<SphereCollider>();
-                trigger.isTrigger = true;
-                trigger.radius = 6;
-                trigger.gameObject.layer = Assets.NoCollisionLayer;
+                waypoint.gameObject.Trigger(6);
+                waypoint.gameObject.layer = Assets.NoCollisionLayer;
                 return waypoint.Set("_dialog", Say(name + "Dialog", text, close));
             }
 
@@ -62,10 +60,7 @@ namespace Host
             landing.position = Surface(160);
             bomb.Set("_bombPrefab", Assets.Bomb).Set("_bombSpawnPoint", drop).Set("_bombLandingPoint", landing);
 
-            var lava = Go<SphereCollider>("Lava", null, "Craters");
-            lava.transform.position = Surface(105, 25);
-            lava.isTrigger = true;
-            lava.radius = 8;
+            Go("Lava", null, "Craters").Trigger(8).transform.position = Surface(105, 25);
 
             var waypoints = new List<TutorialWaypoint>
             {
@@ -105,32 +100,13 @@ namespace Host
             countdown.Set("_graphicsObject", graphics).Set("_textMesh", Go<TextMesh>("Countdown", graphics.transform))
                 .Set("_shadowTextMesh", Go<TextMesh>("CountdownShadow", graphics.transform));
 
-            // The menu screens: the end screen, and pause (as in the game scene; a menu panel switches the music to the
-            // pause mood, which reads PauseManager, and pausing waits for the IntroManager).
-            Button Btn(string name, Transform parent, string label)
-            {
-                var button = Go<Button>(name, parent);
-                button.gameObject.AddComponent<Image>();
-                button.gameObject.AddComponent<MenuButtonSounds>();
-                Go<Text>(name + "Label", button.transform).text = label;
-                return button;
-            }
-            Transform Panel(Component screen)
-            {
-                var group = Go<CanvasGroup>(screen.name + "Content", screen.transform);
-                screen.Set("_canvasGroup", group).Set("_fadeDuration", 0.3f);
-                return group.transform;
-            }
-            var end = Go<TutorialEndScreen>("TutorialEndScreen", w.Menu);
-            var content = Panel(end);
-            end.Set("_menuButton", Btn("EndMenuButton", content, "Menu")).Set("_continueButton", Btn("EndContinueButton", content, "Start Game"));
+            // The menu screens, their buttons with MenuButtonSounds: the end screen, and pause (as in the game scene; a menu
+            // panel switches the music to the pause mood, which reads PauseManager, and pausing waits for the IntroManager).
+            var (end, content) = w.Panel<TutorialEndScreen>("TutorialEndScreen");
+            end.Set("_menuButton", World.Btn("EndMenuButton", content, null, "Menu", sounds: true))
+                .Set("_continueButton", World.Btn("EndContinueButton", content, null, "Start Game", sounds: true));
             Go<IntroManager>("IntroManager");
-            var pause = Go<PauseManager>("PauseMenu", w.Menu);
-            content = Panel(pause);
-            var disconnected = Go<CanvasGroup>("ControllerDisconnected", pause.transform);
-            disconnected.alpha = 0;
-            pause.Set("_pauseMenu", content.gameObject).Set("_continueButton", Btn("ContinueButton", content, "Continue")).Set("_disconnectedControllerPannel", disconnected);
-            Btn("BackToMenuButton", content, "Menu").onClick.AddListener(pause.BackToMenu);
+            w.PauseMenu("Continue", "Menu", sounds: true);
         }
 
         /// <summary>The surface point at that angle (degrees) along the great circle from the top toward +z, and side degrees off it.</summary>

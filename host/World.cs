@@ -1,10 +1,11 @@
-using System;
 using System.Reflection;
 using Google2u;
 using RALVONO.Pickup;
 using RALVONO.Weapons;
 using THUtils.Scripts;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using static Host.Build;
 
 namespace Host
@@ -26,56 +27,47 @@ namespace Host
         public const float PlanetRadius = 82;
 
         public GameObject Planet;
-        public PhysicsPlayer Player;
-        public PlayerDrone Drone;
         public CameraAbovePlayer CameraRig;
         /// <summary>The main camera's parent (WaveManager zooms it out for the end screens).</summary>
         public Transform CameraParent;
-        public Camera Camera;
         public Transform Menu, Hud;
 
         /// <summary>Builds the shared part of a gameplay scene with the player standing at playerPosition (on the surface; default the top).</summary>
         public static World Build(Vector3? playerPosition = null)
         {
             var w = new World();
-            w.Camera = MenuScene.Common(new Vector3(0, 235, 0));
+            var camera = MenuScene.Common(new Vector3(0, 235, 0));
             Go<OnNextUpdateRuntime>("OnNextUpdateRuntime");
 
             // The planet: a unit icosphere scaled to the radius; the grid is baked from the same mesh.
-            w.Planet = Go("Planet", null, "Ground");
-            w.Planet.AddComponent(typeof(LoadScene).Assembly.GetType("PlanetMarker"));
-            w.Planet.transform.localScale = Vector3.one * PlanetRadius;
-            w.Planet.AddComponent<MeshFilter>().sharedMesh = Assets.Planet;
-            w.Planet.AddComponent<MeshRenderer>().sharedMaterial = (Material)Get(MaterialSettings.Instance, "_planetMaterial");
+            w.Planet = MakePlanet();
             w.Planet.AddComponent<MeshCollider>().sharedMesh = Assets.Planet;
             w.Planet.AddComponent<CraterManager>();
             // Lava fountains at the craters; the plume hurts and pushes back what touches it.
             var lava = Assets.Fx(Go("LavaFountain"), 2).gameObject;
             lava.AddComponent<LavaParticle>().Set("_waitDuration", new AdvancedInspector.RangeFloat(1, 3));
-            var plume = lava.AddComponent<SphereCollider>();
-            plume.isTrigger = true;
-            plume.radius = 14; // from 12 below the surface to just above it
+            lava.Trigger(14); // the plume: from 12 below the surface to just above it
             lava.AddComponent<DamageStatic>();
             Assets.Rend(Go("PlanetSurface", w.Planet.transform));
             PathFindingManager.Instance.Set("_mesh", Assets.Planet);
             typeof(PathFindingManager).GetMethod("BakeNodeGrid", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(PathFindingManager.Instance, null);
 
-            w.Player = MakePlayer(playerPosition ?? new Vector3(0, PlanetRadius, 0));
-            var pt = w.Player.transform;
+            var player = MakePlayer(playerPosition ?? new Vector3(0, PlanetRadius, 0));
+            var pt = player.transform;
 
             var drone = Go<PlayerDrone>("PlayerDrone");
             Assets.Rend(Go<LookAtPlayer>("Model", drone.transform).gameObject); // the drone's face turns to the player
             var beam = Go("DefuseBeam", drone.transform);
             var extra = Go("AdditionalDefusalParticle", beam.transform);
             extra.SetActive(false);
-            w.Drone = drone.Set("_defuseBeam", beam.transform).Set("_additionalDefusalParticle", extra).Set("_gunParent", Go("GunParent", drone.transform).transform);
+            drone.Set("_defuseBeam", beam.transform).Set("_additionalDefusalParticle", extra).Set("_gunParent", Go("GunParent", drone.transform).transform);
 
             w.CameraRig = Go<CameraAbovePlayer>("CameraRig"); // placed by its Start (children made at the origin, as Build.Go keeps world positions)
             w.CameraParent = Go("CameraParent", w.CameraRig.transform).transform;
-            w.Camera.transform.SetParent(w.CameraParent, false);
-            w.Camera.transform.localRotation = Quaternion.identity;
-            Go<CameraCanvas>("CameraCanvas", w.Camera.transform).gameObject.AddComponent<Canvas>();
-            w.Camera.gameObject.AddComponent<MatcapShaderHelper>();
+            camera.transform.SetParent(w.CameraParent, false);
+            camera.transform.localRotation = Quaternion.identity;
+            Go<CameraCanvas>("CameraCanvas", camera.transform).gameObject.AddComponent<Canvas>();
+            camera.gameObject.AddComponent<MatcapShaderHelper>();
             var markers = Go<BombMarkerCanvas>("BombMarkerCanvas", w.CameraRig.transform);
             markers.gameObject.AddComponent<Canvas>();
             markers.gameObject.AddComponent<CenterOnPlanet>();
@@ -107,7 +99,7 @@ namespace Host
             var fuel = Bar<JetpackBar>("JetpackBar", w.Hud, out var icons).Set("_particleParrent", Go("Particles", w.Hud).transform)
                 .Set("_normalIcon", Go("NormalIcon", icons)).Set("_fasterIcon", Go("FasterIcon", icons));
             icons.GetChild(1).gameObject.SetActive(false);
-            w.Player.Set("_jetpackTimeDisplay", Get(fuel, "_bar"));
+            player.Set("_jetpackTimeDisplay", Get(fuel, "_bar"));
             Bar<PlayerHealthDisplay>("HealthBar", w.Hud, out _);
             var ammo = Go<AmmoBar>("AmmoBar", w.Hud);
             var background = Go<SpriteRenderer>("Background", ammo.transform);
@@ -136,18 +128,10 @@ namespace Host
             }
             model.Set("_berserkParticleParrent", Go("BerserkParticles", model.transform).transform);
 
-            var shield = Go<SphereCollider>("DroneShield", p.transform);
+            var shield = Go("DroneShield", p.transform).Trigger(3);
             shield.gameObject.layer = Assets.NoCollisionLayer;
-            shield.isTrigger = true;
-            shield.radius = 3;
-            var collector = Go<SphereCollider>("PickupCollector", p.transform, "Pickup");
-            collector.isTrigger = true;
-            collector.radius = 3;
-            collector.gameObject.AddComponent<PickupCollector>();
-            var combat = Go<SphereCollider>("CombatJetpackTrigger", p.transform, "Player_CombatJetpack");
-            combat.isTrigger = true;
-            combat.radius = 3;
-            combat.gameObject.AddComponent<CombatJetpackTrigger>();
+            Go("PickupCollector", p.transform, "Pickup").Trigger(3).gameObject.AddComponent<PickupCollector>();
+            Go("CombatJetpackTrigger", p.transform, "Player_CombatJetpack").Trigger(3).gameObject.AddComponent<CombatJetpackTrigger>();
 
             var t = p.transform;
             var player = p.AddComponent<PhysicsPlayer>().Set("_damageTakenSound", Assets.Clip("PlayerHurt")).Set("_acidDamageTakenSound", Assets.Clip("PlayerAcidHurt"))
@@ -171,13 +155,54 @@ namespace Host
             return bar.Set("_bar", Assets.MeshBar("Bar", bar.transform)).Set("_background", Go("Background", bar.transform).transform).Set("_iconParrent", icons);
         }
 
-        /// <summary>A new instance of a field's (or its array elements') serializable class, e.g. a private nested one.</summary>
-        public static object New(object target, string field)
+        /// <summary>
+        /// The planet "Planet" as every scene has it: PlanetMarker (an internal class of the game), scaled to the radius
+        /// (PlanetMarker.Radius is read once for all scenes), the icosphere mesh and a renderer with the planet material
+        /// (the menu's easter egg recolours it), on layer Ground. Each scene adds its collider and the rest.
+        /// </summary>
+        public static GameObject MakePlanet()
         {
-            var type = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FieldType;
-            var instance = Activator.CreateInstance(type.IsArray ? type.GetElementType() : type, true);
-            if (!type.IsArray) target.Set(field, instance);
-            return instance;
+            var planet = Go("Planet", null, "Ground");
+            planet.AddComponent(typeof(LoadScene).Assembly.GetType("PlanetMarker"));
+            planet.transform.localScale = Vector3.one * PlanetRadius;
+            planet.AddComponent<MeshFilter>().sharedMesh = Assets.Planet;
+            planet.AddComponent<MeshRenderer>().sharedMaterial = (Material)Get(MaterialSettings.Instance, "_planetMaterial");
+            return planet;
+        }
+
+        /// <summary>A menu screen under the menu canvas: the screen's component and its content (CanvasGroup, hidden by its Awake).</summary>
+        public (T screen, Transform content) Panel<T>(string name) where T : Component
+        {
+            var screen = Go<T>(name, Menu);
+            var group = Go<CanvasGroup>(name + "Content", screen.transform);
+            screen.Set("_canvasGroup", group).Set("_fadeDuration", 0.3f);
+            return (screen, group.transform);
+        }
+
+        /// <summary>A menu button with an image and a label (and MenuButtonSounds after the image if sounds).</summary>
+        public static Button Btn(string name, Transform parent, UnityAction onClick = null, string label = null, bool sounds = false)
+        {
+            var button = Go<Button>(name, parent);
+            button.gameObject.AddComponent<Image>();
+            if (sounds) button.gameObject.AddComponent<MenuButtonSounds>();
+            Go<Text>(name + "Label", button.transform).text = label ?? "";
+            if (onClick != null) button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        /// <summary>
+        /// The pause menu "PauseMenu" (PauseManager): its content with ContinueButton and BackToMenuButton, and the
+        /// hidden ControllerDisconnected panel.
+        /// </summary>
+        public PauseManager PauseMenu(string continueLabel, string backLabel, bool sounds = false)
+        {
+            var (pause, content) = Panel<PauseManager>("PauseMenu");
+            var disconnected = Go<CanvasGroup>("ControllerDisconnected", pause.transform);
+            disconnected.alpha = 0;
+            pause.Set("_pauseMenu", content.gameObject).Set("_continueButton", Btn("ContinueButton", content, null, continueLabel, sounds))
+                .Set("_disconnectedControllerPannel", disconnected);
+            Btn("BackToMenuButton", content, pause.BackToMenu, backLabel, sounds);
+            return pause;
         }
     }
 }
