@@ -13,16 +13,12 @@ namespace Game.Tests
         static WaveManager Waves => WaveManager.Instance;
         static BombSpawner Bombs => BombSpawner.Instance;
 
-        /// <summary>MASTERscene until wave 0 is active: the player looks left when asked (input "look GazeLeft").</summary>
-        static void StartWave0()
+        /// <summary>MASTERscene until wave 0 is active, the player looking where the hint points.</summary>
+        void StartWave0()
         {
             Load("MASTERscene");
-            Ta.Cmd("look", "GazeLeft");
-            RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.Active, 20, "wave 0");
+            Play(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.Active, 20, "wave 0");
         }
-
-        static void WaitForBombsLanded(int count) =>
-            RunUntil(() => Bombs.TotalBombs == count && Bombs.AllBomsLanded, 30, count + " landed bombs");
 
         /// <summary>Puts the player on the surface at that direction (as a teleport would), standing upright.</summary>
         static void Teleport(Vector3 direction)
@@ -40,20 +36,20 @@ namespace Game.Tests
         public void J28_commander_ship_comes_after_the_look_hint_and_starts_the_wave()
         {
             Load("MASTERscene");
-            RunUntil(() => Ta.Find("LookLeftArrow") != null, 10, "the look-left hint");
-            Assert.NotNull(Ta.Find("LookLeftText"));
-            Assert.Null(Ta.Find("LookRightArrow"));
+            RunUntil(() => Find("LookLeftArrow") != null, 10, "the look-left hint");
+            Assert.NotNull(Find("LookLeftText"));
+            Assert.Null(Find("LookRightArrow"));
             Run(2);
             Assert.Equal(WaveManager.WaveStatus.WaveEndSpecialRotatePlanet, Waves.CurrentWaveStatus); // waits for the look
-            Ta.Cmd("look", "GazeLeft");
-            RunUntil(() => Ta.Find("CommanderImage") != null, 10, "the commander");
-            Assert.Null(Ta.Find("LookLeftArrow"));
+            Cmd("look", "GazeLeft");
+            RunUntil(() => Find("CommanderImage") != null, 10, "the commander");
+            Assert.Null(Find("LookLeftArrow"));
             var ship = CommanderShip.Instance;
             Assert.Same(CommanderShip.Mapping[0], ship.gameObject);
             var mover = ship.GetComponent<WhiteCat.Paths.MoveAlongPathWithSpeed>();
             Assert.InRange(mover.distance % mover.path.length, 830, 900); // flew on to the end of its viewing window
             Assert.Equal(0, mover.speed);
-            Assert.True(Ta.Find<AudioSource>("CommanderVoice").isPlaying);
+            Assert.True(Find<AudioSource>("CommanderVoice").isPlaying);
             Assert.Equal(WaveManager.WaveStatus.WarmupBeforeWaveStart, Waves.CurrentWaveStatus);
             RunUntil(() => Count("EnviShip") > 0, 15, "a background ship");
         }
@@ -62,7 +58,7 @@ namespace Game.Tests
         public void J29_bombs_fly_in_and_land_apart_on_free_nodes_with_markers()
         {
             StartWave0();
-            WaitForBombsLanded(2);
+            WaitForBombsLanded(2, 30);
             var bombs = Bombs.ActiveBombs;
             Assert.Equal(2, bombs.Count);
             foreach (var b in bombs)
@@ -72,7 +68,7 @@ namespace Game.Tests
             }
             Assert.True(Vector3.Dot(bombs[0].transform.position, bombs[1].transform.position) < 0, "the second bomb lands on the other side");
             RunUntil(() => EnemySpawn.Instance.Active, 15, "the enemies after the last launch");
-            Ta.WaitForWorker(() => PathFindingManager.Instance.NodeGrid.Where(n => Vector3.Distance(n.Position, bombs[0].transform.position) < 8).All(n => (n.CollisionMask & 512) != 0), "the bomb's blocker");
+            WaitForWorker(() => PathFindingManager.Instance.NodeGrid.Where(n => Vector3.Distance(n.Position, bombs[0].transform.position) < 8).All(n => (n.CollisionMask & 512) != 0), "the bomb's blocker");
             Assert.True(Count("BombMarker") > 0);
         }
 
@@ -80,7 +76,7 @@ namespace Game.Tests
         public void J30_standing_in_the_trigger_defuses_the_bomb()
         {
             StartWave0();
-            WaitForBombsLanded(2);
+            WaitForBombsLanded(2, 30);
             var bomb = Bombs.ActiveBombs[0];
             Teleport(bomb.transform.position);
             Run(2);
@@ -92,7 +88,7 @@ namespace Game.Tests
             RunUntil(() => !bomb.gameObject.activeSelf, 5, "the defuse");
             Assert.Equal(1, Bombs.DefusedBombs);
             Assert.Equal(1, Bombs.ActiveBombsRemaining);
-            Assert.Equal("1", Ta.Find<TextMesh>("BombsLeftCount").text);
+            Assert.Equal("1", Find<TextMesh>("BombsLeftCount").text);
             Assert.Equal(WaveManager.WaveStatus.Active, Waves.CurrentWaveStatus);
         }
 
@@ -100,13 +96,13 @@ namespace Game.Tests
         public void J31_when_the_timer_runs_out_the_bombs_blink_then_explode_into_craters()
         {
             StartWave0();
-            WaitForBombsLanded(2);
+            WaitForBombsLanded(2, 30);
             var bombs = Bombs.ActiveBombs.ToList();
             float score = Waves.TotalScoreTime;
             Build.Set(Waves, "_waveTimeElapsed", Waves.WaveLengthTime - 3.5f); // the wave's last seconds
             Run(1);
             Assert.All(bombs, b => Assert.True(((Animator)Build.Get(b, "_explosionWarnAnimator")).GetBool("Blink")));
-            Assert.True(Ta.Playing("ThreeSecondsLoop"));
+            Assert.True(Playing("ThreeSecondsLoop"));
             RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.WaitingOnEnemies, 3, "the explosion"); // the wave ends
             Assert.All(bombs, b => Assert.False(b.gameObject.activeSelf));
             Assert.Equal(0, Bombs.ActiveBombsRemaining);
@@ -133,7 +129,7 @@ namespace Game.Tests
             Teleport(Quaternion.AngleAxis(4, Vector3.Cross(mine.transform.position, Vector3.up)) * mine.transform.position); // ~6 units off, in the outer ring
             Run(1);
             Assert.True(mine.gameObject.activeSelf);
-            Assert.True(Ta.Find<ParticleSystem>("WarningSignal").isPlaying);
+            Assert.True(Find<ParticleSystem>("WarningSignal").isPlaying);
             Assert.Equal(player.MaxHealth, player.Health);
             Run(1.5f);
             Assert.False(mine.gameObject.activeSelf);
@@ -146,9 +142,8 @@ namespace Game.Tests
         [Fact]
         public void J33_a_crater_colours_the_planet_blocks_the_grid_and_lowers_stability()
         {
-            Load("MASTERscene");
-            RunUntil(() => !LevelGenerationSetup.Generating, 2, "the level generation");
-            var planet = Ta.Find<MeshFilter>("Planet").mesh;
+            LoadGenerated(2);
+            var planet = Find<MeshFilter>("Planet").mesh;
             int Green() => planet.colors32.Count(c => c.r == 0 && c.g == 255);
             int before = Green(), destroyed = CraterManager.Instance.DestroyedVerts;
             var at = new Vector3(0, 0, R); // a quarter round from the player
@@ -164,10 +159,10 @@ namespace Game.Tests
             Assert.Equal(LayerMask.NameToLayer("Craters"), trigger.gameObject.layer);
             Assert.Contains(CraterManager.Instance.ActiveCraterEnemyCollider, c => c.transform.position == at && !c.isTrigger);
             Assert.True(CraterManager.Instance.IsPositionInCrater(at + Vector3.up * 20));
-            Ta.WaitForWorker(() => PathFindingManager.Instance.NodeGrid.Where(n => Vector3.Distance(n.Position, at) < 30).All(n => (n.CollisionMask & LayerMask.GetMask("Craters")) != 0), "the crater's grid blocker");
+            WaitForWorker(() => PathFindingManager.Instance.NodeGrid.Where(n => Vector3.Distance(n.Position, at) < 30).All(n => (n.CollisionMask & LayerMask.GetMask("Craters")) != 0), "the crater's grid blocker");
             float stability = Waves.PlanetStabilityLeft;
             Assert.Equal(100 - 200f * CraterManager.Instance.DestroyedVerts / planet.vertexCount, stability, 3);
-            var text = Ta.Any<ShowPlanetStabilityLeft>("PlanetStabilityLeft");
+            var text = Any<ShowPlanetStabilityLeft>("PlanetStabilityLeft");
             text.UpdateText();
             Assert.Equal(Mathf.CeilToInt(stability) + "%", text.GetComponent<Text>().text);
         }
@@ -180,7 +175,7 @@ namespace Game.Tests
             Acid.Spawn(10, 3, 3, player.transform.position); // as a spitter's glob lands
             Run(1);
             Assert.InRange(player.Health, player.MaxHealth - 11, player.MaxHealth - 8); // 10 per second
-            Assert.True(Ta.Find<ParticleSystem>("AcidBurn").isPlaying);
+            Assert.True(Find<ParticleSystem>("AcidBurn").isPlaying);
             Run(3);
             float health = player.Health;
             Run(1);
@@ -198,12 +193,12 @@ namespace Game.Tests
             Step();
             Assert.Equal(health - 1, player.Health);
             Assert.True(Vector3.Dot(player.GetComponent<Rigidbody>().velocity, -player.transform.forward) > 10);
-            Assert.Same(Ta.Any<ParticleSystem>("BloodFootsteps"), Build.Get(PlayerFootstepManager.Instance, "_colored"));
+            Assert.Same(Any<ParticleSystem>("BloodFootsteps"), Build.Get(PlayerFootstepManager.Instance, "_colored"));
 
-            var plant = Ta.Find("Level").GetComponentsInChildren<PlantMarker>().First();
+            var plant = Find("Level").GetComponentsInChildren<PlantMarker>().First();
             Teleport(plant.transform.position);
             Run(0.5f);
-            Assert.True(Ta.Find<ParticleSystem>("PlantParticles").isPlaying);
+            Assert.True(Find<ParticleSystem>("PlantParticles").isPlaying);
         }
 
         [Fact]
@@ -213,16 +208,16 @@ namespace Game.Tests
             RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.WaveEndSpecialRotatePlanet, 10, "the wave 0 event");
             var events = (System.Collections.Generic.List<WaveManager.SpecialDestructionSettings>)Build.Get(Waves, "_specialDestructibleEvents");
             var at = events[0].SpawnedObjectPositionHolder.position;
-            var special = Ta.Find("Level").GetComponentsInChildren<SpecialDestructible>().Single(d => d.CraterPosition == at);
+            var special = Find("Level").GetComponentsInChildren<SpecialDestructible>().Single(d => d.CraterPosition == at);
             Assert.True(PhysicsPlayer.Instance.BlockInput);
-            Ta.Cmd("look", "GazeLeft");
+            Cmd("look", "GazeLeft");
             RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.WaveEndSpecialAnimation, 10, "the event animation");
-            Assert.NotNull(Ta.Find("SpecialEvent0"));
+            Assert.NotNull(Find("SpecialEvent0"));
             RunUntil(() => !special, 2, "the explosion");
             Run(1);
             Assert.Contains(at, CraterManager.Instance.CraterPositions);
-            Assert.NotNull(Ta.Find("FirstBomb"));
-            RunUntil(() => Ta.Find("SpecialEvent0") == null, 2, "the end of the animation");
+            Assert.NotNull(Find("FirstBomb"));
+            RunUntil(() => Find("SpecialEvent0") == null, 2, "the end of the animation");
             Assert.False(PhysicsPlayer.Instance.BlockInput);
             Assert.True(CommanderShip.Mapping[0].activeSelf);
         }
@@ -235,15 +230,14 @@ namespace Game.Tests
         public void Defuse_bonus_is_time_left_times_two_once_every_bomb_of_the_wave_is_defused()
         {
             StartWave0();
-            WaitForBombsLanded(1);
-            var defuse = typeof(WaveManager).GetMethod("DebugEndWaveBombDefuse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            defuse.Invoke(Waves, null); // defuses the active bombs as the game does (SetDestroy(false), BombDefused)
+            WaitForBombsLanded(1, 30);
+            DefuseActiveBombs();
             Run(1);
             Assert.Equal(WaveManager.WaveStatus.Active, Waves.CurrentWaveStatus); // the second bomb is still to come
             Assert.Equal(0, Waves.DefuseBonusTime);
-            WaitForBombsLanded(2);
+            WaitForBombsLanded(2, 30);
             float score = Waves.TotalScoreTime, left = Waves.WaveTimeLeft;
-            defuse.Invoke(Waves, null);
+            DefuseActiveBombs();
             Assert.Equal(WaveManager.WaveStatus.WaitingOnEnemies, Waves.CurrentWaveStatus);
             Assert.Equal(left * 2, Waves.DefuseBonusTime, 3);
             Assert.Equal(score + left * 2, Waves.TotalScoreTime, 3);
@@ -258,7 +252,7 @@ namespace Game.Tests
         {
             StartWave0();
             var craters = CraterManager.Instance;
-            int n = Ta.Find<MeshFilter>("Planet").mesh.vertexCount, limit = Mathf.CeilToInt(n * 0.5f);
+            int n = Find<MeshFilter>("Planet").mesh.vertexCount, limit = Mathf.CeilToInt(n * 0.5f);
             Assert.Equal(50, Waves.GameOverAfterDestroyedPercentage);
             craters.DestroyedVerts = n / 4;
             Assert.Equal(50, Waves.PlanetStabilityLeft, 1);
@@ -269,13 +263,13 @@ namespace Game.Tests
             Assert.Equal(limit - 3, craters.DestroyedVerts);
             Assert.True(Waves.PlanetStabilityLeft > 0);
 
-            WaitForBombsLanded(2); // bombs' craters may destroy the planet
+            WaitForBombsLanded(2, 30); // bombs' craters may destroy the planet
             Build.Set(Waves, "_waveTimeElapsed", Waves.WaveLengthTime);
             RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.GameOver, 2, "the game over");
             Assert.True(craters.DestroyedPlanetArea >= 0.5f);
             Assert.Equal(1, Count("FXExplosionPlanet"));
-            Assert.False(Ta.Any<Transform>("PlanetSurface").gameObject.activeSelf);
-            Assert.False(Ta.Any<Transform>("Level").gameObject.activeSelf);
+            Assert.False(Any<Transform>("PlanetSurface").gameObject.activeSelf);
+            Assert.False(Any<Transform>("Level").gameObject.activeSelf);
         }
     }
 }

@@ -24,33 +24,13 @@ namespace Game.Tests
             EnemySpawn.Instance.SetActive(true);
         }
 
-        /// <summary>
-        /// The player's gun would kill the enemies under test: an empty special weapon aims but never
-        /// fires (WeaponBase.CanShoot), and only a shot switches back to the default gun.
-        /// </summary>
-        static void Disarm()
-        {
-            P.EquipWeapon(GSWeapons.rowIds.Shotgun);
-            P.ActiveWeapon.CurrentAvailableTime = 0;
-        }
-
-        /// <summary>Runs the seconds, calling the action after each frame.</summary>
-        static void Watch(float seconds, System.Action each)
-        {
-            for (float t = 0; t < seconds; t += Frame)
-            {
-                Step();
-                each();
-            }
-        }
-
         [Fact]
         public void J17_the_director_spawns_groups_near_the_player_by_the_wave_weights_without_robots_away_from_bombs()
         {
             ToActive(3); // shooters weigh 2 in this wave; the bombs land beyond the first wave's no-bomb zone
             StartSpawning();
             var seen = new Dictionary<EnemyBase, float>();
-            Watch(20, () =>
+            Run(20, () =>
             {
                 foreach (var e in Enemies.Where(e => !seen.ContainsKey(e))) seen[e] = Distance(e);
                 Assert.True(Enemies.Count <= W.CurrentWaveSettings.MaxEnemiesAlive, "more alive than the wave allows");
@@ -72,7 +52,7 @@ namespace Game.Tests
             var melee = Spawn(GSEnemies.rowIds.Melee, 25);
             Assert.Equal(EnemyBase.EnemyState.InitialStun, melee.State);
             var states = new HashSet<EnemyBase.EnemyState>();
-            Watch(4, () => states.Add(melee.State));
+            Run(4, () => states.Add(melee.State));
             Assert.True(Distance(melee) < melee.StopDistanceMax + 2, "stayed at " + Distance(melee));
             Assert.Contains(EnemyBase.EnemyState.Attack, states);
             Assert.Contains(EnemyBase.EnemyState.Stun, states);
@@ -134,7 +114,7 @@ namespace Game.Tests
             int shots = 0;
             bool reloading = false;
             float burstEnd = -1;
-            Watch(12, () =>
+            Run(12, () =>
             {
                 if (gun.IsReloading && !reloading && ++shots == (int)burst[0]) burstEnd = Time.time;
                 reloading = gun.IsReloading;
@@ -166,7 +146,7 @@ namespace Game.Tests
             var body = jet.GetComponent<Rigidbody>();
             var states = new HashSet<EnemyBase.EnemyState>();
             int moving = 0;
-            Watch(8, () =>
+            Run(8, () =>
             {
                 states.Add(jet.State);
                 if (jet.State != EnemyBase.EnemyState.Pathfinding || body.velocity.magnitude < 2) return;
@@ -214,7 +194,7 @@ namespace Game.Tests
             // The wave's small melee enemies hit the player too (5 each): count the worm's bites by their size.
             float bite = GSEnemies.Instance.GetRow(GSEnemies.rowIds.Worm).CustomValue[0] * W.GlobalDamageMultiplier, health = P.Health;
             int bites = 0;
-            Watch(1, () =>
+            Run(1, () =>
             {
                 if (Mathf.Abs(health - P.Health - bite) < 0.01f) bites++;
                 health = P.Health;

@@ -15,8 +15,6 @@ namespace Game.Tests
 {
     public class MetaTests : TcTest
     {
-        static void Hurt(float amount) => PhysicsPlayer.Instance.Damage(amount, PhysicsPlayer.Instance.transform.position, DamageType.Default);
-
         [Fact]
         public void J42_game_over_asks_initials_for_a_table_score_else_shows_the_table()
         {
@@ -57,13 +55,13 @@ namespace Game.Tests
         [Fact]
         public void J43_app_button_pauses_after_the_intro_and_controller_loss_pauses_with_a_panel()
         {
-            Load("MASTERscene"); // the app button and the connection state come from the Daydream controller stand-in
-            GvrController.AppButtonDown = true; // ignored during the intro
+            Load("MASTERscene"); // the app button and the connection state go to the Daydream controller stand-in
+            Cmd("app"); // ignored during the intro
             Step();
             Run(0.5f);
             Assert.Equal(1, Time.timeScale);
             Play(() => Waves.WaveActive, 25, "the wave");
-            GvrController.AppButtonDown = true;
+            Cmd("app");
             Step();
             Run(1.5f);
             Assert.InRange(Time.timeScale, 0.1f, 0.9f); // fading over 3 s
@@ -78,12 +76,12 @@ namespace Game.Tests
             Assert.Equal(1, Time.timeScale);
             Assert.False(PauseManager.Instance.IsVisible);
 
-            GvrController.State = GvrConnectionState.Disconnected;
+            Cmd("disconnect");
             Run(3.2f);
             Assert.Equal(0, Time.timeScale);
             Assert.True(PauseManager.Instance.IsVisible);
             Assert.Equal(1, Any<CanvasGroup>("ControllerDisconnected").alpha);
-            GvrController.State = GvrConnectionState.Connected;
+            Cmd("connect");
             Run(1.1f);
             Assert.Equal(0, Any<CanvasGroup>("ControllerDisconnected").alpha);
             Assert.Equal(0, Time.timeScale); // stays paused until Continue
@@ -99,7 +97,7 @@ namespace Game.Tests
             Run(2.1f);
             Assert.Equal((0f, -80f, -80f), (Volume("VolumeNormal"), Volume("VolumeMainMenu"), Volume("VolumeMenu")));
 
-            GvrController.AppButtonDown = true; // a menu panel: the calm mood, music pitch follows the time scale
+            Cmd("app"); // a menu panel: the calm mood, music pitch follows the time scale
             Step();
             Run(1.5f);
             Assert.InRange(Time.timeScale, 0.1f, 0.9f);
@@ -162,8 +160,7 @@ namespace Game.Tests
             Assert.InRange(near, 190, 230);
             camera.PauseCameraMovement(1);
             var held = camera.transform.position;
-            GvrController.IsTouching = true;
-            GvrController.TouchPos = new Vector2(0.5f, 0.1f);
+            Cmd("touch", "0.5", "0.1");
             Run(0.9f);
             Assert.Equal(held, camera.transform.position);
             Run(1);
@@ -177,7 +174,7 @@ namespace Game.Tests
             var menu = MenuManager.Instance.transform;
             Assert.Null(menu.parent);
             Assert.False(UiCursor.Instance.Shown);
-            GvrController.AppButtonDown = true;
+            Cmd("app");
             Step();
             RunUntil(() => PauseManager.Instance.IsVisible, 1, "the pause panel");
             Assert.False(Ready("PauseMenu")); // fading in
@@ -217,7 +214,7 @@ namespace Game.Tests
             var marker = Host.Screen.Objects().Single(g => g.name.StartsWith("FXWayPoint") && g.activeInHierarchy).transform;
             Vector3 Spot(string waypoint) => Any<TutorialWaypoint>(waypoint).transform.position;
             Assert.Equal(Spot("MovementWaypoint"), marker.position);
-            GvrController.ClickButtonDown = true;
+            Cmd("click");
             Step();
             Assert.Null(Find("WelcomeDialog"));
             RunUntil(() => Find("MovementDialog") && !player.BlockInput, 3, "the movement step");
@@ -253,8 +250,7 @@ namespace Game.Tests
 
             var fuel = Bar("JetpackBar");
             var color = fuel.Color;
-            GvrController.IsTouching = true;
-            GvrController.TouchPos = new Vector2(0.5f, 0.1f);
+            Cmd("touch", "0.5", "0.1");
             player.Jetpack(true);
             RunUntil(() => player.JetpackTimeRemaining < 1.9f, 5, "fuel below 40 %");
             Step();

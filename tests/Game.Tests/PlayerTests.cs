@@ -16,21 +16,15 @@ namespace Game.Tests
     /// </summary>
     public abstract class PlayTest : GameTest
     {
-        protected readonly InputScript Pad = new InputScript(null);
         protected static PhysicsPlayer P => PhysicsPlayer.Instance;
         protected static WaveManager W => WaveManager.Instance;
         protected static WaveManager.WaveStatus Status => W.CurrentWaveStatus;
 
         /// <summary>
-        /// MASTERscene until its level is generated (enemies enabled before that stay unset), with the wave the
-        /// intro starts set (the wave number has no public setter). The intro leaves the input open for 2 s.
+        /// MASTERscene until its level is generated, with the wave the intro starts set. The intro leaves the
+        /// input open for 2 s.
         /// </summary>
-        protected static void LoadWave(int wave = 0)
-        {
-            Load("MASTERscene");
-            if (wave > 0) W.Set("_currentWave", wave - 1);
-            RunUntil(() => !LevelGenerationSetup.Generating, 1, "the level generated");
-        }
+        protected static void LoadWave(int wave = 0) => LoadGenerated(1, wave);
 
         /// <summary>LoadWave, then on until the wave is active.</summary>
         protected void ToActive(int wave)
@@ -40,15 +34,7 @@ namespace Game.Tests
         }
 
         /// <summary>Runs until the wave is active, looking where the hints point.</summary>
-        protected void UntilActive()
-        {
-            RunUntil(() =>
-            {
-                foreach (var side in new[] { "Left", "Right" })
-                    if (Shown("Look" + side + "Arrow")) Pad.Run("look", "Gaze" + side);
-                return Status == WaveManager.WaveStatus.Active;
-            }, 40, "wave " + W.CurrentWave + " active");
-        }
+        protected void UntilActive() => Play(() => Status == WaveManager.WaveStatus.Active, 40, "wave " + W.CurrentWave + " active");
 
         /// <summary>An enemy of that type spawned ahead of the player (its local x) and to the side (local z), on the surface.</summary>
         protected static EnemyBase Spawn(GSEnemies.rowIds type, float ahead, float side = 0)
@@ -64,11 +50,9 @@ namespace Game.Tests
 
         protected void Click()
         {
-            Pad.Run("click");
+            Cmd("click");
             Step();
         }
-
-        protected static bool Shown(string name) => Host.Screen.Objects().Any(g => g.name == name && g.activeInHierarchy);
     }
 
     public class PlayerTests : PlayTest
@@ -81,7 +65,7 @@ namespace Game.Tests
             var right = P.transform.right;
             Run(0.3f);
             Assert.True((P.transform.position - start).magnitude < 0.1f, "the player moved without touch");
-            Pad.Run("touch", "0.5", "0.15"); // pad up: the player's local +x
+            Cmd("touch", "0.5", "0.15"); // pad up: the player's local +x
             Run(1);
             var moved = P.transform.position - start;
             Assert.True(moved.magnitude > 6, "moved only " + moved.magnitude);
@@ -96,7 +80,7 @@ namespace Game.Tests
         {
             LoadWave();
             var start = P.transform.position;
-            Pad.Run("touch", "0.5", "0.15");
+            Cmd("touch", "0.5", "0.15");
             Click();
             Assert.True(P.JetpackActive);
             Run(1);
@@ -130,13 +114,13 @@ namespace Game.Tests
             PickupManager.Instance.SpawnWeapon(GSWeapons.rowIds.Shotgun, P.transform); // thrown up, falls back on the player
             RunUntil(() => P.ActiveWeapon.WeaponType == GSWeapons.rowIds.Shotgun, 5, "the shotgun equipped");
             Assert.True(AmmoBar.Instance.gameObject.activeSelf);
-            Assert.True(Shown("RangeShotgun") && !Shown("RangeDefault"));
+            Assert.True(Find("RangeShotgun") != null && Find("RangeDefault") == null);
             P.ActiveWeapon.CurrentAvailableTime = 1; // the last shell
             var enemy = Spawn(GSEnemies.rowIds.Tank, 15);
             RunUntil(() => P.ActiveWeapon.WeaponType == GSWeapons.rowIds.Default, 3, "back to the default gun");
             Assert.True(enemy.Health < enemy.InitialHealth);
             Assert.False(AmmoBar.Instance.gameObject.activeSelf);
-            Assert.True(Shown("RangeDefault"));
+            Assert.True(Find("RangeDefault") != null);
         }
 
         /// <summary>Each weapon hurts enemies; the special ones spend ammo; the cone, the chain and the rockets reach a second enemy beside the first.</summary>
@@ -203,11 +187,11 @@ namespace Game.Tests
             Assert.True(healing.isPlaying);
             Resources.Load<DroneAttack>("Perks/DroneAttack").Activate();
             Spawn(GSEnemies.rowIds.Tank, 15);
-            RunUntil(() => Shown("DroneBullet(Clone)"), 2, "a drone bullet");
+            RunUntil(() => Find("DroneBullet(Clone)") != null, 2, "a drone bullet");
             RunUntil(() => BombSpawner.Instance.AllBomsLanded && BombSpawner.Instance.ActiveBombs.Count > 0, 30, "a bomb landed");
             var bomb = BombSpawner.Instance.ActiveBombs[0].transform;
             P.transform.position = bomb.position + bomb.right * 3;
-            RunUntil(() => Shown("DefuseBeam"), 1, "the defuse beam");
+            RunUntil(() => Find("DefuseBeam") != null, 1, "the defuse beam");
         }
     
         [Fact]
@@ -226,13 +210,8 @@ namespace Game.Tests
             P.Damage(30, Vector3.zero, DamageType.Default);
             Assert.Equal(70, P.Health);
             P.BlockInput = false;
-            var bombs = BombSpawner.Instance;
-            RunUntil(() => bombs.TotalBombs == W.CurrentWaveSettings.Bombs && bombs.AllBomsLanded, 40, "all bombs landed");
-            foreach (var bomb in bombs.ActiveBombs.ToList())
-            {
-                bomb.SetDestroy(false);
-                bombs.BombDefused(bomb);
-            }
+            WaitForBombsLanded(W.CurrentWaveSettings.Bombs, 40);
+            DefuseActiveBombs();
             Assert.Equal(WaveManager.WaveStatus.WaitingOnEnemies, Status);
             P.Damage(30, Vector3.zero, DamageType.Default);
             Assert.Equal(40, P.Health);
@@ -251,12 +230,12 @@ namespace Game.Tests
         public void Jetpack_fuel_burns_only_after_moving_needs_half_a_second_to_start_and_refuels_after_a_delay()
         {
             ToActive(0);
-            Pad.Run("touch", "0.5", "0.5"); // the pad's centre: no movement
+            Cmd("touch", "0.5", "0.5"); // the pad's centre: no movement
             Click();
             Run(1);
             Assert.True(P.JetpackActive);
             Assert.Equal(P.MaxJetpackTime, P.JetpackTimeRemaining);
-            Pad.Run("touch", "0.5", "0.15");
+            Cmd("touch", "0.5", "0.15");
             RunUntil(() => !P.JetpackActive, P.MaxJetpackTime + 1, "the tank running dry");
             Assert.True(P.JetpackTankWasEmpty);
             Assert.Equal(0, P.JetpackTimeRemaining);
@@ -276,11 +255,11 @@ namespace Game.Tests
             var t = P.transform;
             CraterManager.Instance.SpawnCraterInstant(t.position + t.right * 40);
             RunUntil(() => CraterManager.Instance.CraterPositions.Count > 0, 3, "the crater");
-            Pad.Run("touch", "0.5", "0.15");
+            Cmd("touch", "0.5", "0.15");
             RunUntil(() => P.IsInCrater, 5, "walking into the crater");
             Assert.True(P.JetpackActive, "the jetpack did not start at the crater's edge");
             Run(0.5f);
-            Pad.Run("touch", "0.5", "0.5");
+            Cmd("touch", "0.5", "0.5");
             Click();
             Assert.True(P.JetpackActive, "switched off over the crater with fuel left");
             RunUntil(() => P.IsFallingInCrater, P.MaxJetpackTime + 1, "falling in once the tank is empty");

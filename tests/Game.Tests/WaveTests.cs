@@ -12,41 +12,18 @@ using static WaveManager.WaveStatus;
 
 namespace Game.Tests
 {
-    /// <summary>Helpers of the wave and meta tests (TC): the game scene up to its first wave, input as the input file gives it.</summary>
+    /// <summary>Helpers of the wave and meta tests (TC): the game scene up to its first wave, its screens and bombs.</summary>
     public abstract class TcTest : GameTest
     {
-        readonly InputScript _input = new InputScript(null);
-
         protected static WaveManager Waves => WaveManager.Instance;
-
-        /// <summary>An input-file command, e.g. Cmd("ui", "WaveEndNextButton").</summary>
-        protected void Cmd(params string[] words) => _input.Run(words);
-
-        readonly Dictionary<string, GameObject> _named = new Dictionary<string, GameObject>();
-
-        /// <summary>The object of that name (one of a kind) if it is active; looked up once per scene load.</summary>
-        protected GameObject Find(string name)
-        {
-            if (!_named.TryGetValue(name, out var go) || !go) _named[name] = go = Host.Screen.Objects().FirstOrDefault(g => g.name == name);
-            return go && go.activeInHierarchy ? go : null;
-        }
-
-        protected static T Any<T>(string name) where T : Component =>
-            Host.Screen.Objects().Where(g => g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
 
         protected static string Text(string name) => Any<Text>(name).text;
 
         /// <summary>Whether the menu screen of that name is shown and takes clicks (its content's CanvasGroup).</summary>
-        protected bool Ready(string screen) => Find(screen + "Content") is GameObject g && g.GetComponent<CanvasGroup>().interactable;
+        protected static bool Ready(string screen) => Find(screen + "Content") is GameObject g && g.GetComponent<CanvasGroup>().interactable;
 
-        /// <summary>Runs until the condition holds, steering as told (Cmd("steer", ...)) and turning the head to each look hint that shows.</summary>
-        protected void Play(Func<bool> condition, float seconds, string what) => RunUntil(() =>
-        {
-            _input.Apply(0);
-            if (Find("LookLeftText")) Cmd("look", "GazeLeft");
-            if (Find("LookRightText")) Cmd("look", "GazeRight");
-            return condition();
-        }, seconds, what);
+        /// <summary>A hit on the player where it stands.</summary>
+        protected static void Hurt(float amount) => PhysicsPlayer.Instance.Damage(amount, PhysicsPlayer.Instance.transform.position, DamageType.Default);
 
         /// <summary>MASTERscene through the intro and the first special event (looking left when told) to the given status of wave 0.</summary>
         protected void StartGame(WaveManager.WaveStatus until = Active)
@@ -58,27 +35,15 @@ namespace Game.Tests
         /// <summary>Waits for the wave's last bomb and defuses them all, as a bomb does when its defuse time is full.</summary>
         protected static void DefuseAll()
         {
-            var spawner = BombSpawner.Instance;
-            RunUntil(() => spawner.TotalBombs == Waves.CurrentWaveSettings.Bombs, 40, "the last bomb");
-            foreach (var bomb in spawner.ActiveBombs.ToList())
-            {
-                bomb.SetDestroy(false);
-                spawner.BombDefused(bomb);
-            }
-        }
-
-        /// <summary>Keeps the player's gun from hurting enemies under test: an empty special weapon aims but never fires.</summary>
-        protected static void Disarm()
-        {
-            PhysicsPlayer.Instance.EquipWeapon(GSWeapons.rowIds.Shotgun);
-            PhysicsPlayer.Instance.ActiveWeapon.CurrentAvailableTime = 0;
+            RunUntil(() => BombSpawner.Instance.TotalBombs == Waves.CurrentWaveSettings.Bombs, 40, "the last bomb");
+            DefuseActiveBombs();
         }
 
         /// <summary>Runs until the wave end screen shows its Next button (a click skips the tally).</summary>
         protected void ToEndScreen()
         {
             RunUntil(() => WaveEndScreen.Instance.IsVisible, 15, "the end screen");
-            GvrController.ClickButtonDown = true;
+            Cmd("click");
             RunUntil(() => Find("WaveEndNextButton") && Ready("WaveEndScreen"), 2, "the Next button");
         }
     }
@@ -185,7 +150,7 @@ namespace Game.Tests
             Assert.Null(Find("WaveEndNextButton"));
             Run(0.5f);
             Assert.NotEqual(score.ToString("N3"), Text("TotalScoreText")); // still counting
-            GvrController.ClickButtonDown = true; // skips the tally
+            Cmd("click"); // skips the tally
             Step();
             Assert.NotNull(Find("WaveEndNextButton"));
             Assert.Equal("2/2", Text("BombsDefusedText"));
@@ -248,13 +213,11 @@ namespace Game.Tests
             var weapon = player.ActiveWeapon;
             var body = player.GetComponent<Rigidbody>();
             var row = GSWeapons.Instance.GetRow(GSWeapons.rowIds.Default);
-            void Hurt(float amount) => player.Damage(amount, player.transform.position, DamageType.Default);
             float Speed(bool jetpack) // top speed with the touchpad pushed to the rim
             {
                 player.RefillJetpackFuel();
                 if (jetpack) player.Jetpack(true);
-                GvrController.IsTouching = true;
-                GvrController.TouchPos = new Vector2(0.5f, 0.1f);
+                Cmd("touch", "0.5", "0.1");
                 Run(1);
                 float v = Vector3.ProjectOnPlane(body.velocity, player.transform.position).magnitude;
                 GvrController.IsTouching = false;

@@ -11,18 +11,12 @@ namespace Game.Tests
     {
         const float R = World.PlanetRadius;
 
-        static void LoadGenerated()
-        {
-            Load("MASTERscene");
-            RunUntil(() => !LevelGenerationSetup.Generating, 2, "the level generation");
-        }
-
-        static List<LevelStructure> Structures() => Ta.Find("Level").GetComponentsInChildren<LevelStructure>().ToList();
+        static List<LevelStructure> Structures() => Find("Level").GetComponentsInChildren<LevelStructure>().ToList();
 
         [Fact]
         public void J06_level_generation_places_structures_apart_and_bakes_them_into_the_grid()
         {
-            LoadGenerated();
+            LoadGenerated(2);
             var player = PhysicsPlayer.Instance.transform.position;
             var placed = Structures();
             var big = placed.First(s => LevelGenerationSetup.Instance.BigStructuresPrefabs.Any(p => s.name == p.name + "(Clone)"));
@@ -53,7 +47,7 @@ namespace Game.Tests
         [Fact]
         public void J07_a_crater_destroys_the_structure_parts_under_it()
         {
-            LoadGenerated();
+            LoadGenerated(2);
             var structure = Structures().First(s => s.GetComponent<SpecialDestructible>() == null && s.GetComponentsInChildren<DestructibleMarker>().Length > 1
                 && !CraterManager.Instance.IsPositionInCrater(s.PlacementObject.position));
             var parts = structure.GetComponentsInChildren<DestructibleMarker>();
@@ -78,7 +72,7 @@ namespace Game.Tests
                 NavPath found = null;
                 var requester = PhysicsPlayer.Instance; // any MonoBehaviour stands for the enemy
                 PathFindingManager.Instance.SceduleRequest(new NavPathRequest(from, to, p => found = p, mask, 0, requester, requester.transform));
-                Ta.WaitForWorker(() => found != null, "the path");
+                WaitForWorker(() => found != null, "the path");
                 return found;
             }
 
