@@ -85,7 +85,6 @@ namespace Host
             Weapons();
             Pickups();
             Enemies();
-            Asset<PreSpawnPoolHolder>("PreSpawnPoolHolder").Set("_prefabs", new List<GameObject> { Bomb, Mine, NoBombSpawn });
         }
 
         // The 18 perks, named as their types (the language keys are Perk.<name>.*), with a mesh each.

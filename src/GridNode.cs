@@ -110,11 +110,6 @@ public class GridNode
 		_childIndexes = _childIndexes.Where(i => i >= 0).ToArray();
 	}
 
-	public void SetChildIndexes(int[] childIndexes)
-	{
-		_childIndexes = childIndexes;
-	}
-
 	public void LoadChildrenFromIndex(GridNode[] nodes)
 	{
 		// Indexes must be valid for the array passed in, or this throws.

@@ -33,6 +33,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	private static ConcurrentQueue<IPathfindingTask> _tasks;
 	private static ConcurrentQueue<IPathfindingTask> _doneRequests;
 	
+	private static bool _stopThread;
 	private static Dictionary<MonoBehaviour, List<GridNode>> _blockedPaths;
 	private static Dictionary<MonoBehaviour, float> _blockedPathWeight;
 	public static Dictionary<GridNode, Dictionary<int,List<Collider>>> CollidersPerLayer;
@@ -40,10 +41,9 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	public static NavPathRequest CurrentPathfindingRequest;
 
 	private static int _threadCounter;
-	private static int _generation;
 
 	#region Threading
-	private static void DoPathfindingJobs(GridNode[] nodeGrid, int generation)
+	private static void DoPathfindingJobs(GridNode[] nodeGrid)
 	{
 		// Only one worker is expected; a second one is reported on the main thread, since Unity
 		// logging is posted there.
@@ -60,8 +60,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 			nodeGrid[i].CollisionMask = 0;
 		}
 
-		// A worker runs until it is stopped or a newer one has started: either moves the generation on.
-		while (generation == _generation)
+		while (!_stopThread)
 		{
 			try
 			{
@@ -261,9 +260,9 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 		}
 		_doneRequests = new ConcurrentQueue<IPathfindingTask>();
 
+		_stopThread = false;
 		// The worker gets the same array, so nodes are shared between threads.
-		var generation = ++_generation;
-		_thread = new Thread(() => DoPathfindingJobs(NodeGrid, generation)){Priority = System.Threading.ThreadPriority.BelowNormal};
+		_thread = new Thread(() => DoPathfindingJobs(NodeGrid)){Priority = System.Threading.ThreadPriority.BelowNormal};
 		_thread.Start();
 		_initialized = true;
 		SingletonAutoInstance<UnityUpdateHelper>.Instance.OnUpdate += Update;
@@ -334,7 +333,8 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	private void StopPathfinding()
 	{
 		// The worker ends only after its current task and sleep.
-		_generation++;
+		_stopThread = true;
+		_thread.Join();
 	}
 	#endregion
 
@@ -373,7 +373,8 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 		_nodeGrid = nodes.ToArray();
 		for (var i = 0; i < _nodeGrid.Length; i++)
 		{
-			_nodeGrid[i].SetChildIndexes(children[i].ToArray());
+			_nodeGrid[i].SetChildren(children[i].Select(c => _nodeGrid[c]));
+			_nodeGrid[i].SaveChildrenToIndex(_nodeGrid);
 		}
 	}
 	#endregion

@@ -668,8 +668,8 @@ public class WaveManager : Singleton<WaveManager>
             PhysicsPlayer.Instance.BlockInput = true;
             AmmoBar.Instance.ForceVisibility(false);
             // The menu time scale starts one second later, so the camera zoom-out, which ignores
-            // time scale, begins at normal speed; not if the screens were left by then (pause allowed again).
-            this.DelayExec(1f, () => { if (!PauseManager.Instance.AllowPause) PauseManager.Instance.OverrideTimeScale(_menuTimeScale); });
+            // time scale, begins at normal speed.
+            this.DelayExec(1f, () => PauseManager.Instance.OverrideTimeScale(_menuTimeScale));
             WaveEndScreen.Instance.Show();
         },0.1f);
     }

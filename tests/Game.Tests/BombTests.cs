@@ -245,7 +245,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Stability maps the destroyed share 0..50 % onto 100..0; a crater that may not destroy the planet stops 3 vertices
-        /// short of the limit; exploding bombs that reach it blow up the planet and end the game.
+        /// short of the limit; exploding bombs that reach it blow up the planet and end the game, with no enemy left too.
         /// </summary>
         [Fact]
         public void Planet_stability_and_the_game_over_threshold()
@@ -264,12 +264,18 @@ namespace Game.Tests
             Assert.True(Waves.PlanetStabilityLeft > 0);
 
             WaitForBombsLanded(2, 30); // bombs' craters may destroy the planet
+            EnemySpawn.Instance.SetActive(false); // no enemy left: the wave's end would go on to the end screen
+            EnemySpawn.Instance.BeamOutKillAllEnemies();
             Build.Set(Waves, "_waveTimeElapsed", Waves.WaveLengthTime);
             RunUntil(() => Waves.CurrentWaveStatus == WaveManager.WaveStatus.GameOver, 2, "the game over");
             Assert.True(craters.DestroyedPlanetArea >= 0.5f);
             Assert.Equal(1, Count("FXExplosionPlanet"));
             Assert.False(Any<Transform>("PlanetSurface").gameObject.activeSelf);
             Assert.False(Any<Transform>("Level").gameObject.activeSelf);
+            RunUntil(() => HighscoreEnterName.Instance.IsVisible, 5, "the name entry");
+            Run(1);
+            Assert.Equal(WaveManager.WaveStatus.GameOver, Waves.CurrentWaveStatus);
+            Assert.False(WaveEndScreen.Instance.IsVisible);
         }
     }
 }

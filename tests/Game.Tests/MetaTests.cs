@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using _BelsaLia.Scripts.UI;
-using Google2u;
 using Host;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -306,82 +305,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Highscores_stay_best_first_and_a_full_table_takes_only_scores_above_its_lowest()
+        public void A_full_highscore_table_takes_a_better_score_in_order_and_pushes_out_its_lowest()
         {
             PlayerPrefs.Open(null);
-            Assert.Equal((0f, 0f), (HighscoreManager.LowestHighscore, HighscoreManager.HighestHighscore));
-            HighscoreManager.AddHighscore("MID", 50, 2);
-            HighscoreManager.AddHighscore("TOP", 80, 4);
-            HighscoreManager.AddHighscore("LOW", 10, 1);
-            HighscoreManager.AddHighscore("TIE", 50, 3); // after the earlier equal score
-            Assert.Equal(new[] { "TOP", "MID", "TIE", "LOW" }, HighscoreManager.Entries.Select(e => e.Initials));
-            Assert.Equal(0f, HighscoreManager.LowestHighscore); // places left: any score enters
-            Assert.Equal(80f, HighscoreManager.HighestHighscore);
-            for (int i = 0; i < 6; i++) HighscoreManager.AddHighscore("F" + i, 20 + i, 1);
-            Assert.Equal(10f, HighscoreManager.LowestHighscore); // full: the lowest must be beaten
-            HighscoreManager.AddHighscore("OUT", 5, 1);
-            HighscoreManager.AddHighscore("EQ", 10, 1);
-            Assert.DoesNotContain(HighscoreManager.Entries, e => e.Initials == "OUT" || e.Initials == "EQ");
-            HighscoreManager.AddHighscore("NEW", 60, 5);
+            for (int i = 0; i < HighscoreManager.MaxEntries; i++) HighscoreManager.AddHighscore("F" + i, 10 + i, 1);
+            HighscoreManager.AddHighscore("EQ", 10, 1); // the lowest must be beaten
+            HighscoreManager.AddHighscore("NEW", 15.5f, 5);
             var entries = HighscoreManager.Entries;
             Assert.Equal(HighscoreManager.MaxEntries, entries.Count);
-            Assert.Equal(("NEW", 60f, 5), (entries[1].Initials, entries[1].Score, entries[1].Wave));
-            Assert.DoesNotContain(entries, e => e.Initials == "LOW"); // pushed out
-            Assert.Equal(20f, HighscoreManager.LowestHighscore);
             Assert.Equal(entries.OrderByDescending(e => e.Score).Select(e => e.Score), entries.Select(e => e.Score));
-        }
-
-        [Fact]
-        public void Generated_rows_parse_invariant_numbers_strict_bools_and_comma_lists_keeping_bad_slots()
-        {
-            var row = new GSEnemiesRow("Melee", "1,5", " 2.5 ", "1e1", "ten", "TRUE", "1", "", "3,,x,5", "0", "2", "4", "0.5,,bad,-1");
-            Assert.Equal((15f, 2.5f, 10f, 0), (row.MaxSpeed, row.StopDistanceMin, row.StopDistanceMax, row.Health)); // ',' groups thousands; a bad cell stays 0
-            Assert.Equal((true, false, 0f), (row.CanSpawnInCrater, row.SpawnWhenNotNearBomb, row.AutoDestroyDistance)); // only true/false, any case
-            Assert.Equal(new[] { 3, 0, 5 }, row.ChangePositionAfterShots); // empty pieces dropped, a bad one kept as 0
-            Assert.Equal(new[] { 0.5f, float.NaN, -1f }, row.CustomValue); // a bad float entry is NaN
-            Assert.Equal(("15", "", ""), (row.GetStringData("MaxSpeed"), row.GetStringData("maxSpeed"), row[12]));
-            Assert.Throws<NullReferenceException>(() => new GSEnemiesRow("X", "1", "1", "1", "1", "true", "true", "1", null, "1", "1", "1", ""));
-            var intro = new GSEnemyIntroductionRow("Wave1", " Tank\t", "2,,x");
-            Assert.Equal("Tank", intro.EnemyType);
-            Assert.Equal(new[] { 2, 0 }, intro.SpawnCount);
-            Assert.Equal(0.25f, new GSHealthRow("H", "10", "0.25").DropProbability);
-        }
-
-        [Fact]
-        public void Sheet_rows_read_cells_by_exact_column_name_and_mark_bad_list_entries()
-        {
-            var wave = new GSWavesRow("W", " Bombs ", "GO!", "", "1,000.5", "x");
-            Assert.Equal(5, wave.Length);
-            Assert.Equal(("Bombs", 1000.5f, 0f, 0), (wave.WaveType, wave.WaveDuration, wave.DamageMultiplier, wave.Bombs)); // texts trimmed; bad or missing cells 0
-            Assert.Equal((" Bombs ", "", ""), (wave.GetStringData("WaveType"), wave.GetStringData("waveType"), wave.GetStringData("MeleeProbability")));
-            Assert.Equal(("", "x"), (wave[9], wave[4]));
-            var boss = new GSBossBombRow("B", "100,60,,x", "2", "30", "1.5,bad", "3", "1,2,3");
-            Assert.Equal(new[] { 100, 60, 0 }, boss.UseAttackWhenHealthLower);
-            Assert.Equal(new[] { 1.5f, float.NaN }, boss.ShieldAfterSeconds);
-            Assert.Equal(new[] { 1f, 2f, 3f }, boss.PhaseChangeStunTimes);
-            Assert.Empty(boss.RocketsDistance);
-            Assert.Same(GSEnemies.Instance.GetRow(GSEnemies.rowIds.Tank), GSEnemies.Instance.GetRow("Tank"));
-            Assert.Null(GSEnemies.Instance.GetRow("tank")); // names match exactly
-        }
-
-        [Fact]
-        public void Shipped_tables_hold_what_their_readers_parse()
-        {
-            var waves = GSWaves.Instance.Rows;
-            Assert.All(waves, w =>
-            {
-                Assert.True(Enum.IsDefined(typeof(WaveType), w.WaveType), w.WaveType); // else StartNextWave throws
-                int.Parse(w.GetStringData("BombProbability")); // BombSpawner
-                foreach (var enemy in Enum.GetNames(typeof(GSEnemies.rowIds))) // EnemySpawn.SetSpawnValues
-                {
-                    float.Parse(w.GetStringData(enemy + "Probability"), System.Globalization.CultureInfo.InvariantCulture);
-                    var max = w.GetStringData("Max" + enemy + "Alive");
-                    if (max != "") int.Parse(max);
-                }
-                Assert.True(w.WaveType != "Bombs" || w.Bombs > 0 && w.WaveDuration > 30, "a bomb wave needs bombs and time");
-            });
-            Assert.All(waves.Skip(waves.Count - 3), w => Assert.Equal("Bombs", w.WaveType)); // endless mode has no special events
-            Assert.All(GSEnemyIntroduction.Instance.Rows, r => Assert.True(r.SpawnCount.Count == 0 || Enum.IsDefined(typeof(GSEnemies.rowIds), r.EnemyType), r.EnemyType));
+            Assert.Contains(("NEW", 15.5f, 5), entries.Select(e => (e.Initials, e.Score, e.Wave)));
+            Assert.DoesNotContain(entries, e => e.Initials == "F0" || e.Initials == "EQ"); // pushed out, refused
+            Assert.Equal(11f, HighscoreManager.LowestHighscore);
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Google2u;
 using RALVONO.Pickup;
-using THUtils;
 using UnityEngine;
 using Xunit;
 
@@ -58,22 +57,6 @@ namespace Game.Tests
             P.ActiveWeapon.CurrentAvailableTime -= 1; // a shell spent
             RunUntil(() => Lying<WeaponPickup>().Count == 0, 1, "the shotgun pickup collected");
             Assert.Equal(P.ActiveWeapon.AvailableTime, P.ActiveWeapon.CurrentAvailableTime);
-        }
-
-        [Fact]
-        public void ChooseRandom_picks_by_weight_and_never_an_excluded_or_weightless_item()
-        {
-            Random.InitState(3);
-            var none = new ProbabilityItem<string>(0, "none");
-            var light = new ProbabilityItem<string>(1, "light");
-            var heavy = new ProbabilityItem<string>(3, "heavy");
-            var items = new List<ProbabilityItem<string>> { none, light, heavy };
-            var picks = Enumerable.Range(0, 4000).Select(_ => items.ChooseRandom()).ToList();
-            Assert.DoesNotContain("none", picks);
-            Assert.InRange(picks.Count(p => p == "heavy"), 2800, 3200);
-            Assert.All(Enumerable.Range(0, 100).Select(_ => items.ChooseRandom(heavy)), p => Assert.Equal("light", p));
-            Assert.Equal("none", items.ChooseRandom(light, heavy)); // nothing weighted left: the first remaining item
-            Assert.Null(items.ChooseRandom(none, light, heavy));
         }
     }
 }

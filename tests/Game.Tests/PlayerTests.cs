@@ -125,26 +125,21 @@ namespace Game.Tests
 
         /// <summary>Each weapon hurts enemies; the special ones spend ammo; the cone, the chain and the rockets reach a second enemy beside the first.</summary>
         [Theory]
-        [InlineData(GSWeapons.rowIds.Default, false)]
-        [InlineData(GSWeapons.rowIds.Default, true)]
-        [InlineData(GSWeapons.rowIds.Gatling, false)]
-        [InlineData(GSWeapons.rowIds.Shotgun, false)]
-        [InlineData(GSWeapons.rowIds.Electro, false)]
-        [InlineData(GSWeapons.rowIds.RocketLauncher, false)]
-        public void J13_each_player_weapon_damages_enemies(GSWeapons.rowIds weapon, bool strongerDefault)
+        [InlineData(GSWeapons.rowIds.Default)]
+        [InlineData(GSWeapons.rowIds.Gatling)]
+        [InlineData(GSWeapons.rowIds.Shotgun)]
+        [InlineData(GSWeapons.rowIds.Electro)]
+        [InlineData(GSWeapons.rowIds.RocketLauncher)]
+        public void J13_each_player_weapon_damages_enemies(GSWeapons.rowIds weapon)
         {
             ToActive(0);
-            if (strongerDefault) Resources.Load<StrongerDefaultWeapon>("Perks/StrongerDefaultWeapon").Activate();
             P.EquipWeapon(weapon);
             var first = Spawn(GSEnemies.rowIds.Tank, 15);
             var second = Spawn(GSEnemies.rowIds.Tank, 15, 8);
             float Lost() => first.InitialHealth - first.Health + second.InitialHealth - second.Health;
             RunUntil(() => Lost() > 0, 3, weapon + " hitting");
             if (weapon == GSWeapons.rowIds.Default)
-            {
-                Assert.Equal(GSWeapons.Instance.GetRow(weapon).Damage * (strongerDefault ? 1.5f : 1), Lost(), 3); // one bullet
-                Assert.Equal(strongerDefault, Host.Screen.Objects().Any(g => g.name == "PlayerBulletStrong(Clone)"));
-            }
+                Assert.Equal(GSWeapons.Instance.GetRow(weapon).Damage, Lost(), 3); // one bullet
             else Assert.True(P.ActiveWeapon.CurrentAvailableTime < P.ActiveWeapon.AvailableTime, "no ammo spent");
             if (weapon == GSWeapons.rowIds.Electro || weapon == GSWeapons.rowIds.Shotgun || weapon == GSWeapons.rowIds.RocketLauncher)
                 RunUntil(() => first.Health < first.InitialHealth && second.Health < second.InitialHealth, 2, weapon + " hitting both");

@@ -39,12 +39,13 @@ namespace Game.Tests
             DefuseActiveBombs();
         }
 
-        /// <summary>Runs until the wave end screen shows its Next button (a click skips the tally).</summary>
+        /// <summary>Runs until the wave end screen shows its Next button (a click skips the tally) and its slow motion has set in.</summary>
         protected void ToEndScreen()
         {
             RunUntil(() => WaveEndScreen.Instance.IsVisible, 15, "the end screen");
             Cmd("click");
             RunUntil(() => Find("WaveEndNextButton") && Ready("WaveEndScreen"), 2, "the Next button");
+            Run(1);
         }
     }
 
@@ -188,7 +189,7 @@ namespace Game.Tests
             var first = Any<PerkButton>("PerkButton1");
             Assert.Equal(LanguageManager.Instance.GetTextValue("Perk." + offered[0].name + ".Description"), first.GetComponentsInChildren<Text>(true).First(t => t.name == "Description").text);
 
-            Cmd("ui", "PerkButton1"); // a quick pick: within the second before the end screen's slow motion
+            Cmd("ui", "PerkButton1");
             Assert.Equal(new[] { offered[0] }, PerkManager.Instance.ActivePerks);
             Assert.DoesNotContain(offered[0], (List<PerkBase>)Build.Get(PerkManager.Instance, "_allPerks"));
             Play(() => Waves.CurrentWave == 1 && Waves.WaveActive, 30, "the next wave");
@@ -391,20 +392,6 @@ namespace Game.Tests
                 default:
                     throw new ArgumentException("no check for the perk " + name);
             }
-        }
-
-        [Fact]
-        public void Bombs_that_destroy_the_planet_end_in_game_over_even_with_no_enemy_left()
-        {
-            StartGame();
-            Build.Set(Waves, "_gameOverAfterDestroyedPercentage", 1f); // as set in the inspector: one crater destroys the planet
-            RunUntil(() => Waves.WaveTimeLeft < 1.5f, 80, "the wave's end");
-            EnemySpawn.Instance.SetActive(false);
-            EnemySpawn.Instance.BeamOutKillAllEnemies();
-            RunUntil(() => HighscoreEnterName.Instance.IsVisible, 5, "the name entry");
-            Run(1);
-            Assert.Equal(GameOver, Waves.CurrentWaveStatus);
-            Assert.False(WaveEndScreen.Instance.IsVisible);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AStar;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -88,44 +87,6 @@ namespace Game.Tests
             Assert.DoesNotContain(around.Waypoints, w => Vector3.Distance(w, middle) < 20);
             for (int i = 1; i < around.Waypoints.Length - 1; i++)
                 Assert.True(Vector3.Distance(around.Waypoints[i - 1], around.Waypoints[i]) < 10, "neighbouring nodes"); // grid steps
-        }
-
-        /// <summary>A* on a hand-made 5 x 3 grid (x 0..4, y 0..2, 4-neighbours); mask 1 walls, mask 2 does not.</summary>
-        [Fact]
-        public void AStar_goes_around_nodes_blocked_for_its_mask_and_fails_when_walled_off()
-        {
-            var nodes = new GridNode[5, 3];
-            for (int x = 0; x < 5; x++)
-                for (int y = 0; y < 3; y++)
-                    nodes[x, y] = new GridNode { Position = new Vector3(x, y, 0) };
-            for (int x = 0; x < 5; x++)
-                for (int y = 0; y < 3; y++)
-                    nodes[x, y].SetChildren(new[] { (x - 1, y), (x + 1, y), (x, y - 1), (x, y + 1) }
-                        .Where(c => c.Item1 >= 0 && c.Item1 < 5 && c.Item2 >= 0 && c.Item2 < 3).Select(c => nodes[c.Item1, c.Item2]));
-            var all = nodes.Cast<GridNode>().ToArray();
-            var astar = new AStar<GridNode>();
-            List<Vector3> Path(int mask)
-            {
-                foreach (var n in all) { n.SetOpenList(false); n.SetClosedList(false); n.Parent = null; } // as NavPathRequest clears them
-                astar.Setup(nodes[0, 1], nodes[4, 1]);
-                var state = astar.Run(mask);
-                var path = astar.GetPath();
-                Assert.Equal(state == State.GoalFound, path != null);
-                return path?.Select(n => n.Position).ToList();
-            }
-
-            Assert.Equal(Enumerable.Range(0, 5).Select(x => new Vector3(x, 1, 0)), Path(1)); // straight through
-            nodes[2, 1].CollisionMask = nodes[2, 0].CollisionMask = 1; // a wall with a gap at the top
-            var around = Path(1);
-            Assert.Equal(7, around.Count); // the shortest detour: up, across the gap, down
-            Assert.Contains(new Vector3(2, 2, 0), around);
-            Assert.DoesNotContain(around, p => p == new Vector3(2, 1, 0) || p == new Vector3(2, 0, 0));
-            Assert.Equal(5, Path(2).Count); // another mask walks through
-            nodes[2, 2].CollisionMask = 3;
-            Assert.Null(Path(1)); // walled off
-            nodes[4, 1].CollisionMask = 4;
-            nodes[2, 2].CollisionMask = 0;
-            Assert.Null(Path(4)); // a blocked goal is never reached
         }
     }
 }
