@@ -11,8 +11,9 @@ namespace Host
 {
     public static partial class Assets
     {
-        /// <summary>Layers of the project's collision matrix that THLayers does not name: the bomb's defuse trigger
-        /// (touches only the player) and colliders that touch nothing (shapes read by code only).</summary>
+        /// <summary>Layers of the project's collision matrix that THLayers does not name: triggers that touch only the
+        /// player (the bomb's defuse trigger, the walking bomb's fast lasers) and colliders that touch nothing (shapes read
+        /// by code only).</summary>
         public const int BombTriggerLayer = 30, NoCollisionLayer = 31;
 
         /// <summary>One prefab per GSEnemies id (EnemySpawn._enemyPrefabs), in id order.</summary>
@@ -189,15 +190,19 @@ namespace Host
         static EnemyWalkingBomb WalkingBomb(EnemyWalkingBomb boss)
         {
             var t = boss.transform;
+            var body = boss.GetComponent<SphereCollider>();
+            body.center = Vector3.up * body.radius; // on its feet: its walk keeps the root on the ground
             var lasers = Go<WalkingBombLasersRotating>("Lasers", t);
+            lasers.transform.localPosition = Vector3.up; // the beams sweep a unit above the ground
             var laser = Go<BombLaser>("Laser", lasers.transform);
+            laser.transform.localRotation = Quaternion.Euler(-90, 0, 0); // spins about the boss's up
             laser.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-            Go<DamageLaserMarker>("LaserBeam", laser.transform);
+            Go<DamageLaserMarker>("LaserBeam", laser.transform).transform.localRotation = Quaternion.Euler(0, 90, 0); // out sideways
             var second = Go("SecondLaser", laser.transform);
-            Go<DamageLaserMarker>("LaserBeam", second.transform);
+            Go<DamageLaserMarker>("LaserBeam", second.transform).transform.localRotation = Quaternion.Euler(0, -90, 0);
             lasers.Set("_laserParent", laser).Set("_secondLaser", second).Set("_swooshParticles", Ps("Swoosh", lasers.transform));
             var fast = Go("FastDamageTrigger", lasers.transform).Trigger(12);
-            fast.gameObject.layer = NoCollisionLayer;
+            fast.gameObject.layer = BombTriggerLayer;
             lasers.Set("_fastDamageTriggerObject", fast.gameObject);
             var damage = new[] { Go("Damage1", t), Go("Damage2", t), Go("Damage3", t), Ps("Smoke", t).gameObject };
             foreach (var d in damage) d.SetActive(false);

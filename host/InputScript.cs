@@ -75,6 +75,7 @@ namespace Host
                 case "steer":
                     _steer = Find(arg);
                     if (_steer != null) GvrController.IsTouching = true;
+                    else Run("release");
                     break;
                 default: Debug.LogWarning("input: unknown command: " + string.Join(" ", w)); break;
             }

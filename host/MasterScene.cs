@@ -97,13 +97,7 @@ namespace Host
             var ot = outro.transform;
             outro.Set("_waveText", T("WaveOutroText", ot)).Set("_additionalRenderer", Rs("WaveOutroBox", ot)).Set("_additionalText", Ts("WaveOutroCompleted", ot))
                 .Set("_defusedRenderer", Rs("DefusedBox", ot)).Set("_defusedText", Ts("AllBombsDefused", ot));
-            var time = Go<TextFx.TextFxNative>("WaveTime", w.Hud);
-            Rend(time.gameObject);
-            time.gameObject.AddComponent<WaveTimeTextMesh>().Set("_texts", new[] { time });
-            Rend(Go("WaveTimeCopy", w.Hud)).filter.gameObject.AddComponent<WaveTimeLeftMeshCopy>();
-            var bombTime = Go<TextFx.TextFxNative>("BombTime", w.Hud);
-            Rend(bombTime.gameObject);
-            bombTime.gameObject.AddComponent<WaveTimeLeftBombDisplay>().Set("_texts", new[] { bombTime });
+            w.WaveTimers();
             var warning = Go<WaveTimeLeftWarningPopup>("WaveTimeWarning", rig);
             var w30 = Go("Warning30s", warning.transform).transform;
             var w10 = Go("Warning10s", warning.transform).transform;

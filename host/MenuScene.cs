@@ -15,6 +15,8 @@ namespace Host
         public static void Build()
         {
             Common(new Vector3(0, 0, -235));
+            // The main-menu mood, as the scene sets it when it loads (a first AudioManager starts in it).
+            if (AudioManager.Instance != null) AudioManager.Instance.SetMainMenu(true);
             World.MakePlanet().AddComponent<SphereCollider>().radius = 1;
 
             var canvas = Go<Canvas>("MainMenuCanvas").transform;

@@ -95,6 +95,7 @@ namespace Host
                 .Set("_introCutscene", Cutscene("IntroCutscene", (3, "IntroSpaceshipArrived", null), (3, "Activate", welcome.gameObject)))
                 .Set("_outroCutscene", Cutscene("OutroCutscene", (2, "OutroTrigger", null), (4, "BeamOutPlayer", null)));
 
+            w.WaveTimers(); // the bomb lesson's time (BombDefusalTutorialWaypoint.BombTimeLeft)
             var countdown = Go<TutorialCountdownDisplay>("TutorialCountdown");
             var graphics = Go("CountdownGraphics", countdown.transform);
             countdown.Set("_graphicsObject", graphics).Set("_textMesh", Go<TextMesh>("Countdown", graphics.transform))

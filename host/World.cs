@@ -114,6 +114,7 @@ namespace Host
         static PhysicsPlayer MakePlayer(Vector3 position)
         {
             var p = Go<Rigidbody>("Player", null, "Player").gameObject;
+            p.GetComponent<Rigidbody>().drag = 1; // a blast's throw dies down, so the player falls back
             var body = p.AddComponent<CapsuleCollider>();
             body.center = new Vector3(0, 1, 0);
             p.AddComponent<PlanetGravity>();
@@ -188,6 +189,18 @@ namespace Host
             Go<Text>(name + "Label", button.transform).text = label ?? "";
             if (onClick != null) button.onClick.AddListener(onClick);
             return button;
+        }
+
+        /// <summary>The wave timers on the HUD: "WaveTime" (WaveTimeTextMesh, its mesh shown by "WaveTimeCopy") and "BombTime" (WaveTimeLeftBombDisplay).</summary>
+        public void WaveTimers()
+        {
+            var time = Go<TextFx.TextFxNative>("WaveTime", Hud);
+            Assets.Rend(time.gameObject);
+            time.gameObject.AddComponent<WaveTimeTextMesh>().Set("_texts", new[] { time });
+            Assets.Rend(Go("WaveTimeCopy", Hud)).filter.gameObject.AddComponent<WaveTimeLeftMeshCopy>();
+            var bombTime = Go<TextFx.TextFxNative>("BombTime", Hud);
+            Assets.Rend(bombTime.gameObject);
+            bombTime.gameObject.AddComponent<WaveTimeLeftBombDisplay>().Set("_texts", new[] { bombTime });
         }
 
         /// <summary>

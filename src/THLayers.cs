@@ -1,14 +1,15 @@
 /// <summary>
 /// The project's physics layers, name = layer index, in the form TypeSafe generates beside
-/// THResources. This is the one layer table: the start hands it to the engine, so NameToLayer,
-/// GetMask and the literal masks in the code (e.g. 512 = CollisionObjects, 2048 = Craters,
-/// 813760512 = the four enemy layers) all mean the same layers.
+/// THResources. This is the one table of named layers: the start hands it to the engine, so
+/// NameToLayer, GetMask and the literal masks in the code (e.g. 512 = CollisionObjects, 2048 =
+/// Craters, 813760512 = the four enemy layers, 813761280 = those with Player and CollisionObjects)
+/// all mean the same layers.
 /// </summary>
 public enum THLayers {
 	Default = 0,
-	Ground = 8,
+	Player = 8,
 	CollisionObjects = 9,
-	Player = 10,
+	Ground = 10,
 	Craters = 11,
 	Player_CombatJetpack = 12,
 	Pickup = 13,

@@ -92,14 +92,6 @@ namespace PathologicalGames
             instance.SetParent(group, false);
         }
 
-        public void Despawn(Transform instance, float seconds) => StartCoroutine(DespawnLater(instance, seconds));
-
-        IEnumerator DespawnLater(Transform instance, float seconds)
-        {
-            yield return new WaitForSeconds(seconds);
-            if (instance && IsSpawned(instance)) Despawn(instance);
-        }
-
         IEnumerator DespawnWhenDone(Transform instance, System.Func<bool> playing)
         {
             yield return null; // the caller starts it this frame

@@ -131,10 +131,14 @@ namespace Game.Tests
             Assert.True(mine.gameObject.activeSelf);
             Assert.True(Find<ParticleSystem>("WarningSignal").isPlaying);
             Assert.Equal(player.MaxHealth, player.Health);
-            Run(1.5f);
+            RunUntil(() => (float)Build.Get(mine, "_timeRemaining") < 0.1f, 1.5f, "the countdown's end");
+            player.GetComponent<Rigidbody>().position = player.transform.position.normalized * (R + 4); // off the ground: the whole blast throws
+            Run(0.2f);
             Assert.False(mine.gameObject.activeSelf);
             Assert.Equal(player.MaxHealth - 30, player.Health); // wave 0's damage multiplier is 1
             Assert.Equal(1, Count("FXExplosionMine"));
+            Assert.True(player.InAir, "thrown by the blast");
+            RunUntil(() => !player.InAir, 5, "the landing after the blast");
             MineSpawner.Instance.StopActive(); // the wave ends: the other mine beams out
             Assert.False(mines[1].gameObject.activeSelf);
         }

@@ -214,14 +214,29 @@ namespace Game.Tests
             Assert.True(Vector3.Angle(boss.transform.position, P.transform.position) > 170, "not opposite the player");
             UntilActive();
             var row = GSBossBomb.Instance.GetRow(GSBossBomb.rowIds.Values);
-            Kill(boss, boss.InitialHealth - row.UseAttackWhenHealthLower[1] + 50); // into phase 1
+            Kill(boss, boss.InitialHealth - row.UseAttackWhenHealthLower[1] + 50); // into phase 1: the lasers, then the gun
             float health = boss.Health;
             Kill(boss, 100);
             Assert.Equal(health, boss.Health); // stunned while changing phase
             RunUntil(() => boss.IsAttackable, row.PhaseChangeStunTimes[0] + 1, "the end of the phase change");
             var t = P.transform;
-            t.position = (boss.transform.position + (t.position - boss.transform.position).normalized * 30).normalized * t.position.magnitude;
-            RunUntil(() => P.Health < 100, 10, "the boss's attacks");
+            boss.transform.position = (t.position + t.forward * 12).normalized * World.PlanetRadius; // on open ground by the start
+            void Away(float distance) => t.position = (boss.transform.position + (t.position - boss.transform.position).normalized * distance).normalized * t.position.magnitude;
+            var gun = (Behaviour)Build.Get(boss, "_shooting");
+            gun.enabled = false; // only the lasers hurt
+            Disarm();
+            var lasers = (WalkingBombLasersRotating)Build.Get(boss, "_lasers");
+            RunUntil(() => ((GameObject)Build.Get(lasers, "_fastDamageTriggerObject")).activeSelf, 2, "the fast lasers");
+            Away(8);
+            Run(0.5f);
+            Assert.True(P.Health < 100 - 10, "the fast lasers' trigger");
+            RunUntil(() => { Away(30); return !lasers.Active; }, 8, "the lasers slowing down"); // kept out of the chasing boss's reach
+            P.FullHeal();
+            RunUntil(() => { Away(10); return P.Health < 100; }, 4.5f, "a laser beam sweeping over the player"); // a turn at 90 degrees a second
+            gun.enabled = true;
+            P.FullHeal();
+            Away(30);
+            RunUntil(() => P.Health < 100, 10, "the boss's gun");
             int craters = CraterManager.Instance.CraterPositions.Count;
             Kill(boss);
             RunUntil(() => Status != WaveManager.WaveStatus.Active, row.PhaseChangeStunTimes[2] + 1, "the wave's end");

@@ -114,6 +114,8 @@ namespace Game.Tests
             audio.SetBossOverride(true); // as the boss waves do
             Run(2.1f);
             Assert.Equal((0f, -80f), (Volume("VolumeBoss"), Volume("VolumeBattle")));
+            EnemySpawn.Instance.BeamOutKillAllEnemies();
+            PhysicsPlayer.Instance.FullHeal(); // the battle's last shots still land
 
             var clip = AudioClip.Create("Loop", 2);
             THUtils.ScriptableSingleton<AudioClipSettings>.Instance.Settings.Add(clip, new AudioClipSettings.AudioClipSettingsHolder { Volume = 0.5f });
@@ -131,6 +133,12 @@ namespace Game.Tests
             source.gameObject.AddComponent<Animator>().EntryClip = new AnimatorClip { Length = 1, Events = { (0.2f, "Play", null) } };
             Assert.False(source.isPlaying);
             RunUntil(() => source.isPlaying, 1, "the animation's sound");
+
+            Cmd("app"); // paused (the calm mood), then back to the menu: its own mood
+            Step();
+            RunUntil(() => Ready("PauseMenu"), 4, "the pause menu");
+            Cmd("ui", "BackToMenuButton");
+            RunUntil(() => Volume("VolumeMainMenu") == 0, 4, "the main menu mood");
         }
 
         [Fact]

@@ -30,6 +30,16 @@ namespace Game.Tests
             RunUntil(() => P.ActiveWeapon.WeaponType == weapon && P.Health > hurt, 4, "both pickups collected");
             RunUntil(() => Lying<PickupBase>().Count == 0, 1, "the collected pickups flying in");
 
+            var ahead = PickupManager.Instance.SpawnHealth(P.transform.position + P.transform.right * 10, 25);
+            ahead.GetComponent<Rigidbody>().velocity = P.transform.right * 20 + P.transform.up * 30; // as the tutorial throws its pickup
+            Run(4); // it comes to rest where it lands
+            var rest = ahead.transform.position;
+            Run(1);
+            Assert.True(Vector3.Distance(rest, ahead.transform.position) < 0.05f, "still sliding");
+            Cmd("steer", ahead.name);
+            Play(() => !ahead.gameObject.activeSelf, 8, "walking to the pickup and collecting it");
+            Cmd("release");
+
             PickupManager.Instance.SpawnHealth(-P.transform.position, 25); // on the far side
             RunUntil(() => Lying<HealthPickup>().Count == 0, 2, "the far pickup taken back");
             Kill(Spawn(GSEnemies.rowIds.Melee, 0)); // the timers run again, but the lost pickup comes back

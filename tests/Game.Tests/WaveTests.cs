@@ -219,8 +219,10 @@ namespace Game.Tests
                 player.RefillJetpackFuel();
                 if (jetpack) player.Jetpack(true);
                 Cmd("touch", "0.5", "0.1");
-                Run(1);
-                float v = Vector3.ProjectOnPlane(body.velocity, player.transform.position).magnitude;
+                Run(0.5f);
+                var from = player.transform.position;
+                Run(0.5f);
+                float v = Vector3.ProjectOnPlane(player.transform.position - from, from).magnitude / 0.5f;
                 GvrController.IsTouching = false;
                 player.Jetpack(false);
                 Run(2);

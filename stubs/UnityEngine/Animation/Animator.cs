@@ -1,12 +1,12 @@
 // Stand-in for Unity's engine API (UnityEngine): Animator as parameters plus animation events (no poses are animated).
 // Stand-in only, for the host in place of an AnimatorController:
-//   public class AnimatorClip { public float Length; public bool Loop; public List<(float time, string method, object arg)> Events; }
+//   public class AnimatorClip { public float Length; public List<(float time, string method, object arg)> Events; }
 //   Animator.EntryClip                          played from its start at the first Update after each enabling, unless a
 //                                               trigger's clip was started before
 //   Animator.TriggerClips[triggerName] = clip   SetTrigger(triggerName) starts that clip from 0 (other triggers are just stored)
 // The running clip advances in Update by Time.deltaTime * speed. When its time passes an event's time, the event's method is
 // called on the MonoBehaviours of the Animator's GameObject (with arg if the method takes one), as Unity's animation events
-// are. A looping clip wraps; a non-looping clip fires the events at its end and stops.
+// are. At its end a clip fires the events left and stops.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +15,6 @@ namespace UnityEngine
     public class AnimatorClip
     {
         public float Length;
-        public bool Loop;
         public List<(float time, string method, object arg)> Events = new List<(float time, string method, object arg)>();
     }
 
@@ -54,21 +53,15 @@ namespace UnityEngine
             if (clip == null) return;
             float from = _time;
             _time += Time.deltaTime * speed;
-            while (true)
+            bool end = _time >= clip.Length;
+            for (int n = 0; n < clip.Events.Count; n++)
             {
-                bool end = _time >= clip.Length;
-                for (int n = 0; n < clip.Events.Count; n++)
-                {
-                    var e = clip.Events[n];
-                    if (e.time < from || e.time >= _time && !(end && !clip.Loop && e.time <= clip.Length)) continue;
-                    gameObject.SendEngineMessage(e.method, e.arg);
-                    if (_clip != clip) return;
-                }
-                if (!end) return;
-                if (!clip.Loop || clip.Length <= 0) { _clip = null; return; }
-                _time -= clip.Length;
-                from = 0;
+                var e = clip.Events[n];
+                if (e.time < from || e.time >= _time && !(end && e.time <= clip.Length)) continue;
+                gameObject.SendEngineMessage(e.method, e.arg);
+                if (_clip != clip) return;
             }
+            if (end) _clip = null;
         }
     }
 }

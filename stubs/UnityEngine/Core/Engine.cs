@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine API (UnityEngine): the player loop (Engine, stand-in only), Time, coroutines and yields.
 // Engine.Step(unscaledDt): input for this frame; time; Start for new components; fixed steps of Time.fixedDeltaTime
 // (FixedUpdate, then Physics.Simulate); Start; Update; coroutines; LateUpdate; pending destroys; a pending scene load.
-// Engine.Reset(): destroys every scene object (DontDestroyOnLoad ones too, not prefab assets), stops all coroutines,
+// Engine.Reset(): destroys every scene object, then the DontDestroyOnLoad ones (not prefab assets), stops all coroutines,
 // forgets pending destroys and loads, resets Time and Input.
 using System;
 using System.Collections;
@@ -207,10 +207,12 @@ namespace UnityEngine
         }
 
         // Destroys every live root object but prefab assets, and with all also the DontDestroyOnLoad ones.
+        // the scene's objects first, then (all) the persistent ones, as quitting does
         static void DestroyRoots(bool all)
         {
-            foreach (var go in _objects.ToArray())
-                if (!go._destroyed && !go._prefab && (all || !go._keep) && go.transform._parent == null) DestroyNow(go);
+            foreach (var keep in all ? new[] { false, true } : new[] { false })
+                foreach (var go in _objects.ToArray())
+                    if (!go._destroyed && !go._prefab && go._keep == keep && go.transform._parent == null) DestroyNow(go);
         }
 
         // Scene load: destroys the scene's objects, runs the builder with Awake/OnEnable held back, then sends them.
@@ -259,7 +261,6 @@ namespace UnityEngine
         {
             WaitForSeconds _ => Time._time >= c._until,
             Coroutine o => o._done,
-            AsyncOperation a => a.isDone,
             _ => true
         };
 
@@ -345,10 +346,5 @@ namespace UnityEngine
         readonly double _until;
         public WaitForSecondsRealtime(float time) { _until = Time._utime + time; }
         public override bool keepWaiting => Time._utime < _until;
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; }
     }
 }

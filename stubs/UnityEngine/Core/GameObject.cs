@@ -48,8 +48,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+                if (!r.m_Type0.IsAbstract && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
                 if (type == typeof(RectTransform) && !(transform is RectTransform)) UseRectTransform();
@@ -119,7 +118,6 @@ namespace UnityEngine
         public override string name { get => _go?.name; set => _go.name = value; }
 
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();

@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine API (UnityEngine): Debug (stdout lines "[log] msg", "[warning] msg", "[error] msg",
 // "[exception] Type: message"), Application, Resources (a registry the host fills), PlayerPrefs (in memory, file named by
 // the host), Input (set by the host for one frame), KeyCode, TextAsset, Gizmos (no-op), attributes.
-// Stand-in-only API: Resources.Register(path, asset) (see the prefab rule in Object.cs), Resources.Clear(),
+// Stand-in-only API: Resources.Register(path, asset) (see the prefab rule in Object.cs),
 // PlayerPrefs.Open(path) (loads the file if it exists; Save() writes it; null = memory only),
 // Input.SetButtonDown(name), Input.SetKeyDown(key), Input.SetMouseButtonDown(button): true during the next Engine.Step.
 using System;
@@ -43,7 +43,6 @@ namespace UnityEngine
             go._prefab = true;
             Engine.Refresh(go);
         }
-        public static void Clear() => _assets.Clear();
 
         static Object As(Object a, Type t) => t.IsInstanceOfType(a) ? a
             : a is Component c ? As(c.gameObject, t) : a is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : null;
@@ -87,7 +86,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) => _prefs[key] = value;
         public static void SetString(string key, string value) => _prefs[key] = value ?? "";
         public static bool HasKey(string key) => _prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => _prefs.Remove(key);
     }
 
     public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, Mouse0 = 323 }
@@ -111,7 +109,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly string _text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { _text = text; }
         public string text => _text;
     }
@@ -148,11 +145,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-            : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 }
 

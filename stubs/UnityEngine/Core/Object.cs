@@ -46,16 +46,12 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._keep = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, false, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, false, position, rotation);
+            (T)Clone(original, parent, position, rotation);
 
-        static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -76,7 +72,7 @@ namespace UnityEngine
             Transform t = root.transform;
             if (parent != null) { t._parent = parent; parent._children.Add(t); }
             if (pos != null) { t.position = pos.Value; t.rotation = rot.Value; }
-            else if (parent == null || worldStays) { t.position = src.transform.position; t.rotation = src.transform.rotation; }
+            else if (parent == null) { t.position = src.transform.position; t.rotation = src.transform.rotation; }
             Engine.Refresh(root);
             return (Object)map[original];
         }

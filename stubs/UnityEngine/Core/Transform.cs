@@ -102,7 +102,6 @@ namespace UnityEngine
             _parent._children.Insert(0, this);
         }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -117,8 +116,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = _lr * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) =>
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) =>
             rotation = relativeTo == Space.Self ? rotation * Quaternion.AngleAxis(angle, axis) : Quaternion.AngleAxis(angle, axis) * rotation;
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -129,11 +126,10 @@ namespace UnityEngine
         }
     }
 
-    // Anchors are not modelled: anchoredPosition is the local position.
+    // Anchors are not modelled: anchoredPosition3D is the local position.
     public sealed class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get => _lp; set => _lp = new Vector3(value.x, value.y, _lp.z); }
         public Vector3 anchoredPosition3D { get => _lp; set => _lp = value; }
     }
 }

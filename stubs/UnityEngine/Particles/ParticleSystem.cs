@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public uint randomSeed { get; set; }
         public float duration => _duration;
-        public bool loop { get => _loop; set => _loop = value; }
-        public bool playOnAwake { get => _playOnAwake; set => _playOnAwake = value; }
         public float startLifetime { get => _startLifetime; set => _startLifetime = value; }
         public float startSize { get => _startSize; set => _startSize = value; }
         public float playbackSpeed { get => _playbackSpeed; set { _t0 = Elapsed; _since = Time.time; _playbackSpeed = value; } }
@@ -102,7 +100,6 @@ namespace UnityEngine
             public bool loop { get => _ps._loop; set => _ps._loop = value; }
             public bool playOnAwake { get => _ps._playOnAwake; set => _ps._playOnAwake = value; }
             public MinMaxCurve startLifetime { get => _ps._startLifetime; set => _ps._startLifetime = value.constant; }
-            public MinMaxCurve startSize { get => _ps._startSize; set => _ps._startSize = value.constant; }
         }
 
         public struct EmissionModule

@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine API (UnityEngine): Physics queries, LayerMask and the fixed-step collider world
-// (rigidbody integration, push-out from static solids, trigger and collision messages).
+// (rigidbody integration, push-out from static solids with contact friction, trigger and collision messages).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +37,6 @@ namespace UnityEngine
         /// <summary>Stand-in only: the host sets the project's layer table (name -> index 0..31).</summary>
         public static void SetLayers(IDictionary<string, int> nameToIndex) => _layers = new Dictionary<string, int>(nameToIndex);
         public static int NameToLayer(string layerName) => _layers.TryGetValue(layerName, out var i) ? i : -1;
-        public static string LayerToName(int layer) => _layers.FirstOrDefault(p => p.Value == layer).Key ?? "";
 
         public static int GetMask(params string[] layerNames)
         {
@@ -56,7 +55,7 @@ namespace UnityEngine
     public static class Physics
     {
         internal static readonly Vector3 Gravity = new Vector3(0, -9.81f, 0);
-        const float Margin = 0.01f;
+        const float Margin = 0.01f, Friction = 0.6f;
         internal static readonly List<Collider> Colliders = new List<Collider>();
         internal static readonly List<Rigidbody> Bodies = new List<Rigidbody>();
         static Dictionary<long, (Collider a, Collider b)> _inside = new Dictionary<long, (Collider a, Collider b)>();
@@ -111,7 +110,7 @@ namespace UnityEngine
             var cols = Colliders.ToArray();
             foreach (var c in cols) { c.Fetch(); c._rigidbody = c.attachedRigidbody; }
 
-            // dynamic bodies against static solids: push out, drop the velocity into the surface, OnCollisionStay
+            // dynamic bodies against static solids: push out, drop the velocity into the surface, friction, OnCollisionStay
             foreach (var x in cols)
             {
                 var r = x._rigidbody;
@@ -127,7 +126,14 @@ namespace UnityEngine
                         n = n.sqrMagnitude > 1e-10f ? n.normalized : (x._center - s._center).normalized;
                         r.transform.position += r.Freeze(n * -gap);
                         float vn = Vector3.Dot(r._velocity, n);
-                        if (vn < 0) r._velocity -= n * vn;
+                        if (vn < 0)
+                        {
+                            // contact friction (Unity's default material): the sliding speed loses up to Friction
+                            // times the speed taken off into the surface
+                            r._velocity -= n * vn;
+                            float vt = r._velocity.magnitude;
+                            if (vt > 0) r._velocity *= Mathf.Max(0, vt + Friction * vn) / vt;
+                        }
                         x.Fetch();
                     }
                     r.gameObject.SendEngineMessage("OnCollisionStay", null);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine API (UnityEngine): Rigidbody (mass 1, no drag, no angular motion); Physics.Simulate
+// Stand-in for Unity's engine API (UnityEngine): Rigidbody (mass 1, linear drag, no angular motion); Physics.Simulate
 // integrates it each fixed step.
 using System;
 
@@ -7,6 +7,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic, useGravity = true;
+        public float drag;
         public RigidbodyConstraints constraints;
         public Vector3 centerOfMass;
         [NonSerialized] internal Vector3 _velocity, _acceleration;
@@ -58,7 +59,8 @@ namespace UnityEngine
             var a = _acceleration;
             _acceleration = Vector3.zero;
             if (isKinematic) return;
-            _velocity = Freeze(_velocity + (useGravity ? a + Physics.Gravity : a) * dt);
+            // drag takes that share of the velocity per second, as Unity applies it each step
+            _velocity = Freeze(_velocity + (useGravity ? a + Physics.Gravity : a) * dt) * Mathf.Clamp01(1 - drag * dt);
             if (_velocity.sqrMagnitude > 0) transform.position += _velocity * dt;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine API (UnityEngine.SceneManagement): SceneManager, Scene, LoadSceneMode.
-// Stand-in-only API: SceneManager.RegisterScene(name, build). A load requested by LoadScene/LoadSceneAsync happens at the
+// Stand-in-only API: SceneManager.RegisterScene(name, build). A load requested by LoadScene happens at the
 // end of the current Engine.Step: every object not marked DontDestroyOnLoad (and not a prefab asset) is destroyed, the
 // builder runs (Awake/OnEnable of what it makes are held back until it returns, as when Unity loads a scene file),
 // then sceneLoaded is raised (handlers on destroyed objects are dropped).
@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Dictionary<string, Action> _builders = new Dictionary<string, Action>();
         static string _pending;
-        static AsyncOperation _op;
         static Scene _active;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
@@ -28,28 +27,23 @@ namespace UnityEngine.SceneManagement
         public static void RegisterScene(string name, Action build) => _builders[name] = build;
         public static Scene GetActiveScene() => _active;
 
-        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName)
+        public static void LoadScene(string sceneName)
         {
             if (!_builders.ContainsKey(sceneName))
             {
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
-                return null;
+                return;
             }
             _pending = sceneName;
-            return _op = new AsyncOperation();
         }
 
         internal static void ProcessPending()
         {
             if (_pending == null) return;
             string name = _pending;
-            AsyncOperation op = _op;
             _pending = null;
-            _op = null;
             _active = new Scene { name = name };
             Engine.Load(_builders[name]);
-            op.isDone = true;
             if (sceneLoaded == null) return;
             foreach (UnityAction<Scene, LoadSceneMode> h in sceneLoaded.GetInvocationList())
             {
@@ -62,7 +56,6 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             _pending = null;
-            _op = null;
             _active = default;
         }
     }

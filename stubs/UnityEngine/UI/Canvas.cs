@@ -12,7 +12,7 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true, blocksRaycasts = true;
+        public bool interactable = true;
 
         public static bool AllowsInteraction(GameObject go)
         {

@@ -58,10 +58,9 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [SerializeField] float _minValue, _maxValue = 1, _value;
-        public float minValue { get => _minValue; set { _minValue = value; this.value = _value; } }
+        [SerializeField] float _maxValue = 1, _value;
         public float maxValue { get => _maxValue; set { _maxValue = value; this.value = _value; } }
-        public float value { get => _value; set => _value = Mathf.Clamp(value, _minValue, _maxValue); }
+        public float value { get => _value; set => _value = Mathf.Clamp(value, 0, _maxValue); }
     }
 
     public class LayoutElement : UIBehaviour { }
