@@ -203,6 +203,7 @@ namespace Host
             lasers.Set("_laserParent", laser).Set("_secondLaser", second).Set("_swooshParticles", Ps("Swoosh", lasers.transform));
             var fast = Go("FastDamageTrigger", lasers.transform).Trigger(12);
             fast.gameObject.layer = BombTriggerLayer;
+            fast.gameObject.SetActive(false); // on in the fast phase only
             lasers.Set("_fastDamageTriggerObject", fast.gameObject);
             var damage = new[] { Go("Damage1", t), Go("Damage2", t), Go("Damage3", t), Ps("Smoke", t).gameObject };
             foreach (var d in damage) d.SetActive(false);

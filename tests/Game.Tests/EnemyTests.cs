@@ -213,20 +213,23 @@ namespace Game.Tests
             var boss = Boss(GSEnemies.rowIds.WalkingBomb);
             Assert.True(Vector3.Angle(boss.transform.position, P.transform.position) > 170, "not opposite the player");
             UntilActive();
-            var row = GSBossBomb.Instance.GetRow(GSBossBomb.rowIds.Values);
-            Kill(boss, boss.InitialHealth - row.UseAttackWhenHealthLower[1] + 50); // into phase 1: the lasers, then the gun
-            float health = boss.Health;
-            Kill(boss, 100);
-            Assert.Equal(health, boss.Health); // stunned while changing phase
-            RunUntil(() => boss.IsAttackable, row.PhaseChangeStunTimes[0] + 1, "the end of the phase change");
             var t = P.transform;
             boss.transform.position = (t.position + t.forward * 12).normalized * World.PlanetRadius; // on open ground by the start
             void Away(float distance) => t.position = (boss.transform.position + (t.position - boss.transform.position).normalized * distance).normalized * t.position.magnitude;
             var gun = (Behaviour)Build.Get(boss, "_shooting");
             gun.enabled = false; // only the lasers hurt
             Disarm();
+            Away(10);
+            Run(1);
+            Assert.Equal(100, P.Health); // phase 0 has no lasers
+            var row = GSBossBomb.Instance.GetRow(GSBossBomb.rowIds.Values);
+            Kill(boss, boss.InitialHealth - row.UseAttackWhenHealthLower[1] + 50); // into phase 1: the lasers, then the gun
+            float health = boss.Health;
+            Kill(boss, 100);
+            Assert.Equal(health, boss.Health); // stunned while changing phase
+            RunUntil(() => boss.IsAttackable, row.PhaseChangeStunTimes[0] + 1, "the end of the phase change");
             var lasers = (WalkingBombLasersRotating)Build.Get(boss, "_lasers");
-            RunUntil(() => ((GameObject)Build.Get(lasers, "_fastDamageTriggerObject")).activeSelf, 2, "the fast lasers");
+            RunUntil(() => ((GameObject)Build.Get(lasers, "_fastDamageTriggerObject")).activeSelf, row.AttackInterval + 2, "the fast lasers");
             Away(8);
             Run(0.5f);
             Assert.True(P.Health < 100 - 10, "the fast lasers' trigger");
