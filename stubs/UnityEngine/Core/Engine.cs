@@ -210,9 +210,8 @@ namespace UnityEngine
         // the scene's objects first, then (all) the persistent ones, as quitting does
         static void DestroyRoots(bool all)
         {
-            foreach (var keep in all ? new[] { false, true } : new[] { false })
-                foreach (var go in _objects.ToArray())
-                    if (!go._destroyed && !go._prefab && go._keep == keep && go.transform._parent == null) DestroyNow(go);
+            foreach (var go in _objects.OrderBy(g => g._keep).ToArray())
+                if (!go._destroyed && !go._prefab && (all || !go._keep) && go.transform._parent == null) DestroyNow(go);
         }
 
         // Scene load: destroys the scene's objects, runs the builder with Awake/OnEnable held back, then sends them.
