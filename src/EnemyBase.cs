@@ -681,8 +681,8 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         {
             ParticleManager.Instance.PlayEffect(DeathParticlePrefab, transform.position, transform.rotation, null, _deathScalings);
 
-            // The ground effect plays only when no ground collider lies within 2 units.
-            if (DeathParticlePrefabOnGround && !Physics.CheckSphere(transform.position, 2,1 << LayerIndex.Ground.Index))
+            // The ground effect plays when a ground collider lies within 2 units.
+            if (DeathParticlePrefabOnGround && Physics.CheckSphere(transform.position, 2,1 << LayerIndex.Ground.Index))
             {
                 ParticleManager.Instance.PlayEffect(DeathParticlePrefabOnGround, transform.position, transform.rotation,null, _deathScalings);
             }

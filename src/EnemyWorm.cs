@@ -132,6 +132,7 @@ public class EnemyWorm : EnemyBase
         if (other.gameObject.layer == (int) THLayers.Craters)
         {
             _inCrater--;
+            if (_inCrater > 0) return;
             _normalMoveParticles.SetActive(true);
             _lavaMoveParticles.SetActive(false);
         }

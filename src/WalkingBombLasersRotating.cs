@@ -140,9 +140,9 @@ public class WalkingBombLasersRotating : WalkingBombAttackBase
         {
             if(_sequence != null && _sequence.IsPlaying())
             {
-                // Killing with completion jumps the tweens to their end values and runs
-                // OnComplete, which clears _active.
-                _sequence.Kill(true);
+                // Completing with callbacks jumps the tweens to their end values and runs the
+                // inserted callbacks (fast trigger off, graphic shown) and OnComplete, which clears _active.
+                _sequence.Complete(true);
             }
 
             _swooshParticles.Stop();

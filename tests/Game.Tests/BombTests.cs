@@ -1,4 +1,5 @@
 using System.Linq;
+using Google2u;
 using Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -172,7 +173,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J34_acid_burns_plants_rustle_and_a_static_damage_trap_hits_and_pushes()
+        public void J34_acid_burns_plants_rustle_a_static_damage_trap_hits_and_pushes_and_a_melee_kill_leaves_blood_footsteps()
         {
             StartWave0();
             var player = PhysicsPlayer.Instance;
@@ -185,19 +186,24 @@ namespace Game.Tests
             Run(1);
             Assert.Equal(health, player.Health); // the acid dried up
 
-            // A damage trap as a prefab would hold it (no host scene places DamageStatic or BloodSplatterTrigger).
+            // A damage trap as a prefab would hold it (no host scene places DamageStatic).
             var trap = new GameObject("Trap");
             trap.transform.position = player.transform.position + player.transform.up + player.transform.forward;
             var sphere = trap.AddComponent<SphereCollider>();
             sphere.isTrigger = true;
             sphere.radius = 1;
             trap.AddComponent<DamageStatic>();
-            trap.AddComponent<BloodSplatterTrigger>();
             Step();
             Step();
             Assert.Equal(health - 1, player.Health);
             Assert.True(Vector3.Dot(player.GetComponent<Rigidbody>().velocity, -player.transform.forward) > 10);
-            Assert.Same(Any<ParticleSystem>("BloodFootsteps"), Build.Get(PlayerFootstepManager.Instance, "_colored"));
+
+            // A melee enemy killed on the ground leaves its blood decal; walking into it turns the footsteps red.
+            var t = player.transform;
+            var melee = EnemySpawn.Instance.SpawnEnemyManually(t.position + t.right * 8, Host.Assets.EnemyPrefabs.First(e => e.EnemyType == GSEnemies.rowIds.Melee));
+            melee.Damage(1e6f, melee.transform.position, DamageType.Weapon);
+            Cmd("steer", "FXEnemyMeleeDeathDecal(Clone)");
+            Play(() => ReferenceEquals(Build.Get(PlayerFootstepManager.Instance, "_colored"), Any<ParticleSystem>("BloodFootsteps")), 5, "the blood footsteps");
 
             var plant = Find("Level").GetComponentsInChildren<PlantMarker>().First();
             Teleport(plant.transform.position);

@@ -189,8 +189,7 @@ namespace Game.Tests
             Assert.True(Vector3.Angle(worm.transform.position, P.transform.position) > 170, "not at the antipode");
             Kill(worm, 100);
             Assert.Equal(worm.InitialHealth, worm.Health);
-            RunUntil(() => worm.IsAttackable, 15, "the worm surfacing");
-            P.transform.position = worm.transform.position + worm.transform.right * 2; // into its bite
+            RunUntil(() => worm.IsAttackable && Distance(worm) < worm.StopDistanceMax, 80, "the worm surfacing where it stopped by the still player");
             // The wave's small melee enemies hit the player too (5 each): count the worm's bites by their size.
             float bite = GSEnemies.Instance.GetRow(GSEnemies.rowIds.Worm).CustomValue[0] * W.GlobalDamageMultiplier, health = P.Health;
             int bites = 0;
@@ -229,7 +228,8 @@ namespace Game.Tests
             Assert.Equal(health, boss.Health); // stunned while changing phase
             RunUntil(() => boss.IsAttackable, row.PhaseChangeStunTimes[0] + 1, "the end of the phase change");
             var lasers = (WalkingBombLasersRotating)Build.Get(boss, "_lasers");
-            RunUntil(() => ((GameObject)Build.Get(lasers, "_fastDamageTriggerObject")).activeSelf, row.AttackInterval + 2, "the fast lasers");
+            var fast = (GameObject)Build.Get(lasers, "_fastDamageTriggerObject");
+            RunUntil(() => fast.activeSelf, row.AttackInterval + 2, "the fast lasers");
             Away(8);
             Run(0.5f);
             Assert.True(P.Health < 100 - 10, "the fast lasers' trigger");
@@ -240,6 +240,11 @@ namespace Game.Tests
             P.FullHeal();
             Away(30);
             RunUntil(() => P.Health < 100, 10, "the boss's gun");
+            RunUntil(() => { Away(30); return fast.activeSelf; }, 15, "the fast lasers again"); // after the gun's burst and the interval
+            Kill(boss, boss.Health - row.UseAttackWhenHealthLower[2] + 50); // into phase 2 during the fast spin
+            Step();
+            Assert.False(fast.activeSelf);
+            RunUntil(() => boss.IsAttackable, row.PhaseChangeStunTimes[1] + 1, "the end of the phase change");
             int craters = CraterManager.Instance.CraterPositions.Count;
             Kill(boss);
             RunUntil(() => Status != WaveManager.WaveStatus.Active, row.PhaseChangeStunTimes[2] + 1, "the wave's end");

@@ -63,6 +63,7 @@ namespace Game.Tests
             {
                 if (seen.Last() != Waves.CurrentWaveStatus) seen.Add(Waves.CurrentWaveStatus);
                 perkScreen |= PerkSelectScreen.Instance.IsVisible;
+                PhysicsPlayer.Instance.FullHeal(); // the player only stands: the enemies that reach him do not end the run first
                 if (Ready("WaveEndScreen") && Find("WaveEndNextButton")) Cmd("ui", "WaveEndNextButton");
                 return Waves.CurrentWave == 1 && Waves.WaveActive;
             }, 150, "wave 1");

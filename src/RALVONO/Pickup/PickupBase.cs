@@ -33,9 +33,10 @@ namespace RALVONO.Pickup
 		
 		public void OnEnable()
 		{
-			// Pooled pickups are re-enabled on reuse, so the collected flag is cleared here for
+			// Pooled pickups are re-enabled on reuse, so the collected and allow flags are cleared here for
 			// each new life.
 			_collected = false;
+			_allowCollection = false;
 			StartCoroutine(CheckDistance());
 			StartCoroutine(CheckVelocity());
 		}
