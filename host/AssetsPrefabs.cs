@@ -115,7 +115,7 @@ namespace Host
                     .Set("_weaponParent", Go("WeaponParent", e.transform).transform);
             }
             var worm = E<EnemyWorm>(GSEnemies.rowIds.Worm, 3, true);
-            var attack = Go("AttackCollider", worm.transform).Trigger(GSEnemies.Instance.GetRow(GSEnemies.rowIds.Worm).StopDistanceMax); // reaches where it stops
+            var attack = Go("AttackCollider", worm.transform).Trigger(worm.StopDistanceMax); // reaches where it stops
             var source = Go<AudioSource>("MovementSound", worm.transform);
             source.playOnAwake = false;
             source.loop = true;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class BombTests : GameTest
+    public class BombTests : PlayTest
     {
         const float R = World.PlanetRadius;
 
@@ -199,9 +199,7 @@ namespace Game.Tests
             Assert.True(Vector3.Dot(player.GetComponent<Rigidbody>().velocity, -player.transform.forward) > 10);
 
             // A melee enemy killed on the ground leaves its blood decal; walking into it turns the footsteps red.
-            var t = player.transform;
-            var melee = EnemySpawn.Instance.SpawnEnemyManually(t.position + t.right * 8, Host.Assets.EnemyPrefabs.First(e => e.EnemyType == GSEnemies.rowIds.Melee));
-            melee.Damage(1e6f, melee.transform.position, DamageType.Weapon);
+            Kill(Spawn(GSEnemies.rowIds.Melee, 8));
             Cmd("steer", "FXEnemyMeleeDeathDecal(Clone)");
             Play(() => ReferenceEquals(Build.Get(PlayerFootstepManager.Instance, "_colored"), Any<ParticleSystem>("BloodFootsteps")), 5, "the blood footsteps");
 
