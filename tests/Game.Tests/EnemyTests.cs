@@ -29,13 +29,17 @@ namespace Game.Tests
         {
             ToActive(3); // shooters weigh 2 in this wave; the bombs land beyond the first wave's no-bomb zone
             StartSpawning();
-            var seen = new Dictionary<EnemyBase, float>();
-            Run(20, () =>
+            var seen = new List<(EnemyBase, float)>();
+            var last = new HashSet<EnemyBase>();
+            RunUntil(() =>
             {
-                foreach (var e in Enemies.Where(e => !seen.ContainsKey(e))) seen[e] = Distance(e);
+                P.FullHeal(); // the player only stands: a dead player gets no spawns
+                // a killed enemy comes back from the pool as the same object
+                seen.AddRange(Enemies.Where(e => !last.Contains(e)).Select(e => (e, Distance(e))));
+                last = new HashSet<EnemyBase>(Enemies);
                 Assert.True(Enemies.Count <= W.CurrentWaveSettings.MaxEnemiesAlive, "more alive than the wave allows");
-            });
-            Assert.True(seen.Count >= 3, "only " + seen.Count + " spawned");
+                return seen.Count >= 3;
+            }, 20, "three spawns");
             Assert.False(BombSpawner.Instance.PlayerNearBomb(40));
             foreach (var (e, d) in seen)
             {
