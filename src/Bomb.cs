@@ -236,6 +236,10 @@ public class Bomb : MonoBehaviour {
     }
 
     public void OnDisable() {
+        if ( Singleton<WaveManager>.Instance ) {
+            Singleton<WaveManager>.Instance.WaveStart -= InstanceOnWaveStart;
+        }
+
         if ( AudioManager.Instance != null ) {
             AudioManager.Instance.StopLoopingEffect( _defuseProgressSound, 0.2f );
         }
@@ -367,6 +371,7 @@ public class Bomb : MonoBehaviour {
         }
 
         move.enabled = false;
+        Destroy( go );
 
         _bombPartsFlyDeactivate.StartLights();
 

@@ -307,6 +307,8 @@ public class BombSpawner : Singleton<BombSpawner>
                                 if (!Physics.CheckSphere(checkPosition, 8, blockingLayers))
                                 {
                                     check = false;
+                                    // Found: the retry count below must not turn this into a failure.
+                                    break;
                                 }
                             }
                         }

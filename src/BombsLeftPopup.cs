@@ -48,7 +48,7 @@ public class BombsLeftPopup : Singleton<BombsLeftPopup>
         _textBoxRenderer
             .material
             .DOFade(0f, _fadeDuration)
-            .SetUpdate(isIndependentUpdate: false)
+            .SetUpdate(isIndependentUpdate: true)
             .OnComplete(() =>
             {
                 // The frame is switched off only once its fade completes, so Show re-enables it

@@ -571,7 +571,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         Debug.DrawRay(fromPosition, direction * maxDistance);
 
         float distanceOffsetForBig = shooting ? .8f : 4;
-        bool sphereCast = Physics.SphereCast(fromPosition, distanceOffsetForBig, direction - direction.normalized * distanceOffsetForBig, out hit, maxDistance,customSpherecastLayers);
+        bool sphereCast = Physics.SphereCast(fromPosition, distanceOffsetForBig, direction, out hit, maxDistance,customSpherecastLayers);
         // Also checks whether something already overlaps the start position, since a sphere cast
         // ignores colliders it begins inside.
         bool obstacleInTheWay = Physics.CheckSphere(fromPosition, distanceOffsetForBig, (int) PathfindingLayers);

@@ -542,11 +542,8 @@ public class EnemySpawn : Singleton<EnemySpawn>
                 for (int index = 0; index < _enemyPrefabs.Length; index++)
                 {
                     var preFabHolder = _enemyPrefabs[index];
-                    if (!_maxAlive.ContainsKey(preFabHolder.Name))
-                        continue;
-                    
                     if (!nearBomb && !preFabHolder.SpawnWhenNotNearBomb 
-                        || ActiveEnemies.Count(o => o.EnemyType == preFabHolder.EnemyType) >= _maxAlive[preFabHolder.Name])
+                        || _maxAlive.ContainsKey(preFabHolder.Name) && ActiveEnemies.Count(o => o.EnemyType == preFabHolder.EnemyType) >= _maxAlive[preFabHolder.Name])
                     {
                         stops.Add(preFabHolder.Name, _probabilityItemMapping[preFabHolder.Name]);
                     }
@@ -566,6 +563,9 @@ public class EnemySpawn : Singleton<EnemySpawn>
                 {
                     break;
                 }
+                //if we could not find good spawn points end wave
+                if (specialSpawn && specialSpawnPoints.Count == 0)
+                    break;
                 var enemyPrefab = _probabilityItems.ChooseRandom(stops.Values.ToArray());
                 if (_enemyDebug != null)
                 {
@@ -598,9 +598,6 @@ public class EnemySpawn : Singleton<EnemySpawn>
 
                 if (specialSpawn)
                 {
-                    //if we could not find good spawn points end wave
-                    if(specialSpawnPoints.Count == 0)
-                        break;
                     spawn.position = specialSpawnPoints.PopRandom();
                 }
                 else

@@ -18,6 +18,8 @@ public class EnemySpawnPoint : MonoBehaviour
         {
             foreach(var c in _childSpawnPoints)
             {
+                if (c == null)
+                    continue;
                 var child = c.GetComponent<EnemySpawnPoint>();
                 if (child == null)
                     child = c.gameObject.AddComponent<EnemySpawnPoint>();

@@ -82,7 +82,7 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
 
         // DestroyImmediate is used so old children are gone before new structures are placed in
         // the same frame.
-        foreach (Transform child in levelGeometryRoot.transform)
+        foreach (Transform child in levelGeometryRoot.transform.Cast<Transform>().ToList())
         {
             DestroyImmediate(child.gameObject);
         }

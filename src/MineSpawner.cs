@@ -111,6 +111,7 @@ public class MineSpawner : Singleton<MineSpawner> {
 		if (!Active) {
 			return;
 		}
+		StopAllCoroutines();
 		DespawnActiveMines();
 		_active = false;
 	}

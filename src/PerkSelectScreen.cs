@@ -180,6 +180,9 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
     {
         for (int i = 0; i < _perkUIButtons.Count; i++)
         {
+            // Buttons left unused this round stay hidden and get no effect.
+            if (!_perkUIButtons[i].gameObject.activeSelf)
+                continue;
             ParticleSystem particle;
             if(_perkUIButtons[i].Perk == selectedPerk)
             {

@@ -13,12 +13,12 @@ public class ShowWaveNumber : MonoBehaviour
     }
 
     /// <summary>
-    /// Unity does not call a method named Destroy on its own, so this unsubscribe runs only when
-    /// something calls it explicitly.
+    /// Unsubscribes when this display goes, as the wave manager may live on.
     /// </summary>
-    private void Destroy()
+    private void OnDestroy()
     {
-        WaveManager.Instance.WaveStart -= UpdateText;
+        if (WaveManager.Instance != null)
+            WaveManager.Instance.WaveStart -= UpdateText;
     }
 
     private void UpdateText(int waveNumber)

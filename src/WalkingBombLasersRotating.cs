@@ -59,8 +59,9 @@ public class WalkingBombLasersRotating : WalkingBombAttackBase
     {
         IDamagable damageable = other.GetComponent<IDamagable>();
         // Damage is scaled by frame time, so _damageHigh is damage per second while inside the
-        // trigger.
-        damageable.Damage(_damageHigh * Time.deltaTime, transform.position, DamageType.Continuous, true);
+        // trigger. Colliders that take no damage (ground, props) are passed over.
+        if (damageable != null)
+            damageable.Damage(_damageHigh * Time.deltaTime, transform.position, DamageType.Continuous, true);
     }
 
     public void ActivateSecondLaser()

@@ -171,7 +171,8 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
 			_sequence.Append(DOTween.To(() => defuseTime, (x) =>
 			{
 				defuseTime = x;
-                _holder.DefusalBonus.text = defuseTime.ToString("N3") + string.Empty;
+                if (_holder.DefusalBonus != null)
+                    _holder.DefusalBonus.text = defuseTime.ToString("N3") + string.Empty;
 			}, WaveManager.Instance.DefuseBonusTime, _fadeTime));
 			_sequence = _sequence.AppendInterval(_stepPauseTime);
 		}

@@ -634,7 +634,7 @@ public class WaveManager : Singleton<WaveManager>
                 // right as its up direction. The X and Y offsets then orbit it around the centre
                 // in degrees.
                 _waveSpecialLookAt.LookAt(Vector3.zero, PhysicsPlayer.Instance.transform.right);
-                if (def.XOffset > 0 || def.YOffset > 0)
+                if (def.XOffset != 0 || def.YOffset != 0)
                 {
                     var up = _waveSpecialLookAt.up;
                     var right = _waveSpecialLookAt.right;

@@ -23,8 +23,8 @@ public class WaveTimeLeftMeshCopy : MonoBehaviour
 		if (WaveManager.Instance != null && _bouncy && !_tweenStarted && WaveManager.Instance.WaveTimeLeft < 5)
 		{
 			_tweenStarted = true;
-			// Pulses endlessly between the current scale and 1.2 times it; OnDisable kills the
-			// tween.
+			// Pulses endlessly between the current scale and 1.2 times it; OnDisable rewinds and
+			// kills the tween.
 			_tween = transform.DOScale(transform.localScale * 1.2f, 0.5f).SetLoops(-1, LoopType.Yoyo);
 		}
  	}
@@ -32,6 +32,10 @@ public class WaveTimeLeftMeshCopy : MonoBehaviour
     private void OnDisable()
     {
         if (_tween != null)
+        {
+            // Back to the scale the pulse started from, so the next pulse does not grow from it.
+            _tween.Rewind();
             _tween.Kill();
+        }
     }
 }

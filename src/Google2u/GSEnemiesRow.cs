@@ -196,7 +196,7 @@ namespace Google2u
 					value = AutoDestroyDistance.ToString();
 					break;
 				case 7:
-					value = ChangePositionAfterShots.ToString();
+					value = string.Join(",", ChangePositionAfterShots);
 					break;
 				case 8:
 					value = MinDistanceBetweenShootingPositions.ToString();
@@ -208,7 +208,7 @@ namespace Google2u
 					value = EscapeDistance.ToString();
 					break;
 				case 11:
-					value = CustomValue.ToString();
+					value = string.Join(",", CustomValue);
 					break;
 			}
 			return value;
@@ -244,7 +244,7 @@ namespace Google2u
 					value = AutoDestroyDistance.ToString();
 					break;
 				case "ChangePositionAfterShots":
-					value = ChangePositionAfterShots.ToString();
+					value = string.Join(",", ChangePositionAfterShots);
 					break;
 				case "MinDistanceBetweenShootingPositions":
 					value = MinDistanceBetweenShootingPositions.ToString();
@@ -256,7 +256,7 @@ namespace Google2u
 					value = EscapeDistance.ToString();
 					break;
 				case "CustomValue":
-					value = CustomValue.ToString();
+					value = string.Join(",", CustomValue);
 					break;
 			}
 			return value;
@@ -276,11 +276,11 @@ namespace Google2u
 			s += "{" + "CanSpawnInCrater : " + CanSpawnInCrater.ToString() + "} ";
 			s += "{" + "SpawnWhenNotNearBomb : " + SpawnWhenNotNearBomb.ToString() + "} ";
 			s += "{" + "AutoDestroyDistance : " + AutoDestroyDistance.ToString() + "} ";
-			s += "{" + "ChangePositionAfterShots : " + ChangePositionAfterShots.ToString() + "} ";
+			s += "{" + "ChangePositionAfterShots : " + string.Join(",", ChangePositionAfterShots) + "} ";
 			s += "{" + "MinDistanceBetweenShootingPositions : " + MinDistanceBetweenShootingPositions.ToString() + "} ";
 			s += "{" + "MaxCountPerWave : " + MaxCountPerWave.ToString() + "} ";
 			s += "{" + "EscapeDistance : " + EscapeDistance.ToString() + "} ";
-			s += "{" + "CustomValue : " + CustomValue.ToString() + "} ";
+			s += "{" + "CustomValue : " + string.Join(",", CustomValue) + "} ";
 			return s;
 		}
 	} // GSEnemiesRow

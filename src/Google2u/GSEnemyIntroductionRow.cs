@@ -74,7 +74,7 @@ namespace Google2u
 					value = EnemyType.ToString();
 					break;
 				case 1:
-					value = SpawnCount.ToString();
+					value = string.Join(",", SpawnCount);
 					break;
 			}
 			return value;
@@ -91,7 +91,7 @@ namespace Google2u
 					value = EnemyType.ToString();
 					break;
 				case "SpawnCount":
-					value = SpawnCount.ToString();
+					value = string.Join(",", SpawnCount);
 					break;
 			}
 			return value;
@@ -102,7 +102,7 @@ namespace Google2u
 		{
             string s = string.Empty;
 			s += "{" + "EnemyType : " + EnemyType.ToString() + "} ";
-			s += "{" + "SpawnCount : " + SpawnCount.ToString() + "} ";
+			s += "{" + "SpawnCount : " + string.Join(",", SpawnCount) + "} ";
 			return s;
 		}
 	} // GSEnemyIntroductionRow

@@ -230,6 +230,12 @@ namespace DG.Tweening
 
         public static bool IsPlaying(this Tween t) => t != null && !t.Killed;
 
+        // Back to the start values, no callbacks.
+        public static void Rewind(this Tween t)
+        {
+            if (t != null && !t.Killed) t.Goto(0, false);
+        }
+
         // As DOTween: internal sequence callbacks fire only withCallbacks; OnComplete always fires.
         public static void Complete(this Tween t, bool withCallbacks = false)
         {

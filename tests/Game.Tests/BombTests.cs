@@ -68,6 +68,8 @@ namespace Game.Tests
                 Assert.False(CraterManager.Instance.IsPositionInCrater(b.transform.position));
             }
             Assert.True(Vector3.Dot(bombs[0].transform.position, bombs[1].transform.position) < 0, "the second bomb lands on the other side");
+            Step();
+            Assert.DoesNotContain(Host.Screen.Objects(), g => g.name == "BombPath"); // each flight's path goes when it lands
             RunUntil(() => EnemySpawn.Instance.Active, 15, "the enemies after the last launch");
             WaitForWorker(() => PathFindingManager.Instance.NodeGrid.Where(n => Vector3.Distance(n.Position, bombs[0].transform.position) < 8).All(n => (n.CollisionMask & 512) != 0), "the bomb's blocker");
             Assert.True(Count("BombMarker") > 0);
@@ -142,6 +144,10 @@ namespace Game.Tests
             RunUntil(() => !player.InAir, 5, "the landing after the blast");
             MineSpawner.Instance.StopActive(); // the wave ends: the other mine beams out
             Assert.False(mines[1].gameObject.activeSelf);
+            MineSpawner.Instance.StartWave(2);
+            MineSpawner.Instance.StopActive(); // before the second mine: none comes
+            Run(8);
+            Assert.Empty(Host.Screen.Active<Mine>());
         }
 
         [Fact]

@@ -76,6 +76,21 @@ namespace Game.Tests
             var far = EnemySpawn.Instance.SpawnEnemyManually(-P.transform.position, Prefab(GSEnemies.rowIds.Tank));
             RunUntil(() => !far.gameObject.activeSelf, 0.5f, "the far tank beamed out");
             RunUntil(() => Enemies.Any(e => e.EnemyType == GSEnemies.rowIds.Tank && e.gameObject.activeSelf && Distance(e) < 55), 3, "a tank near the player instead");
+
+            // The direct-path check casts toward the target: a wall between them is in the way, one behind the enemy is not.
+            var t = P.transform;
+            var walker = Spawn(GSEnemies.rowIds.Melee, 20);
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.gameObject.layer = LayerMask.NameToLayer("CollisionObjects");
+            wall.size = Vector3.one * 6;
+            var inTheWay = typeof(EnemyBase).GetMethod("ObstacleInTheWay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            bool Blocked(float ahead)
+            {
+                wall.transform.position = (t.position + t.right * ahead).normalized * World.PlanetRadius;
+                return (bool)inTheWay.Invoke(walker, new object[] { walker.transform.position, false, -1 });
+            }
+            Assert.True(Blocked(10));
+            Assert.False(Blocked(30));
         }
 
         [Fact]
@@ -261,6 +276,8 @@ namespace Game.Tests
         {
             ToActive(3);
             var type = GSEnemyIntroduction.Instance.Rows[3].EnemyType; // Spitter, in groups of 1 then 2
+            Assert.Equal("1,2", GSEnemyIntroduction.Instance.Rows[3].GetStringData("SpawnCount"));
+            Assert.Equal("1,2", GSEnemyIntroduction.Instance.Rows[3][1]);
             RunUntil(() => Enemies.Count > 0, 40, "the introduction");
             Assert.Equal(3, PlayerPrefs.GetInt("EnemyIntroductionWave"));
             Run(1);

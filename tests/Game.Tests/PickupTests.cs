@@ -59,6 +59,11 @@ namespace Game.Tests
             P.Damage(10, Vector3.zero, DamageType.Default);
             RunUntil(() => !health.gameObject.activeSelf, 1, "the health pickup collected");
             Assert.Equal(P.MaxHealth, P.Health);
+            P.Damage(10, Vector3.zero, DamageType.Default);
+            Assert.Same(health, PickupManager.Instance.SpawnHealth(P.transform.position, 25)); // the same one, from the pool
+            health.GetComponent<Rigidbody>().velocity = Vector3.zero; // dropped at the player's feet
+            Run(0.3f);
+            Assert.Equal(P.MaxHealth - 10, P.Health); // not collected within the no-pickup time
 
             P.EquipWeapon(GSWeapons.rowIds.Shotgun);
             PickupManager.Instance.SpawnWeapon(GSWeapons.rowIds.Shotgun, P.transform);

@@ -143,6 +143,16 @@ namespace Game.Tests
             else Assert.True(P.ActiveWeapon.CurrentAvailableTime < P.ActiveWeapon.AvailableTime, "no ammo spent");
             if (weapon == GSWeapons.rowIds.Electro || weapon == GSWeapons.rowIds.Shotgun || weapon == GSWeapons.rowIds.RocketLauncher)
                 RunUntil(() => first.Health < first.InitialHealth && second.Health < second.InitialHealth, 2, weapon + " hitting both");
+            if (weapon == GSWeapons.rowIds.Electro)
+            {
+                // Out of the chain's reach, the second enemy's beam ends, and so does its damage.
+                var at = (P.transform.position + P.transform.right * 15 + P.transform.forward * 45).normalized * World.PlanetRadius;
+                second.GetComponent<Rigidbody>().position = second.transform.position = at;
+                Run(0.2f);
+                float health = second.Health;
+                Run(1);
+                Assert.Equal(health, second.Health);
+            }
         }
 
         [Fact]

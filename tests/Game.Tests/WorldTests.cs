@@ -87,6 +87,24 @@ namespace Game.Tests
             Assert.DoesNotContain(around.Waypoints, w => Vector3.Distance(w, middle) < 20);
             for (int i = 1; i < around.Waypoints.Length - 1; i++)
                 Assert.True(Vector3.Distance(around.Waypoints[i - 1], around.Waypoints[i]) < 10, "neighbouring nodes"); // grid steps
+
+            // A node baked on two layers keeps the other layer's bit when one layer's collider is destroyed.
+            var grid = PathFindingManager.Instance;
+            var node = grid.NodeGrid.First(n => n.CollisionMask == 0);
+            Collider Box(string layer)
+            {
+                var box = new GameObject(layer).AddComponent<BoxCollider>();
+                box.gameObject.layer = LayerMask.NameToLayer(layer);
+                box.transform.position = node.Position;
+                return box;
+            }
+            var solid = Box("CollisionObjects");
+            Box("BossBombBlocker");
+            Step();
+            foreach (var (layer, radius) in new[] { ("CollisionObjects", 3), ("BossBombBlocker", 12) }) // as the level bakes them
+                grid.BakeCollisionMaskIntoGrid(LayerMask.NameToLayer(layer), LayerMask.GetMask(layer), radius);
+            grid.DestroyCollider(solid);
+            WaitForWorker(() => node.CollisionMask == LayerMask.GetMask("BossBombBlocker"), "the other layer's bit alone");
         }
     }
 }

@@ -60,6 +60,11 @@ namespace RALVONO.Weapons
                 THUtils.Singleton<AudioManager>.Instance.StopLoopingEffect(_loopAudio);
                 CurrentState = State.Inactive;
             }
+            // A warm-up whose trigger was let go never reaches Shooting; it ends without a sound.
+            if (CurrentState == State.Warmup && Time.time - _lastChangeTime > _startAudio.length + 0.1f)
+            {
+                CurrentState = State.Inactive;
+            }
         }
 
         public override bool TryShoot(Quaternion lookRotation, Transform target, Transform owner)

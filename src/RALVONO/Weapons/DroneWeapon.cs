@@ -23,7 +23,7 @@ namespace RALVONO.Weapons
                     return false;
                 }
 
-                var dir = Vector3.ProjectOnPlane(nearestEnemy.transform.position, _owner.up);
+                var dir = Vector3.ProjectOnPlane(nearestEnemy.transform.position - transform.position, _owner.up);
 
                 var look = Quaternion.LookRotation(dir, _owner.up);
 

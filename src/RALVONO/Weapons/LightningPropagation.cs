@@ -40,9 +40,11 @@ namespace RALVONO.Weapons
 
         private void Update()
         {
+            // An end that is gone ends the segment.
             if (_from == null || _to == null)
             {
-                Debug.Log("sd");
+                Stop();
+                return;
             }
             float distance = Vector3.Distance(_from.position, _to.position);
             // A child whose parent is gone stops itself; the root is exempt, as it never had a
@@ -50,6 +52,7 @@ namespace RALVONO.Weapons
             if (distance > _range || (Parent == null && !_isOriginal))
             {
                 Stop();
+                return;
             }
             transform.position = _from.position;
             // Scale follows the segment's distance, so the mesh is expected to be one unit long.
@@ -131,20 +134,24 @@ namespace RALVONO.Weapons
         }
 
         /// <summary>
-        /// Restores the target's speed, stops all children recursively, and reports whether the
-        /// target was killed.
+        /// Restores the target's speed, stops all children recursively, drops out of its parent's
+        /// children, and reports whether the target was killed.
         /// </summary>
         public void Stop(bool enemyKilled = false)
         {
-            var enemy = _to.GetComponent<EnemyBase>();
+            var enemy = _to != null ? _to.GetComponent<EnemyBase>() : null;
             if (enemy != null)
             {
                 enemy.SetSpeedModifier(1);
             }
 
-            foreach (var child in _childs)
+            foreach (var child in _childs.ToList())
             {
                 child.Stop();
+            }
+            if (Parent != null)
+            {
+                Parent._childs.Remove(this);
             }
             if (this != null)
             {
