@@ -236,6 +236,9 @@ namespace Game.Tests
             void Away(float distance) => t.position = (boss.transform.position + (t.position - boss.transform.position).normalized * distance).normalized * t.position.magnitude;
             var gun = (Behaviour)Build.Get(boss, "_shooting");
             gun.enabled = false; // only the lasers hurt
+            Build.Set(boss, "_timeUntilShield", 100f).Set("_shieldAfterSeconds", 100f); // no shield stun (20 to 30 s after each phase change) hiding the lasers
+            EnemySpawn.Instance.SetActive(false); // no other enemy blocks the beams or hurts the player
+            EnemySpawn.Instance.BeamOutKillAllEnemies(boss);
             Disarm();
             Away(10);
             Run(1);
