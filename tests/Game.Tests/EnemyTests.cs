@@ -80,8 +80,7 @@ namespace Game.Tests
             // The direct-path check casts toward the target: a wall between them is in the way, one behind the enemy is not.
             var t = P.transform;
             var walker = Spawn(GSEnemies.rowIds.Melee, 20);
-            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
-            wall.gameObject.layer = LayerMask.NameToLayer("CollisionObjects");
+            var wall = Build.Go<BoxCollider>("Wall", null, "CollisionObjects");
             wall.size = Vector3.one * 6;
             var inTheWay = typeof(EnemyBase).GetMethod("ObstacleInTheWay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             bool Blocked(float ahead)

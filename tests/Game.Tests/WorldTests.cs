@@ -93,8 +93,7 @@ namespace Game.Tests
             var node = grid.NodeGrid.First(n => n.CollisionMask == 0);
             Collider Box(string layer)
             {
-                var box = new GameObject(layer).AddComponent<BoxCollider>();
-                box.gameObject.layer = LayerMask.NameToLayer(layer);
+                var box = Build.Go<BoxCollider>(layer, null, layer);
                 box.transform.position = node.Position;
                 return box;
             }
