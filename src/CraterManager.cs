@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using AdvancedInspector;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -189,10 +190,13 @@ public class CraterManager : Singleton<CraterManager>
         if(!isOk)
         {
             var nearestDist = float.MaxValue;
+            // The special destructible craters that the check counted are candidates too.
+            var craterPositions = ignoreSpecialDestructibles || _specialDestructileCraters == null ? CraterPositions
+                : CraterPositions.Concat(_specialDestructileCraters.Where(d => d != null).Select(d => d.CraterPosition)).ToList();
 
-            for(int i = 0; i < CraterPositions.Count; ++i)
+            for(int i = 0; i < craterPositions.Count; ++i)
             {
-                var iCraterPos = CraterPositions[i];
+                var iCraterPos = craterPositions[i];
 
                 var dist = Vector3.Distance(iCraterPos, potentialCraterPosition);
                 if(dist < nearestDist)
@@ -322,11 +326,11 @@ public class CraterHandler
 
         yield return null;
 
+        yield return null;
         colliderCount = Physics.OverlapSphereNonAlloc(Position, Radius + 5f,
             _colliders,
             LayerMask.GetMask("EnemySpawnPoint"),
             QueryTriggerInteraction.Collide);
-        yield return null;
 
         for(var i = 0; i < colliderCount; i++)
         {

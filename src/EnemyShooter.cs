@@ -92,7 +92,7 @@ public class EnemyShooter : EnemyBase
     private void Start()
     {
         _weaponInstance = WeaponSettings.Instance.SpawnWeaponInstance(_weapon, false, transform);
-        _weaponInstance.transform.SetParent(_weaponParent ?? transform);
+        _weaponInstance.transform.SetParent(_weaponParent != null ? _weaponParent : transform);
         _weaponInstance.transform.localPosition = Vector3.zero;
         _weaponInstance.transform.localScale = Vector3.one;
         // How many shots are fired before moving, drawn from the row's ChangePositionAfterShots

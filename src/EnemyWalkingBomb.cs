@@ -192,7 +192,8 @@ public class EnemyWalkingBomb : EnemyBase
     {
         get { return _state; }
         // Leaving Stun restores walking, hides the shield, re-enables damage and lasers, and
-        // restarts the leg dust check that was stopped when the shield came up.
+        // restarts the leg dust check (stopped when the shield came up, still running after other
+        // stuns).
         protected set
         {
             if (value != EnemyState.Stun && _state == EnemyState.Stun)
@@ -210,6 +211,7 @@ public class EnemyWalkingBomb : EnemyBase
                 THUtils.Singleton<EnemySpawn>.Instance.BeamOutKillAllEnemies(new EnemyBase[] {this});
 
                 // check for legs
+                StopCoroutine(_checkLegs);
                 _checkLegs = StartCoroutine(CheckLegs());
                 // The effect of a new phase is applied only when the stun ends, so the laser
                 // change starts after the phase change animation; it is reset to 0 so it runs

@@ -152,6 +152,10 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
                 sphereCollider.radius = 30;
                 gameObject.layer = LayerMask.NameToLayer("NoBombSpawning");
             }
+            else
+            {
+                CraterManager.Instance.AddSpecialDestructibleCrater(null);
+            }
         }
 
         // Now place the rest of the structures on the map.

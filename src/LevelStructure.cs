@@ -168,7 +168,7 @@ public class LevelStructure : MonoBehaviour
 
     public Vector3 GetPlacementBlockerPosition(int index)
     {
-        SphereCollider blocker = PlacementBlockers[index];
+        SphereCollider blocker = PlacementBlockers != null ? PlacementBlockers[index] : null;
         if (PlacementBlockers == null)
         {
             blocker = GetComponent<SphereCollider>();

@@ -61,11 +61,11 @@ public class LevelStructureManager : THUtils.ScriptableSingleton<LevelStructureM
             // Enable only meshFilters whichs gameObject is child of an enabled destructible
             foreach (DestructibleMarker destructibleMarker in enabledMarker)
             {
-                // A filter under nested markers is added once per marker, giving duplicate
-                // geometry.
+                // A filter under nested markers is added once, for the first of them.
                 if (meshFilter.transform.IsChildOf(destructibleMarker.transform))
                 {
                     enabledMeshFilters.Add(meshFilter);
+                    break;
                 }
             }
         }

@@ -17,6 +17,7 @@ public class LevelStructureMeshRenderer : MonoBehaviour
 
     private void Start()
     {
+        if (_isSmallFiller) return;
         _renderer.material = THUtils.ScriptableSingleton<MaterialSettings>.Instance.LevelStructureMaterial;
     }
 
@@ -32,7 +33,7 @@ public class LevelStructureMeshRenderer : MonoBehaviour
     public void Setup(bool isSmallFiller)
     {
         _isSmallFiller = isSmallFiller;
-        // Small fillers get the batch material; Start may later replace it with the regular one.
+        // Small fillers get the batch material, which Start keeps.
         _renderer.material = isSmallFiller ? THUtils.ScriptableSingleton<MaterialSettings>.Instance.LevelStructureBatchMaterial : THUtils.ScriptableSingleton<MaterialSettings>.Instance.LevelStructureMaterial;
     }
 

@@ -37,7 +37,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	private static Dictionary<MonoBehaviour, List<GridNode>> _blockedPaths;
 	private static Dictionary<MonoBehaviour, float> _blockedPathWeight;
 	public static Dictionary<GridNode, Dictionary<int,List<Collider>>> CollidersPerLayer;
-	private static volatile List<MovingBlocker> _movingBlockers;
+	private static volatile List<MovingBlocker> _movingBlockers = new List<MovingBlocker>();
 	public static NavPathRequest CurrentPathfindingRequest;
 
 	private static int _threadCounter;

@@ -113,7 +113,7 @@ public partial class Player : Singleton<Player>
 		_viewDirection = NormalizeAngle(Mathf.LerpAngle(_viewDirection, _targetDirection,
 			Mathf.Min(1f, Time.deltaTime * turnSpeed)));
 		if (hasValidTarget)
-			LooksAtTarget = Mathf.Abs(_viewDirection - _targetDirection) < 20f;
+			LooksAtTarget = Mathf.Abs(Mathf.DeltaAngle(_viewDirection, _targetDirection)) < 20f;
 		else
 			LooksAtTarget = false;
 

@@ -25,12 +25,13 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0, 1);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpAngle(float a, float b, float t)
+        public static float DeltaAngle(float a, float b)
         {
             float d = (b - a) % 360f;
             if (d < 0) d += 360;
-            return a + (d > 180 ? d - 360 : d) * Clamp01(t);
+            return d > 180 ? d - 360 : d;
         }
+        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
         public static float MoveTowards(float a, float b, float maxDelta) => Abs(b - a) <= maxDelta ? b : a + Math.Sign(b - a) * maxDelta;
     }
 
