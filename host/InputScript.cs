@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The input file: one command a line, "SECONDS COMMAND [ARGS]" at unscaled game seconds (DESIGN §4).
+    /// The input file: one command a line, "SECONDS COMMAND [ARGS]" at unscaled game seconds.
     /// Blank lines and lines starting with # are skipped.
     /// </summary>
     public class InputScript

@@ -7,7 +7,7 @@ using static Host.Build;
 namespace Host
 {
     /// <summary>
-    /// The Menu scene (jobs J01-J05, J44): the main menu buttons, the easter eggs, the volume overlay and
+    /// The Menu scene: the main menu buttons, the easter eggs, the volume overlay and
     /// the planet, plus what every scene holds (Common).
     /// </summary>
     public static class MenuScene

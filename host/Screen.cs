@@ -10,7 +10,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// What the headset would show, as stdout lines (DESIGN §4): "[scene] NAME" after each load, and once a
+    /// What the headset would show, as stdout lines: "[scene] NAME" after each load, and once a
     /// second the texts that changed ("[text] OBJECT = "VALUE"") and a "[hud]" line of the game's state.
     /// </summary>
     public class Screen

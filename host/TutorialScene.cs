@@ -6,7 +6,7 @@ using static Host.Build;
 namespace Host
 {
     /// <summary>
-    /// The Tutorial scene (J47): World plus the TutorialManager with its waypoints in order along a great circle
+    /// The Tutorial scene: World plus the TutorialManager with its waypoints in order along a great circle
     /// from the player's start, their dialogs, the intro and outro cut-scenes, the countdown and the end screen.
     /// Names for the input: the waypoints MovementWaypoint, JetpackWaypoint, JumppadWaypoint, LavaCraterWaypoint,
     /// EnemySpawnWaypoint, BombDefusalWaypoint, DialogBeforeReachWaypoint, EndCutsceneWaypoint (steer to them); Lava
