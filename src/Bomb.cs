@@ -258,7 +258,7 @@ public class Bomb : MonoBehaviour {
         // Blocks pathfinding around the landing point for the whole lifetime; the matching remove
         // request is kept for SetDestroy.
         BlockerRequest request = new BlockerRequest( end, 8f, 512, BlockerRequest.Operation.Add );
-        PathFindingManager.Instance.SceduleRequest( request );
+        PathFindingManager.Instance.ScheduleRequest( request );
 
         _removeBlockerRequest = request.GetRemoveRequest();
 
@@ -462,7 +462,7 @@ public class Bomb : MonoBehaviour {
         PoolManager.Bombs.Despawn( transform );
 
         // remove blockers
-        PathFindingManager.Instance.SceduleRequest( _removeBlockerRequest );
+        PathFindingManager.Instance.ScheduleRequest( _removeBlockerRequest );
 
         // Every damagable except the player takes 9000, enough to kill outright. The player only
         // takes _explosionDamage through its rigidbody, together with the push.

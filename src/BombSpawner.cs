@@ -64,7 +64,7 @@ public class BombSpawner : Singleton<BombSpawner>
 
     private int _totalBombs = 0;
 
-    public bool AllBomsLanded
+    public bool AllBombsLanded
     {
         get
         {

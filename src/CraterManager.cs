@@ -394,7 +394,7 @@ public class CraterHandler
         Singleton<CraterManager>.Instance.StartCoroutine(DestroyEnvironment());
 
         var bRequest = new BlockerRequest(Position, Radius + 5, LayerMask.GetMask("Craters"), BlockerRequest.Operation.Add);
-        PathFindingManager.Instance.SceduleRequest(bRequest);
+        PathFindingManager.Instance.ScheduleRequest(bRequest);
 
         var GO = new GameObject("CraterTrigger");
         GO.transform.position = Position;

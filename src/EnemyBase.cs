@@ -461,7 +461,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         }
     }
 
-    public virtual void Damage(float damage, Vector3 damageOrigon, DamageType damageType, bool continuousDamage = false, Vector3 damageDirection = default(Vector3))
+    public virtual void Damage(float damage, Vector3 damageOrigin, DamageType damageType, bool continuousDamage = false, Vector3 damageDirection = default(Vector3))
     {
         if (_isDead) return;
 
@@ -487,11 +487,11 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
             SphereCollider col = GetComponent<SphereCollider>();
             if (col != null)
             {
-                p = col.ClosestPointOnBounds(damageOrigon);
+                p = col.ClosestPointOnBounds(damageOrigin);
             }
             // Moves the hit point to the same radius as the damage origin, so the effect shows at
             // the projectile's height.
-            p = p.normalized * damageOrigon.magnitude;
+            p = p.normalized * damageOrigin.magnitude;
             ParticleManager.Instance.PlayEffect(ProjectileHit, p, Vector3.ProjectOnPlane(-damageDirection, transform.position));
         }
 
@@ -702,7 +702,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
 
         if (this._removeSelfBlockedNodesTask != null)
         {
-            PathFindingManager.Instance.SceduleRequest(this._removeSelfBlockedNodesTask);
+            PathFindingManager.Instance.ScheduleRequest(this._removeSelfBlockedNodesTask);
         }
 
         if (BlockLocalNodes)
@@ -771,7 +771,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
     protected virtual IEnumerator DoRequestPathfinding(Vector3 targetPosition)
     {
         this._pathRequest = new NavPathRequest(transform.position, targetPosition, OnRecivePath, (int)PathfindingLayers, 0, this,transform);
-        PathFindingManager.Instance.SceduleRequest(this._pathRequest);
+        PathFindingManager.Instance.ScheduleRequest(this._pathRequest);
 
         // Allows only one request per frame, because the flag clears on the next frame and not
         // when the path arrives.

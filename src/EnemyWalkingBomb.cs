@@ -366,10 +366,10 @@ public class EnemyWalkingBomb : EnemyBase
 
     #region Public Methods
 
-    public override void Damage(float damage, Vector3 damageOrigon, DamageType damageType, bool continuousDamage = false,
+    public override void Damage(float damage, Vector3 damageOrigin, DamageType damageType, bool continuousDamage = false,
                                 Vector3 direction = default(Vector3))
     {
-        base.Damage(damage, damageOrigon, damageType, continuousDamage);
+        base.Damage(damage, damageOrigin, damageType, continuousDamage);
 
         // Searches from the last threshold down so the deepest phase whose threshold the health
         // has reached wins; SwitchToPhase ignores phases not past the current one.

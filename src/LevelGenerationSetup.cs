@@ -119,7 +119,7 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
         List<LevelStructure> specialDestructibles = new List<LevelStructure>(_specialDestructibles);
         for (int i = 0; i < Singleton<WaveManager>.Instance.SpecialDestructibleEventCount; i++)
         {
-            if (!Singleton<WaveManager>.Instance.SpecialDestrictibleEventNeedsDestroyable(i))
+            if (!Singleton<WaveManager>.Instance.SpecialDestructibleEventNeedsDestroyable(i))
             {
                 // Events without a destructible still add a null crater so crater indices stay
                 // aligned with event indices.

@@ -203,7 +203,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 		}
 	}
 
-	public void SceduleRequest(IPathfindingTask request)
+	public void ScheduleRequest(IPathfindingTask request)
 	{
 		// The worker is started lazily, and restarted if it stopped; this also resets all
 		// penalties and queues.
@@ -327,7 +327,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	{
 		// Queued as a task so grid masks only change on the worker, between searches.
 		IPathfindingTask request = new ColliderDestroyRequest(collider.gameObject.layer, collider);
-		PathFindingManager.Instance.SceduleRequest(request);
+		PathFindingManager.Instance.ScheduleRequest(request);
 	}
 
 	private void StopPathfinding()

@@ -604,7 +604,7 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
     }
   }
 
-  public void EquipStandartWeapon()
+  public void EquipStandardWeapon()
   {
     AudioManager.Instance.PlayEffect(_switchToDefaultWeapon, this.transform.position);
     EquipWeapon(_startWeapon);

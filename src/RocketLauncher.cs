@@ -60,7 +60,7 @@ public class RocketLauncher : ProjectileWeapon
 
             if (CurrentAvailableTime <= 0 && _isPlayerWeapon && WeaponType != Google2u.GSWeapons.rowIds.Default)
             {
-                Singleton<PhysicsPlayer>.Instance.EquipStandartWeapon();
+                Singleton<PhysicsPlayer>.Instance.EquipStandardWeapon();
             }
             return true;
         }

@@ -355,7 +355,7 @@ public class WaveManager : Singleton<WaveManager>
 
                 MineSpawner.Instance.StartWave(CurrentWaveSettings.Mines);
                 FunnyCommanderLinesConfig.Instance.WaveStarted(CurrentWave);
-                PickupManager.Instance.SetsPawnTimes(CurrentWaveSettings);
+                PickupManager.Instance.SetSpawnTimes(CurrentWaveSettings);
                 AudioManager.Instance.SetMenuActive(false);
                 CurrentWaveStatus = WaveStatus.Active;
                 _warningStarted = false;
@@ -511,7 +511,7 @@ public class WaveManager : Singleton<WaveManager>
         WaveIntro.Instance.Show();
     }
     
-    public bool SpecialDestrictibleEventNeedsDestroyable(int index)
+    public bool SpecialDestructibleEventNeedsDestroyable(int index)
     {
     	return !_specialDestructibleEvents[index].NoDestruction;
     }

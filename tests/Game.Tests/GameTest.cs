@@ -120,7 +120,7 @@ namespace Game.Tests
 
         /// <summary>Runs until that many bombs have been launched and all of them have landed.</summary>
         protected static void WaitForBombsLanded(int count, float seconds) =>
-            RunUntil(() => BombSpawner.Instance.TotalBombs == count && BombSpawner.Instance.AllBomsLanded, seconds, count + " landed bombs");
+            RunUntil(() => BombSpawner.Instance.TotalBombs == count && BombSpawner.Instance.AllBombsLanded, seconds, count + " landed bombs");
 
         /// <summary>
         /// Defuses the active bombs as a bomb does when its defuse time is full (SetDestroy(false), then

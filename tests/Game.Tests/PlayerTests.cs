@@ -193,7 +193,7 @@ namespace Game.Tests
             Resources.Load<DroneAttack>("Perks/DroneAttack").Activate();
             Spawn(GSEnemies.rowIds.Tank, 15);
             RunUntil(() => Find("DroneBullet(Clone)") != null, 2, "a drone bullet");
-            RunUntil(() => BombSpawner.Instance.AllBomsLanded && BombSpawner.Instance.ActiveBombs.Count > 0, 30, "a bomb landed");
+            RunUntil(() => BombSpawner.Instance.AllBombsLanded && BombSpawner.Instance.ActiveBombs.Count > 0, 30, "a bomb landed");
             var bomb = BombSpawner.Instance.ActiveBombs[0].transform;
             P.transform.position = bomb.position + bomb.right * 3;
             RunUntil(() => Find("DefuseBeam") != null, 1, "the defuse beam");

@@ -281,7 +281,7 @@ namespace Game.Tests
                     break;
                 case nameof(FasterDefuseSpeed):
                     var spawner = BombSpawner.Instance;
-                    RunUntil(() => spawner.AllBomsLanded, 20, "the bomb landing");
+                    RunUntil(() => spawner.AllBombsLanded, 20, "the bomb landing");
                     var bar = spawner.ActiveBombs[0].GetComponentInChildren<CircularBar>();
                     var to = spawner.ActiveBombs[0].transform.position;
                     body.position = (to + Vector3.ProjectOnPlane(player.transform.position - to, to).normalized * 4).normalized * World.PlanetRadius;

@@ -70,7 +70,7 @@ namespace Game.Tests
             {
                 NavPath found = null;
                 var requester = PhysicsPlayer.Instance; // any MonoBehaviour stands for the enemy
-                PathFindingManager.Instance.SceduleRequest(new NavPathRequest(from, to, p => found = p, mask, 0, requester, requester.transform));
+                PathFindingManager.Instance.ScheduleRequest(new NavPathRequest(from, to, p => found = p, mask, 0, requester, requester.transform));
                 WaitForWorker(() => found != null, "the path");
                 return found;
             }
@@ -81,7 +81,7 @@ namespace Game.Tests
             Assert.Equal(to, direct.Waypoints.Last());
             Assert.Contains(direct.Waypoints, w => Vector3.Distance(w, middle) < 20);
 
-            PathFindingManager.Instance.SceduleRequest(new BlockerRequest(middle, 20, LayerMask.GetMask("Craters"), BlockerRequest.Operation.Add));
+            PathFindingManager.Instance.ScheduleRequest(new BlockerRequest(middle, 20, LayerMask.GetMask("Craters"), BlockerRequest.Operation.Add));
             var around = Request();
             Assert.Equal(NavPathResult.Success, around.Result);
             Assert.DoesNotContain(around.Waypoints, w => Vector3.Distance(w, middle) < 20);

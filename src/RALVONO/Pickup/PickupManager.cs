@@ -70,7 +70,7 @@ namespace RALVONO.Pickup
 			_weaponPickupInstances = new List<WeaponPickup>();
 			_healthPickupInstances = new List<HealthPickup>();
 
-			// The ranges are only filled by SetsPawnTimes, so at this point they may still hold
+			// The ranges are only filled by SetSpawnTimes, so at this point they may still hold
 			// default values.
 			_nextWeaponTime = UnityUtils.RandomBetween(_weaponTimeRange);
 			_nextHealthTime = UnityUtils.RandomBetween(_healthTimeRange);
@@ -114,7 +114,7 @@ namespace RALVONO.Pickup
 		
 		#region Public Methods
 		    
-		public void SetsPawnTimes(GSWavesRow wave)
+		public void SetSpawnTimes(GSWavesRow wave)
 		{
 			_weaponTimeRange = new RangeFloat(wave.NextWeaponTimeMin, wave.NextWeaponTimeMax);
 			_healthTimeRange = new RangeFloat(wave.NextHealthTimeMin, wave.NextHealthTimeMax);

@@ -62,7 +62,7 @@ namespace RALVONO.Weapons
             {
                 // Damage is per second, scaled by frame time, and applied through the whole chain
                 // from the root beam.
-                _lightningInstance.ApplyDemage(Damage * Time.deltaTime);
+                _lightningInstance.ApplyDamage(Damage * Time.deltaTime);
             }
         }
 

@@ -162,7 +162,7 @@ namespace RALVONO.Weapons
                 _onStop(enemyKilled);
         }
 
-        public void ApplyDemage(float demage)
+        public void ApplyDamage(float damage)
         {
             // The delay is counted down by frame time and no damage is dealt until it has run out.
             if (_initialDamageDelay > 0)
@@ -183,10 +183,10 @@ namespace RALVONO.Weapons
 
             if (damagable != null && !damagable.IsDead)
             {
-                damagable.Damage(demage, _from.position, DamageType.Continuous);
+                damagable.Damage(damage, _from.position, DamageType.Continuous);
                 for (int i = 0; i < _childs.Count; i++)
                 {
-                    _childs[i].ApplyDemage(demage);
+                    _childs[i].ApplyDamage(damage);
                 }
             }
             else

@@ -147,7 +147,7 @@ namespace RALVONO.Weapons
                 CurrentAvailableTime -= ContinuousShooting ? Mathf.Min(Time.time - _lastShotTime, 0.1f) : 1;
                 if (CurrentAvailableTime <= 0)
                 {
-                    Singleton<PhysicsPlayer>.Instance.EquipStandartWeapon();
+                    Singleton<PhysicsPlayer>.Instance.EquipStandardWeapon();
                 }
             }
             _lastShotTime = Time.time;
