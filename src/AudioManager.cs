@@ -170,7 +170,7 @@ public class AudioManager : Singleton<AudioManager>
     SceneManager.sceneLoaded += SceneManagerOnSceneLoaded;
   }
 
-  void SceneManagerOnSceneLoaded(Scene arg0, LoadSceneMode loadSceneMode)
+  void SceneManagerOnSceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
   {
     // Looping sources from the old scene are gone, so their clips are cleared to let them play
     // again.
@@ -207,7 +207,7 @@ public class AudioManager : Singleton<AudioManager>
     }
     else
     {
-      CheckEnemysNear(true);
+      CheckEnemiesNear(true);
     }
   }
 
@@ -219,7 +219,7 @@ public class AudioManager : Singleton<AudioManager>
     }
     else
     {
-      CheckEnemysNear(true);
+      CheckEnemiesNear(true);
     }
   }
 
@@ -239,19 +239,19 @@ public class AudioManager : Singleton<AudioManager>
       switch (_state)
       {
           case GameplayState.Normal:
-              CheckEnemysNear();
+              CheckEnemiesNear();
               break;
 
           case GameplayState.Battle:
-              CheckEnemysNear();
+              CheckEnemiesNear();
               break;
 
           case GameplayState.IntenseBattle:
-              CheckEnemysNear();
+              CheckEnemiesNear();
               break;
 
           case GameplayState.Boss:
-              CheckEnemysNear();
+              CheckEnemiesNear();
               break;
 
           default:
@@ -259,7 +259,7 @@ public class AudioManager : Singleton<AudioManager>
       }
   }
 
-  private void CheckEnemysNear(bool ignoreLastTimeCheck = false)
+  private void CheckEnemiesNear(bool ignoreLastTimeCheck = false)
   {
     // Without an enemy spawner there is no gameplay, so the calm mood is used.
     if (EnemySpawn.Instance == null)

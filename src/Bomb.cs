@@ -287,9 +287,9 @@ public class Bomb : MonoBehaviour {
         rotationKeyframeList.orientation = RotationOrientation.Tangent;
         rotationKeyframeList.space = RotationSpace.World;
 
-        int tangentDistance = 200;
-        int tangentDistance2 = 100;
-        Vector3 tangent1forward = start.forward * tangentDistance2;
+        int flySpeed = 200;
+        int tangentDistance = 100;
+        Vector3 tangent1forward = start.forward * tangentDistance;
 
         int nodeIndex = 0;
         // The path runs start, an optional arc point, the fly-through point, an optional middle
@@ -298,29 +298,29 @@ public class Bomb : MonoBehaviour {
 
         Vector3 startPointOnFlythroughPlane = startPosition.ProjectPointOnPlane( BombFlyThroughPoint.Instance.transform.forward, bombFlyThrough );
         Vector3 endPointOnFlythroughPlane = end.ProjectPointOnPlane( BombFlyThroughPoint.Instance.transform.forward, bombFlyThrough );
-        Plane bobmFlyThroughCheckEndPlane = new Plane( startPointOnFlythroughPlane - bombFlyThrough, Vector3.zero );
+        Plane bombFlyThroughCheckEndPlane = new Plane( startPointOnFlythroughPlane - bombFlyThrough, Vector3.zero );
 
         Vector3 tangentBombFlyThrough;
 
         // If the end lies on the far side of the fly-through point from the start, an extra node
         // at radius 150 is added. The tangent then bends up or down relative to the camera so the
         // curve goes around instead of cutting across.
-        if ( bobmFlyThroughCheckEndPlane.GetSide( endPointOnFlythroughPlane ) ) {
+        if ( bombFlyThroughCheckEndPlane.GetSide( endPointOnFlythroughPlane ) ) {
 
             Vector3 middle1 = ( ( startPosition + bombFlyThrough ) / 2f ).normalized * 150f;
-            Vector3 tangent1 = ( bombFlyThrough - startPosition ).normalized * tangentDistance2;
+            Vector3 tangent1 = ( bombFlyThrough - startPosition ).normalized * tangentDistance;
             path.InsertNode( nodeIndex++, middle1, tangent1, -tangent1, false, Space.World );
 
             var upDownPlane = new Plane( CameraAbovePlayer.Instance.transform.up, Vector3.zero );
             Debug.DrawLine( Vector3.zero, CameraAbovePlayer.Instance.transform.up * 100f, Color.blue, 5f );
 
             if ( upDownPlane.GetSide( end ) ) {
-                tangentBombFlyThrough = CameraAbovePlayer.Instance.transform.up * tangentDistance2;
+                tangentBombFlyThrough = CameraAbovePlayer.Instance.transform.up * tangentDistance;
             } else {
-                tangentBombFlyThrough = -CameraAbovePlayer.Instance.transform.up * tangentDistance2;
+                tangentBombFlyThrough = -CameraAbovePlayer.Instance.transform.up * tangentDistance;
             }
         } else {
-            tangentBombFlyThrough = ( bombFlyThrough - startPointOnFlythroughPlane ).normalized * tangentDistance2;
+            tangentBombFlyThrough = ( bombFlyThrough - startPointOnFlythroughPlane ).normalized * tangentDistance;
         }
 
         path.InsertNode( nodeIndex++, bombFlyThrough, tangentBombFlyThrough, -tangentBombFlyThrough, false, Space.Self );
@@ -346,12 +346,12 @@ public class Bomb : MonoBehaviour {
 
             point = point.normalized * middlePointDistance;
 
-            Vector3 tangent2forward = ( end - startPosition ).normalized * tangentDistance2;
+            Vector3 tangent2forward = ( end - startPosition ).normalized * tangentDistance;
             path.InsertNode( nodeIndex++, point, tangent2forward, -tangent2forward, false, Space.World );
         }
 
         // The end tangent points along the radial line, so the bomb comes down toward the centre.
-        path.InsertNode( nodeIndex++, end, end.normalized * -tangentDistance2, end.normalized * tangentDistance2, false, Space.World );
+        path.InsertNode( nodeIndex++, end, end.normalized * -tangentDistance, end.normalized * tangentDistance, false, Space.World );
 
         // Removes the two nodes past the inserted ones, which the new path already holds.
         path.RemoveNode( nodeIndex );
@@ -363,8 +363,8 @@ public class Bomb : MonoBehaviour {
         move.enabled = true;
         move.path = path;
         move.AddMovingObject( rotationKeyframeList, transform );
-        // The speed equals tangentDistance, 200 units per second along the path.
-        move.speed = tangentDistance;
+        // 200 units per second along the path.
+        move.speed = flySpeed;
 
         while ( move.distance < move.path.length ) {
             yield return null;
@@ -479,13 +479,13 @@ public class Bomb : MonoBehaviour {
 
             // Each rigidbody is collected once, so an object with several colliders is pushed and
             // hurt only once.
-            List<Rigidbody> rigits = new List<Rigidbody>();
+            List<Rigidbody> rigidbodies = new List<Rigidbody>();
 
             for ( int i = 0; i < colliderCount; i++ ) {
                 Collider collider = _explosionColliders[ i ];
 
-                if ( collider.attachedRigidbody != null && !rigits.Contains( collider.attachedRigidbody ) ) {
-                    rigits.Add( collider.attachedRigidbody );
+                if ( collider.attachedRigidbody != null && !rigidbodies.Contains( collider.attachedRigidbody ) ) {
+                    rigidbodies.Add( collider.attachedRigidbody );
                 }
 
                 IDamagable damagable = collider.GetComponent<IDamagable>();
@@ -495,8 +495,8 @@ public class Bomb : MonoBehaviour {
                 }
             }
 
-            for ( int i = 0; i < rigits.Count; i++ ) {
-                Rigidbody rb = rigits[ i ];
+            for ( int i = 0; i < rigidbodies.Count; i++ ) {
+                Rigidbody rb = rigidbodies[ i ];
 
                 rb.AddForce( ( rb.position - transform.position ).normalized * _explosionForce, ForceMode.VelocityChange );
 

@@ -33,7 +33,7 @@ public class BombSpawner : Singleton<BombSpawner>
     [SerializeField]
     private List<Bomb> _activeBombs = new List<Bomb>();
     private List<ProbabilityItem<GameObject>> _bombProbabilities = new List<ProbabilityItem<GameObject>>();
-    private Dictionary<Bomb, Transform> _noBombspawns = new Dictionary<Bomb, Transform>();
+    private Dictionary<Bomb, Transform> _noBombSpawns = new Dictionary<Bomb, Transform>();
 
     private bool _active;
     private bool _spawning;
@@ -144,7 +144,7 @@ public class BombSpawner : Singleton<BombSpawner>
         // This placeholder marks the landing spot, facing the centre, until the bomb lands.
         noBomb.LookAt(Vector3.zero);
         // Dictionary.Add throws if this bomb is still waiting to land from an earlier spawn.
-        _noBombspawns.Add(bomb, noBomb);
+        _noBombSpawns.Add(bomb, noBomb);
 
         // Launch effects and sound play only while the commander ship is active.
         if (CommanderShip.Instance != null && CommanderShip.Instance.gameObject.activeSelf)
@@ -260,7 +260,7 @@ public class BombSpawner : Singleton<BombSpawner>
             }
         }
 
-        _noBombspawns.Clear();
+        _noBombSpawns.Clear();
 
         int sphereCastCount = 0;
 
@@ -363,8 +363,8 @@ public class BombSpawner : Singleton<BombSpawner>
         bomb.BombLanded -= SpawnedBombOnBombLanded;
         _landedBombsCount++;
         // The landing-spot placeholder goes back to the pool once its bomb is down.
-        PoolManager.Objects.Despawn(_noBombspawns[bomb]);
-        _noBombspawns.Remove(bomb); // the pool may hand this bomb out again in the same wave
+        PoolManager.Objects.Despawn(_noBombSpawns[bomb]);
+        _noBombSpawns.Remove(bomb); // the pool may hand this bomb out again in the same wave
     }
 
     protected virtual void OnLastBombLaunched()

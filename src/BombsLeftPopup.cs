@@ -90,13 +90,13 @@ public class BombsLeftPopup : Singleton<BombsLeftPopup>
 
     }
 
-    private void FadeText(TextMesh waveText, bool setVisible)
+    private void FadeText(TextMesh text, bool setVisible)
     {
         float targetAlpha = setVisible ? 1f : 0f;
         float duration = this._fadeDuration;
-        DOTween.ToAlpha(() => waveText.color, delegate (Color value)
+        DOTween.ToAlpha(() => text.color, delegate (Color value)
         {
-            waveText.color = value;
+            text.color = value;
         }, targetAlpha, duration)
             .SetUpdate(isIndependentUpdate: true);
     }

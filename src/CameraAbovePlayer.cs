@@ -89,20 +89,20 @@ public class CameraAbovePlayer : Singleton<CameraAbovePlayer>
         // target. It is zero when directly above.
         _distanceToViewTarget = Vector3.Distance(normal * _lookAtTarget.position.magnitude, _lookAtTarget.position);
 
-        Vector3 target = _lookAtTarget.right;
+        Vector3 up = _lookAtTarget.right;
 
         // The up vector is blended at 2 per second so a target change turns the view gradually.
         if (_notPlayer)
         {
             _oldWorldUp = Vector3.Lerp(_oldWorldUp, _lookAtTarget.up, Time.deltaTime * 2);
-            target = _oldWorldUp;
+            up = _oldWorldUp;
         }
         else
         {
-            _oldWorldUp = Vector3.Lerp(_oldWorldUp, target, Time.deltaTime * 2);
-            target = _oldWorldUp;
+            _oldWorldUp = Vector3.Lerp(_oldWorldUp, up, Time.deltaTime * 2);
+            up = _oldWorldUp;
         }
-        transform.LookAt(Vector3.zero, target);
+        transform.LookAt(Vector3.zero, up);
     }
 
     public void OverrideViewTarget(Transform target)

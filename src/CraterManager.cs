@@ -41,9 +41,9 @@ public class CraterManager : Singleton<CraterManager>
     /// Keyed by the exact Vector3, so later calls have to pass the identical position that was
     /// prepared.
     /// </summary>
-    private Dictionary<Vector3, CraterHandler> _craterPreperations;
+    private Dictionary<Vector3, CraterHandler> _craterPreparations;
     private bool _didSpawnCraters;
-    private readonly List<SpecialDestructible> _specialDestructileCraters = new List<SpecialDestructible>();
+    private readonly List<SpecialDestructible> _specialDestructibleCraters = new List<SpecialDestructible>();
 
     [Inspect]
     public float DestroyedPlanetArea
@@ -72,7 +72,7 @@ public class CraterManager : Singleton<CraterManager>
         _mesh = GetComponent<MeshFilter>().mesh;
         _vertexCount = _mesh.vertexCount;
 
-        _craterPreperations = new Dictionary<Vector3, CraterHandler>(50);
+        _craterPreparations = new Dictionary<Vector3, CraterHandler>(50);
         CraterPositions = new List<Vector3>();
     }
 
@@ -93,7 +93,7 @@ public class CraterManager : Singleton<CraterManager>
         // A null entry is still added to the list, so indices passed to
         // CreateSpecialDestructibleCrater stay aligned. Such null entries are skipped in
         // IsPositionOkForCrater.
-        _specialDestructileCraters.Add(destructible);
+        _specialDestructibleCraters.Add(destructible);
 
         if(destructible != null)
             PrepareCrater(destructible.CraterPosition);
@@ -101,34 +101,34 @@ public class CraterManager : Singleton<CraterManager>
 
     public void CreateSpecialDestructibleCrater(int index)
     {
-        SpawnCrater(_specialDestructileCraters[index].CraterPosition);
-        Destroy(_specialDestructileCraters[index].gameObject);
+        SpawnCrater(_specialDestructibleCraters[index].CraterPosition);
+        Destroy(_specialDestructibleCraters[index].gameObject);
     }
     
     public void PrepareCrater(Vector3 position)
     {
         // Preparing the same position twice is a no-op, so the vertex search never runs twice for
         // it.
-        if(_craterPreperations.ContainsKey(position)) return;
+        if(_craterPreparations.ContainsKey(position)) return;
 
         var handler = new CraterHandler(position, CraterRadius, _mesh);
-        _craterPreperations.Add(position, handler);
+        _craterPreparations.Add(position, handler);
     }
 
     public void DestroyEnvironment(Vector3 position)
     {
-        if(!_craterPreperations.ContainsKey(position))
+        if(!_craterPreparations.ContainsKey(position))
         {
             Debug.LogError("Crater was not prepared. Use PrepareCrater() first");
             return;
         }
 
-        StartCoroutine(_craterPreperations[position].DestroyEnvironment());
+        StartCoroutine(_craterPreparations[position].DestroyEnvironment());
     }
 
     public void SpawnCrater(Vector3 position, bool canDestroyPlanet = false)
     {
-        if(!_craterPreperations.ContainsKey(position))
+        if(!_craterPreparations.ContainsKey(position))
         {
             Debug.LogError("Crater was not prepared. Use PrepareCrater() first");
             return;
@@ -138,7 +138,7 @@ public class CraterManager : Singleton<CraterManager>
         // before then, the lookup throws.
         this.DelayExec(_craterSpawnDelay, () =>
         {
-            _craterPreperations[position].PlaceCrater(canDestroyPlanet);
+            _craterPreparations[position].PlaceCrater(canDestroyPlanet);
 
             _didSpawnCraters = true;
         });
@@ -146,7 +146,7 @@ public class CraterManager : Singleton<CraterManager>
 
     public void CancelCrater(Vector3 position)
     {
-        _craterPreperations.Remove(position);
+        _craterPreparations.Remove(position);
     }
 
     public void RegisterCraterEnemyCollider(Collider col)
@@ -165,11 +165,11 @@ public class CraterManager : Singleton<CraterManager>
                 return false;
         }
 
-        if(!ignoreSpecialDestructibles && _specialDestructileCraters != null)
+        if(!ignoreSpecialDestructibles && _specialDestructibleCraters != null)
         {
-            for(var i = 0; i < _specialDestructileCraters.Count; ++i)
+            for(var i = 0; i < _specialDestructibleCraters.Count; ++i)
             {
-                var destructible = _specialDestructileCraters[i];
+                var destructible = _specialDestructibleCraters[i];
                 if(destructible == null) continue;
 
                 var iCraterPos = destructible.CraterPosition;
@@ -191,8 +191,8 @@ public class CraterManager : Singleton<CraterManager>
         {
             var nearestDist = float.MaxValue;
             // The special destructible craters that the check counted are candidates too.
-            var craterPositions = ignoreSpecialDestructibles || _specialDestructileCraters == null ? CraterPositions
-                : CraterPositions.Concat(_specialDestructileCraters.Where(d => d != null).Select(d => d.CraterPosition)).ToList();
+            var craterPositions = ignoreSpecialDestructibles || _specialDestructibleCraters == null ? CraterPositions
+                : CraterPositions.Concat(_specialDestructibleCraters.Where(d => d != null).Select(d => d.CraterPosition)).ToList();
 
             for(int i = 0; i < craterPositions.Count; ++i)
             {
@@ -258,7 +258,7 @@ public class CraterHandler
     public readonly Vector3 Position;
     public readonly float Radius;
 
-    public int[] AffectedVertecies;
+    public int[] AffectedVertices;
 
     private readonly Mesh _targetMesh;
     /// <summary>
@@ -266,22 +266,22 @@ public class CraterHandler
     /// </summary>
     private Collider[] _colliders = new Collider[100];
 
-    public CraterHandler(Vector3 position, float radius, Mesh _planetMesh)
+    public CraterHandler(Vector3 position, float radius, Mesh planetMesh)
     {
         Position = position;
         Radius = radius;
-        _targetMesh = _planetMesh;
-        // The vertex search starts immediately, so AffectedVertecies stays null until it finishes.
+        _targetMesh = planetMesh;
+        // The vertex search starts immediately, so AffectedVertices stays null until it finishes.
         Singleton<CraterManager>.Instance.StartCoroutine(
-            PrepareVertecies(_planetMesh));
+            PrepareVertices(planetMesh));
     }
 
     public void PlaceCrater(bool canDestroyPlanet)
     {
         // If the vertex search is still running, placement waits until it completes.
-        if(AffectedVertecies == null)
+        if(AffectedVertices == null)
         {
-            Singleton<CraterManager>.Instance.DelayUntil(() => AffectedVertecies != null,
+            Singleton<CraterManager>.Instance.DelayUntil(() => AffectedVertices != null,
                 () => DoPlaceCrater(canDestroyPlanet));
         }
         else
@@ -339,22 +339,22 @@ public class CraterHandler
         }
     }
 
-    private IEnumerator PrepareVertecies(Mesh _planetMesh)
+    private IEnumerator PrepareVertices(Mesh planetMesh)
     {
 
-        var indecies = new List<int>();
+        var indices = new List<int>();
         // Mesh vertices are in unit-sphere local space. For example, a radius of 26 on a planet of
         // radius 100 gives a search distance of 0.26.
         var normalizedPosition = Position / PlanetMarker.Radius;
         var normalizedRadius = Radius / PlanetMarker.Radius;
 
-        var vertecies = _planetMesh.vertices;
+        var vertices = planetMesh.vertices;
 
-        for(int i = 0; i < vertecies.Length; ++i)
+        for(int i = 0; i < vertices.Length; ++i)
         {
-            if(Vector3.Distance(vertecies[i], normalizedPosition) < normalizedRadius)
+            if(Vector3.Distance(vertices[i], normalizedPosition) < normalizedRadius)
             {
-                indecies.Add(i);
+                indices.Add(i);
             }
 
             // Yields after every 200 vertices to spread the search over frames.
@@ -364,7 +364,7 @@ public class CraterHandler
             }
         }
 
-        AffectedVertecies = indecies.ToArray();
+        AffectedVertices = indices.ToArray();
     }
 
     private void DoPlaceCrater(bool canDestroyPlanet)
@@ -373,9 +373,9 @@ public class CraterHandler
 
         var planetColors = _targetMesh.colors32;
 
-        for(var i = 0; i < AffectedVertecies.Length; i++)
+        for(var i = 0; i < AffectedVertices.Length; i++)
         {
-            var index = AffectedVertecies[i];
+            var index = AffectedVertices[i];
             // A red value above 128 marks intact surface. Already-green vertices from overlapping
             // craters are not counted again.
             if(planetColors[index].r > 128)
@@ -393,18 +393,18 @@ public class CraterHandler
 
         Singleton<CraterManager>.Instance.StartCoroutine(DestroyEnvironment());
 
-        var bRequest = new BlockerRequest(Position, Radius + 5, LayerMask.GetMask("Craters"), BlockerRequest.Operation.Add);
-        PathFindingManager.Instance.ScheduleRequest(bRequest);
+        var blockerRequest = new BlockerRequest(Position, Radius + 5, LayerMask.GetMask("Craters"), BlockerRequest.Operation.Add);
+        PathFindingManager.Instance.ScheduleRequest(blockerRequest);
 
-        var GO = new GameObject("CraterTrigger");
-        GO.transform.position = Position;
-        GO.transform.rotation = Quaternion.LookRotation(Position) * Quaternion.Euler(90f, 0f, 0f);
-        GO.transform.SetParent(Singleton<PlanetMarker>.Instance.transform);
+        var craterTrigger = new GameObject("CraterTrigger");
+        craterTrigger.transform.position = Position;
+        craterTrigger.transform.rotation = Quaternion.LookRotation(Position) * Quaternion.Euler(90f, 0f, 0f);
+        craterTrigger.transform.SetParent(Singleton<PlanetMarker>.Instance.transform);
 
         // This trigger is on the Craters layer, which is the same mask used by the pathfinding
         // blocker above.
-        GO.layer = (int)THLayers.Craters;
-        var sphere = GO.AddComponent<SphereCollider>();
+        craterTrigger.layer = (int)THLayers.Craters;
+        var sphere = craterTrigger.AddComponent<SphereCollider>();
         sphere.radius = Radius - 2;
         sphere.isTrigger = true;
 

@@ -11,7 +11,7 @@ public class DamageLaserMarker : ObjectCollectionBase<DamageLaserMarker>
     private ParticleSystem _robotHitParticle;
     private ParticleSystem _collisionParticleInstance;
 
-    BombLaser _bombLaserParrent;
+    BombLaser _bombLaserParent;
 
     /// <summary>
     /// The obstacle effect depends on whether the laser sits under a walking bomb.
@@ -32,7 +32,7 @@ public class DamageLaserMarker : ObjectCollectionBase<DamageLaserMarker>
         _collisionParticleInstance.transform.parent = transform;
         _collisionParticleInstance.transform.localScale = Vector3.one;
 
-        _bombLaserParrent = GetComponentInParent<BombLaser>();
+        _bombLaserParent = GetComponentInParent<BombLaser>();
 
         _robotHitParticle = Instantiate(THResources.Effects.FXShieldImpactHexagon.Load(), transform)
             .GetComponent<ParticleSystem>();
@@ -64,13 +64,13 @@ public class DamageLaserMarker : ObjectCollectionBase<DamageLaserMarker>
             //make laser collide with close obsticle
             transform.localScale = new Vector3(1, 1, Vector3.Distance(transform.position, hit.point) / _length);
 
-            var checkIfItIsDamagable = hit.transform.GetComponentInParent<IDamagable>();
-            if (checkIfItIsDamagable != null)
+            var damagable = hit.transform.GetComponentInParent<IDamagable>();
+            if (damagable != null)
             {
                 // Damage is applied on every physics step while the beam touches the target.
-                _bombLaserParrent.DoDamage(checkIfItIsDamagable);
+                _bombLaserParent.DoDamage(damagable);
 
-                var enemyBase = checkIfItIsDamagable as EnemyBase;
+                var enemyBase = damagable as EnemyBase;
                 if (enemyBase != null && enemyBase.IsRobot)
                 {
                     if (!_robotHitParticle.isPlaying)

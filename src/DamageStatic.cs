@@ -18,10 +18,10 @@ public class DamageStatic : MonoBehaviour
 
         if (_damage > 0)
         {
-            IDamagable checkIfItIsDamagable = other.GetComponent<IDamagable>();
-            if (checkIfItIsDamagable != null)
+            IDamagable damagable = other.GetComponent<IDamagable>();
+            if (damagable != null)
             {
-                checkIfItIsDamagable.Damage(_damage, transform.position, DamageType.None);
+                damagable.Damage(_damage, transform.position, DamageType.None);
             }
         }
 

@@ -7,10 +7,10 @@ public class DestructibleMarker : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        LevelStructure levelStructureParrent = GetComponentInParent<LevelStructure>();
-        if (levelStructureParrent != null)
+        LevelStructure levelStructureParent = GetComponentInParent<LevelStructure>();
+        if (levelStructureParent != null)
         {
-            levelStructureParrent.OnDestroyPart(this);
+            levelStructureParent.OnDestroyPart(this);
         }
     }
 }

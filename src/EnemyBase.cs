@@ -68,7 +68,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
     public event Action<EnemyBase, float> Deactivate;
     public event Action<EnemyBase> KilledByDamage;
 
-    protected virtual Vector3 _deathScalings
+    protected virtual Vector3 DeathScaling
     {
         get
         {
@@ -632,10 +632,10 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         ChangeWalking(walk: true);
     }
 
-    protected Vector3 RotateToTarget(Vector3 targetPostition)
+    protected Vector3 RotateToTarget(Vector3 targetPosition)
     {
         // The position vector serves as the local up direction on the sphere.
-        Vector3 relativePos = Vector3.ProjectOnPlane(targetPostition, transform.position);
+        Vector3 relativePos = Vector3.ProjectOnPlane(targetPosition, transform.position);
 
         if (!_rotateTowardsEnemy) return relativePos;
         transform.rotation = Quaternion.LookRotation(relativePos,transform.position);
@@ -679,12 +679,12 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         }
         else
         {
-            ParticleManager.Instance.PlayEffect(DeathParticlePrefab, transform.position, transform.rotation, null, _deathScalings);
+            ParticleManager.Instance.PlayEffect(DeathParticlePrefab, transform.position, transform.rotation, null, DeathScaling);
 
             // The ground effect plays when a ground collider lies within 2 units.
             if (DeathParticlePrefabOnGround && Physics.CheckSphere(transform.position, 2,1 << LayerIndex.Ground.Index))
             {
-                ParticleManager.Instance.PlayEffect(DeathParticlePrefabOnGround, transform.position, transform.rotation,null, _deathScalings);
+                ParticleManager.Instance.PlayEffect(DeathParticlePrefabOnGround, transform.position, transform.rotation,null, DeathScaling);
             }
         }
 
@@ -770,7 +770,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
 
     protected virtual IEnumerator DoRequestPathfinding(Vector3 targetPosition)
     {
-        this._pathRequest = new NavPathRequest(transform.position, targetPosition, OnRecivePath, (int)PathfindingLayers, 0, this,transform);
+        this._pathRequest = new NavPathRequest(transform.position, targetPosition, OnReceivePath, (int)PathfindingLayers, 0, this,transform);
         PathFindingManager.Instance.ScheduleRequest(this._pathRequest);
 
         // Allows only one request per frame, because the flag clears on the next frame and not
@@ -779,7 +779,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         _waitForCoroutine = false;
     }
 
-    private void OnRecivePath(NavPath navPath)
+    private void OnReceivePath(NavPath navPath)
     {
         this._pathRequest = null;
         

@@ -24,13 +24,13 @@ public class EnemyMelee : EnemyBase
     /// <summary>
     /// Death scale follows the size flag; _big wins if both flags are set.
     /// </summary>
-    protected override Vector3 _deathScalings
+    protected override Vector3 DeathScaling
     {
         get
         {
             if (_big) return new Vector3(1.5f, 1.5f, 1.5f);
             if (_small) return new Vector3(0.6f, 0.6f, 0.6f);
-            return base._deathScalings;
+            return base.DeathScaling;
         }
     }
 

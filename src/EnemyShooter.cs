@@ -26,7 +26,7 @@ public class EnemyShooter : EnemyBase
     /// <summary>
     /// Holds the chosen firing spot so later pathfinding requests reuse it while it stays valid.
     /// </summary>
-    private Vector3? _cashedTargetPoint;
+    private Vector3? _cachedTargetPoint;
     private int _shotCount;
     private Vector3 _lastShootingPosition;
     protected int _randomSign;
@@ -98,17 +98,17 @@ public class EnemyShooter : EnemyBase
         // How many shots are fired before moving, drawn from the row's ChangePositionAfterShots
         // list.
         _shotsTillMove = RandomE.GetRandom(PossibleShotsTillMove);
-        _cashedTargetPoint = null;
+        _cachedTargetPoint = null;
         _randomSign = 1;
     }
 
     protected override void OnDrawGizmos()
     {
         base.OnDrawGizmos();
-        if (_cashedTargetPoint != null)
+        if (_cachedTargetPoint != null)
         {
             Gizmos.color = Color.blue;
-            Gizmos.DrawSphere(_cashedTargetPoint.Value, 3);
+            Gizmos.DrawSphere(_cachedTargetPoint.Value, 3);
         }
     }
 
@@ -151,15 +151,15 @@ public class EnemyShooter : EnemyBase
     {
         // A cached spot is reused only while it is still in range with a clear line; otherwise it
         // is dropped and a new one is searched.
-        if (_cashedTargetPoint != null)
+        if (_cachedTargetPoint != null)
         {
-            if (ValidatePathfindingTargetPoint(_cashedTargetPoint.Value, false))
+            if (ValidatePathfindingTargetPoint(_cachedTargetPoint.Value, false))
             {
-                targetPosition = _cashedTargetPoint.Value;
+                targetPosition = _cachedTargetPoint.Value;
                 yield return base.DoRequestPathfinding(targetPosition);
                 yield break;
             }
-            _cashedTargetPoint = null;
+            _cachedTargetPoint = null;
         }
 
         // Closer than EscapeDistance, the search skips the rule about moving away from the last
@@ -176,7 +176,7 @@ public class EnemyShooter : EnemyBase
                 if (doEscape || 
                     Vector3.Distance(targetPosition, _lastShootingPosition) > MinDistanceToNextShootingPosition)
                 {
-                    _cashedTargetPoint = targetPosition;
+                    _cachedTargetPoint = targetPosition;
                     yield return base.DoRequestPathfinding(targetPosition);
                     yield break;
                 }
@@ -275,7 +275,7 @@ public class EnemyShooter : EnemyBase
 
     protected override void OnWaypointEndReached()
     {
-        _cashedTargetPoint = null;
+        _cachedTargetPoint = null;
         State = EnemyState.Attack;
         base.OnWaypointEndReached();
     }
@@ -340,7 +340,7 @@ public class EnemyShooter : EnemyBase
     {
         _lastShootingPosition = transform.position;
         _shotCount = 0;
-        _cashedTargetPoint = null;
+        _cachedTargetPoint = null;
         _randomSign = Random.value > 0.5 ? -1 : 1;
         _shotsTillMove = RandomE.GetRandom(PossibleShotsTillMove);
         State = EnemyState.Pathfinding;

@@ -15,7 +15,7 @@ using Random = UnityEngine.Random;
 public class EnemySpawn : Singleton<EnemySpawn>
 {
     private const int PlanetSurfaceLayerMask = 512;
-    private const int TransmitterEffectRadiusLayerMask = 2048;
+    private const int CratersLayerMask = 2048;
     /// <summary>
     /// Layer masks are bit masks: 512 is layer 9, 2048 is layer 11, 4194304 is layer 22, and
     /// 134218240 is layers 9 and 27 combined, so a single CheckSphere tests planet surface and
@@ -91,15 +91,15 @@ public class EnemySpawn : Singleton<EnemySpawn>
     void Start()
     {
         _placeTransform = new GameObject("Placer").transform;
-        float newPos = 10;
-        _innerSpawnPositions[0] = new Vector3(newPos, 0, newPos);
-        _innerSpawnPositions[1] = new Vector3(0, 0, newPos);
-        _innerSpawnPositions[2] = new Vector3(-newPos, 0, newPos);
-        _innerSpawnPositions[3] = new Vector3(newPos, 0, 0);
-        _innerSpawnPositions[4] = new Vector3(-newPos, 0, 0);
-        _innerSpawnPositions[5] = new Vector3(newPos, 0, -newPos);
-        _innerSpawnPositions[6] = new Vector3(0, 0, -newPos);
-        _innerSpawnPositions[7] = new Vector3(-newPos, 0, -newPos);
+        float ringOffset = 10;
+        _innerSpawnPositions[0] = new Vector3(ringOffset, 0, ringOffset);
+        _innerSpawnPositions[1] = new Vector3(0, 0, ringOffset);
+        _innerSpawnPositions[2] = new Vector3(-ringOffset, 0, ringOffset);
+        _innerSpawnPositions[3] = new Vector3(ringOffset, 0, 0);
+        _innerSpawnPositions[4] = new Vector3(-ringOffset, 0, 0);
+        _innerSpawnPositions[5] = new Vector3(ringOffset, 0, -ringOffset);
+        _innerSpawnPositions[6] = new Vector3(0, 0, -ringOffset);
+        _innerSpawnPositions[7] = new Vector3(-ringOffset, 0, -ringOffset);
         StartCoroutine(CheckBombNear());
         _spawnsOfType = new Dictionary<GSEnemies.rowIds, int>();
     }
@@ -153,7 +153,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
                 {
                     if (Vector3.Distance(spawnposition, Singleton<PhysicsPlayer>.Instance.transform.position) > _distanceToPlayerRange.min / 2f)
                     {
-                        if (ai.CanSpawnInCrater || !Physics.CheckSphere(spawnposition, 15, TransmitterEffectRadiusLayerMask))
+                        if (ai.CanSpawnInCrater || !Physics.CheckSphere(spawnposition, 15, CratersLayerMask))
                         {
                             check = false;
                         }
@@ -486,7 +486,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
                         ))
                 {
                     //crater might be on enemies required position, chek if crater bool is set
-                    inCrater = Physics.CheckSphere(spawnposition, 15, TransmitterEffectRadiusLayerMask);
+                    inCrater = Physics.CheckSphere(spawnposition, 15, CratersLayerMask);
                     if (!inCrater)
                     {
                         //has no enemy and no crater

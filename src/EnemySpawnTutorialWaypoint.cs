@@ -13,7 +13,7 @@ public class EnemySpawnTutorialWaypoint : TutorialWaypoint
     [SerializeField] private Transform[] _enemySpawnPointsB;
 
     [SerializeField] private Dialog _afterEnemiesDialog;
-    private Vector3 _lastEnemiePosition;
+    private Vector3 _lastEnemyPosition;
 
     /// <summary>
     /// Every spawn point in both arrays gets one enemy of its prefab. The step waits until
@@ -47,7 +47,7 @@ public class EnemySpawnTutorialWaypoint : TutorialWaypoint
         Singleton<EnemySpawn>.Instance.EnemyKilled -= InstanceOnEnemyKilled;
         Singleton<PhysicsPlayer>.Instance.TutorialSetHealth();
 
-        var pickup = SpawnHealth(_lastEnemiePosition);
+        var pickup = SpawnHealth(_lastEnemyPosition);
         Singleton<PlayerDrone>.Instance.OverrideTargetPoint(pickup.transform);
         Singleton<PlayerHealthDisplay>.Instance.SetBlink(true);
         Transform blinkEffect = SpawnHealthbarBlink();
@@ -79,7 +79,7 @@ public class EnemySpawnTutorialWaypoint : TutorialWaypoint
 
     private void InstanceOnEnemyKilled(EnemyBase enemyBase)
     {
-        _lastEnemiePosition = enemyBase.transform.position;
+        _lastEnemyPosition = enemyBase.transform.position;
     }
 
     private static Transform SpawnHealthbarBlink()
@@ -92,13 +92,13 @@ public class EnemySpawnTutorialWaypoint : TutorialWaypoint
         return blinkEffect;
     }
 
-    private PickupBase SpawnHealth(Vector3 lastEnemiePosition)
+    private PickupBase SpawnHealth(Vector3 lastEnemyPosition)
     {
         // The pickup is launched at 20 units along the player-to-enemy direction plus 30 along the
         // pickup's own normalized world position. For example, a pickup at (0,10,0) gets an extra
         // (0,30,0).
-        PickupBase pickup = SingletonAutoInstance<PickupManager>.Instance.SpawnHealth(lastEnemiePosition, 10000);
-        Vector3 worldDirection = (lastEnemiePosition - Singleton<PhysicsPlayer>.Instance.transform.position).normalized * 20;
+        PickupBase pickup = SingletonAutoInstance<PickupManager>.Instance.SpawnHealth(lastEnemyPosition, 10000);
+        Vector3 worldDirection = (lastEnemyPosition - Singleton<PhysicsPlayer>.Instance.transform.position).normalized * 20;
         worldDirection += pickup.transform.position.normalized * 30;
         pickup.GetComponent<Rigidbody>().velocity = worldDirection;
         return pickup;

@@ -393,15 +393,15 @@ public class EnemyWalkingBomb : EnemyBase
         if (Health < healthPart * 2 && !_damageObjects[1].activeSelf)
         {
             _damageObjects[1].SetActive(true);
-            var emmission = _damageObjects[3].GetComponent<ParticleSystem>().emission;
-            emmission.rate = new ParticleSystem.MinMaxCurve(5);
+            var emission = _damageObjects[3].GetComponent<ParticleSystem>().emission;
+            emission.rate = new ParticleSystem.MinMaxCurve(5);
         }
 
         if (Health < healthPart * 1 && !_damageObjects[2].activeSelf)
         {
             _damageObjects[2].SetActive(true);
-            var emmission = _damageObjects[3].GetComponent<ParticleSystem>().emission;
-            emmission.rate = new ParticleSystem.MinMaxCurve(10);
+            var emission = _damageObjects[3].GetComponent<ParticleSystem>().emission;
+            emission.rate = new ParticleSystem.MinMaxCurve(10);
         }
     }
 

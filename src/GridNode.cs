@@ -78,9 +78,9 @@ public class GridNode
 		EstimatedCost = UnityEngine.Vector3.Angle(Position, goal.Position)/360.0f * 2 * UnityEngine.Mathf.PI * Position.magnitude;
 	}
 
-	public void SetChildren(System.Collections.Generic.IEnumerable<GridNode> childs)
+	public void SetChildren(System.Collections.Generic.IEnumerable<GridNode> children)
 	{
-		Children = childs.Cast<GridNode>();
+		Children = children;
 	}
 
 	public bool IsGoal(GridNode goal)
@@ -121,7 +121,7 @@ public class GridNode
 	private bool IsEqual (GridNode goal)
 	{
 		// Two nodes at the same position count as equal even when they are different objects.
-		return ((object) goal == this) || goal.Position == Position;
+		return (goal == this) || goal.Position == Position;
 	}
 	#endregion
 }

@@ -46,23 +46,23 @@ public class LavaParticle : MonoBehaviour
     {
         while(true)
         {
-            var nextLavgaSpot = GetNextLavgaSpot();
+            var nextLavaSpot = GetNextLavaSpot();
 
             // Up to 10 redraws look for a spot within 110° of the camera direction. After that,
             // the last pick is used anyway.
-            for(int iTrie = 0; iTrie < 10; ++iTrie)
+            for(int iTry = 0; iTry < 10; ++iTry)
             {
-                var angle = Vector3.Angle(CameraAbovePlayer.Instance.transform.position, nextLavgaSpot);
+                var angle = Vector3.Angle(CameraAbovePlayer.Instance.transform.position, nextLavaSpot);
 
                 if(angle < 110f)
                     break;
 
-                nextLavgaSpot = GetNextLavgaSpot();
+                nextLavaSpot = GetNextLavaSpot();
             }
 
 
             // Placed 12 units below the surface radius, facing outward from the centre.
-            transform.position = nextLavgaSpot.normalized * (PlanetMarker.Radius - 12);
+            transform.position = nextLavaSpot.normalized * (PlanetMarker.Radius - 12);
             transform.rotation = Quaternion.LookRotation(transform.position);
 
             _lavaParticle.Stop();
@@ -71,7 +71,7 @@ public class LavaParticle : MonoBehaviour
         }
     }
 
-    private void OnWaveEnd(int obj)
+    private void OnWaveEnd(int wave)
     {
         var craterPositions = new List<Vector3>();
         for(int i = 0; i < CraterManager.Instance.ActiveCraterEnemyCollider.Count; i++)
@@ -91,7 +91,7 @@ public class LavaParticle : MonoBehaviour
         }
     }
 
-    private Vector3 GetNextLavgaSpot()
+    private Vector3 GetNextLavaSpot()
     {
         return _craterPositions.Next;
     }

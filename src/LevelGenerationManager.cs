@@ -49,11 +49,11 @@ public class LevelGenerationManager : Singleton<LevelGenerationManager>
         }));
     }
 
-    private IEnumerator SpawnCraters(int i)
+    private IEnumerator SpawnCraters(int count)
     {
-        for(int iCrater = 0; iCrater < i; ++iCrater)
+        for(int iCrater = 0; iCrater < count; ++iCrater)
         {
-            // Rejected random positions are not retried, so fewer than i craters may spawn.
+            // Rejected random positions are not retried, so fewer than count craters may spawn.
             var pos = Random.onUnitSphere * PlanetMarker.Radius;
             if(CraterManager.Instance.IsPositionOkForCrater(pos))
             {

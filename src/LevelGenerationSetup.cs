@@ -182,8 +182,8 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
         }
 
         // Create an empty object for placing small batchable stuff under
-        Transform smallFillerParrent = new GameObject("SmallFillers").transform;
-        smallFillerParrent.parent = levelGeometryRoot;
+        Transform smallFillerParent = new GameObject("SmallFillers").transform;
+        smallFillerParent.parent = levelGeometryRoot;
 
         // Generate a small Filler prefab List based on the preset probabilities
         Dictionary<LevelStructure, int> smallFillersCount = new Dictionary<LevelStructure, int>();
@@ -228,7 +228,7 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
             Vector3 spawnPosition;
             if (TryFindPosition(structure, out spawnPosition))
             {
-                PlaceStructure(structure.transform, spawnPosition, smallFillerParrent);
+                PlaceStructure(structure.transform, spawnPosition, smallFillerParent);
                 surfaceAreaBudget -= structure.Surface;
 
                 if (surfaceAreaBudget < 0f)
@@ -240,7 +240,7 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
 
         // Fillers are batched only after all are placed, since static batching freezes their
         // transforms.
-        StaticBatchingUtility.Combine(smallFillerParrent.gameObject);
+        StaticBatchingUtility.Combine(smallFillerParent.gameObject);
 
         // Each bake waits a frame so physics sees the newly created colliders.
         yield return null;

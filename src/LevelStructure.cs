@@ -83,8 +83,8 @@ public class LevelStructure : MonoBehaviour
             float surface = 0;
             for (int i = 0; i < PlacementBlockers.Length; i++)
             {
-                SphereCollider sphereColider = PlacementBlockers[i];
-                surface += Mathf.PI * (sphereColider.radius * sphereColider.radius);
+                SphereCollider sphereCollider = PlacementBlockers[i];
+                surface += Mathf.PI * (sphereCollider.radius * sphereCollider.radius);
             }
 
             return surface;
@@ -202,7 +202,7 @@ public class LevelStructure : MonoBehaviour
     }
 
     [Inspect]
-    private void CratePlacementObject()
+    private void CreatePlacementObject()
     {
     }
 

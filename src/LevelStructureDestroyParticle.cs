@@ -32,7 +32,7 @@ public class LevelStructureDestroyParticle : MonoBehaviour
         if (!active)
             return;
 
-        ParticleSystem.ShapeModule sM = particleSystem.shape;
-        sM.mesh = shape;
+        ParticleSystem.ShapeModule shapeModule = particleSystem.shape;
+        shapeModule.mesh = shape;
     }
 }

@@ -15,10 +15,10 @@ public class LevelStructureManager : THUtils.ScriptableSingleton<LevelStructureM
     [SerializeField]
     private Material _environmentMaterial;
 
-    public LevelStructureMeshRenderer SpawnMeshHolder(Transform parrent, Transform placementObject, bool isSmallFiller)
+    public LevelStructureMeshRenderer SpawnMeshHolder(Transform parent, Transform placementObject, bool isSmallFiller)
     {
         LevelStructureMeshRenderer meshRenderer = Instantiate(_meshHolderPrefab);
-        meshRenderer.transform.parent = parrent;
+        meshRenderer.transform.parent = parent;
         // Copies the placement object's local pose so the holder lines up with meshes combined
         // relative to it.
         meshRenderer.transform.localPosition = placementObject.localPosition;
@@ -29,15 +29,15 @@ public class LevelStructureManager : THUtils.ScriptableSingleton<LevelStructureM
         return meshRenderer;
     }
 
-    public void SpawnDestructionParticles(Transform parrent, Mesh emissionShape, LevelStructure.DestructionParticles destructionParticleMask)
+    public void SpawnDestructionParticles(Transform parent, Mesh emissionShape, LevelStructure.DestructionParticles destructionParticleMask)
     {
-        Transform xPSpawnTransform = PathologicalGames.PoolManager.Particles.Spawn(THResources.Effects.FXEnvironmentDestruction.Load());
-        LevelStructureDestroyParticle particle = xPSpawnTransform.GetComponent<LevelStructureDestroyParticle>();
+        Transform particleTransform = PathologicalGames.PoolManager.Particles.Spawn(THResources.Effects.FXEnvironmentDestruction.Load());
+        LevelStructureDestroyParticle particle = particleTransform.GetComponent<LevelStructureDestroyParticle>();
 
-        particle.transform.position = parrent.position;
+        particle.transform.position = parent.position;
         // Points the effect away from the planet centre, along the surface normal.
-        particle.transform.LookAt(parrent.position*2);
-        particle.transform.localScale = parrent.lossyScale;
+        particle.transform.LookAt(parent.position*2);
+        particle.transform.localScale = parent.lossyScale;
 
         particle.Play(destructionParticleMask, emissionShape);
     }
@@ -77,11 +77,11 @@ public class LevelStructureManager : THUtils.ScriptableSingleton<LevelStructureM
 
         // Move back to center again
         int i = 0;
-        Matrix4x4 worldToLocalInverse = levelStructureInstance.PlacementObject.localToWorldMatrix.inverse;
+        Matrix4x4 worldToPlacement = levelStructureInstance.PlacementObject.localToWorldMatrix.inverse;
         while (i < enabledMeshFilters.Count)
         {
             combine[i].mesh = enabledMeshFilters[i].sharedMesh;
-            Matrix4x4 totalOffset = worldToLocalInverse*enabledMeshFilters[i].transform.localToWorldMatrix;
+            Matrix4x4 totalOffset = worldToPlacement*enabledMeshFilters[i].transform.localToWorldMatrix;
 
             combine[i].transform = totalOffset;
             i++;

@@ -13,7 +13,7 @@ public class LevelStructureMeshRenderer : MonoBehaviour
     private LevelStructureAsset _structureAsset;
     private LevelStructure.DestructionParticles _destructionParticleMask;
 
-    private Vector3[] _boundVertecies = new Vector3[0];
+    private Vector3[] _boundVertices = new Vector3[0];
 
     private void Start()
     {
@@ -24,7 +24,7 @@ public class LevelStructureMeshRenderer : MonoBehaviour
     private void OnDrawGizmosSelected()
     {
         Gizmos.color = new Color(1,1,1,.4f);
-        foreach (Vector3 boundVertex in _boundVertecies)
+        foreach (Vector3 boundVertex in _boundVertices)
         {
             Gizmos.DrawSphere(boundVertex,2);
         }
@@ -48,7 +48,7 @@ public class LevelStructureMeshRenderer : MonoBehaviour
         }
         else
         {
-            _boundVertecies = PlanetCullingUtility.BoundsToVector3(mesh.bounds, transform);
+            _boundVertices = PlanetCullingUtility.BoundsToVector3(mesh.bounds, transform);
             _filter.mesh = mesh;
             _renderer.enabled = true;
         }

@@ -6,7 +6,7 @@ public class MatcapShaderHelper : MonoBehaviour {
 
 	private static float _startRotationOffset;
 
-	private static void UpdatematcapMatrix(Quaternion rotation) {
+	private static void UpdateMatcapMatrix(Quaternion rotation) {
 		// Spins about Z by 3 degrees per second of Time.time, plus a start offset from -45 to 44.
 		rotation *= Quaternion.Euler(0,0, Time.time*3+_startRotationOffset);
 		Matrix4x4 inverseTrs = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one).inverse;
@@ -19,7 +19,7 @@ public class MatcapShaderHelper : MonoBehaviour {
 		// ExecuteInEditMode also runs Update in the editor, so the shader global is only driven in
 		// play mode.
 		if (Application.isPlaying) {
-			UpdatematcapMatrix(transform.rotation);
+			UpdateMatcapMatrix(transform.rotation);
 		}
 	}
 

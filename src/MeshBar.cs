@@ -28,7 +28,7 @@ using UnityEngine.Events;
 		private Vector3 _originalScale;
 		private Vector3 _newPosition;
 		private Vector3 _newScale;
-		private float _originalTilling;
+		private float _originalTiling;
 
 		[SerializeField, RangeValue(0, 1)]
 		private RangeFloat _range = new RangeFloat(0, 1);
@@ -53,7 +53,7 @@ using UnityEngine.Events;
 			}
 			_newScale = _originalScale;
 			_newScale.x = 0;
-			_originalTilling = _renderer.material.mainTextureScale.x;
+			_originalTiling = _renderer.material.mainTextureScale.x;
 			_renderer.sortingLayerID = THSortingLayers.HealthBars;
 			_renderer.sortingOrder = 0;
 
@@ -70,7 +70,7 @@ using UnityEngine.Events;
 			transform.localScale = Vector3.Lerp(_originalScale, _newScale, 1 - t);
 			// Tiling scales with t so the texture isn't squashed as the bar narrows, e.g. t 0.5
 			// halves the x tiling.
-			_renderer.material.mainTextureScale = new Vector2(_originalTilling * t, 1);
+			_renderer.material.mainTextureScale = new Vector2(_originalTiling * t, 1);
 		}
 
 
@@ -82,8 +82,8 @@ using UnityEngine.Events;
 			_renderer.material.color = newColor;
 		}
 
-		public Tweener DOFade(float targetApha, float duration) {
-			return _renderer.material.DOFade(targetApha, duration);
+		public Tweener DOFade(float targetAlpha, float duration) {
+			return _renderer.material.DOFade(targetAlpha, duration);
 		}
 
 		private void OnDrawGizmosSelected() {

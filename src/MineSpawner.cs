@@ -19,7 +19,7 @@ public class MineSpawner : Singleton<MineSpawner> {
 
 	public void StartWave(int minesToSpawn) {
 		_active = true;
-		StartCoroutine(DoMinepawning(minesToSpawn));
+		StartCoroutine(DoMineSpawning(minesToSpawn));
 	}
 
 	/// <summary>
@@ -28,7 +28,7 @@ public class MineSpawner : Singleton<MineSpawner> {
 	/// on the opposite hemisphere from the last mine, has no blockers within 8 units, and is at
 	/// least 10 units from every earlier mine.
 	/// </summary>
-	private IEnumerator DoMinepawning(int minesToSpawn) {
+	private IEnumerator DoMineSpawning(int minesToSpawn) {
 		// The first mine is placed on the side opposite this random point.
 		Vector3 lastspawnPosition = Random.insideUnitSphere * PlanetMarker.Radius;
 		List<Vector3> spawnedPositions = new List<Vector3>();
@@ -37,7 +37,7 @@ public class MineSpawner : Singleton<MineSpawner> {
 		for (var i = 0; i < minesToSpawn; i++) {
 			Vector3 checkPosition = new Vector3();
 			// True means the node is rejected; it is cleared only when every test passes.
-			bool check = true;
+			bool rejected = true;
 			int retry = 0;
 			int nodeGridLength = ScriptableSingleton<PathFindingManager>.Instance.NodeGrid.Length;
 			int index = Random.Range(0, nodeGridLength);
@@ -56,18 +56,18 @@ public class MineSpawner : Singleton<MineSpawner> {
 						// no obstacles allowed for drops
 						if (!Physics.CheckSphere(checkPosition, 8f, blockingLayers)) {
 							// Check if position is at least x distant old positions to barbage spread drops
-							check = false;
+							rejected = false;
 							for (var j = 0; j < spawnedPositions.Count; j++) {
 								// A squared distance of 100 gives a minimum spacing of 10 units.
 								if ((checkPosition - spawnedPositions[j]).sqrMagnitude < 100) {
-									check = true;
+									rejected = true;
 									break;
 								}
 							}
 						}
 					}
 				}
-				if (!check) {
+				if (!rejected) {
 					break;
 				}
 				retry++;
@@ -90,12 +90,12 @@ public class MineSpawner : Singleton<MineSpawner> {
 	}
 
 	public Mine SpawnMine(Vector3 landingPosition) {
-		Transform spawnMine = PoolManager.Objects.Spawn(_minePrefab);
-		spawnMine.position = landingPosition;
-		Mine mine = spawnMine.GetComponent<Mine>();
+		Transform mineTransform = PoolManager.Objects.Spawn(_minePrefab);
+		mineTransform.position = landingPosition;
+		Mine mine = mineTransform.GetComponent<Mine>();
 		mine.Exploded += MineExploded;
 		// Faces the mine toward the planet centre at the origin.
-		spawnMine.LookAt(Vector3.zero);
+		mineTransform.LookAt(Vector3.zero);
 		_activeMines.Add(mine);
 		return mine;
 	}

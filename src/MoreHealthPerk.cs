@@ -11,12 +11,12 @@ public class MoreHealthPerk : PerkBase {
 		THUtils.Singleton<PhysicsPlayer>.Instance.FullHeal();
 
 		//Rescale the Hp Bar
-		UnityEngine.Transform par=THResources.Effects.FXGlowBarHealth.Instantiate().transform;
+		UnityEngine.Transform glowBar=THResources.Effects.FXGlowBarHealth.Instantiate().transform;
 		// Parent is set before the local values so they are taken relative to the bar background.
-		par.parent=THUtils.Singleton<PlayerHealthDisplay>.Instance.Background;
-		par.localRotation=UnityEngine.Quaternion.identity;
-		par.localPosition=UnityEngine.Vector3.zero;
-		par.localScale=UnityEngine.Vector3.one;
+		glowBar.parent=THUtils.Singleton<PlayerHealthDisplay>.Instance.Background;
+		glowBar.localRotation=UnityEngine.Quaternion.identity;
+		glowBar.localPosition=UnityEngine.Vector3.zero;
+		glowBar.localScale=UnityEngine.Vector3.one;
 		// The bar scale is fixed at 1.3 whatever _additionalHP is.
 		THUtils.Singleton<PlayerHealthDisplay>.Instance.RescaleBar(1.3f);
 	}

@@ -109,16 +109,16 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	{
 		if (_blockedPaths.ContainsKey(requestToHandle.MonoBehaviour))
 		{
-			foreach (var affectedNodes in _blockedPaths[requestToHandle.MonoBehaviour])
+			foreach (var affectedNode in _blockedPaths[requestToHandle.MonoBehaviour])
 			{
 				// Subtracts the same weight that was added, keeping penalties from growing with
 				// every repeat request.
-				affectedNodes.MovementPenaltyFactor -= _blockedPathWeight[requestToHandle.MonoBehaviour];
+				affectedNode.MovementPenaltyFactor -= _blockedPathWeight[requestToHandle.MonoBehaviour];
 			}
 		}
 	}
 
-	public static GridNode GetGridNode(Vector3 startPosition, GridNode[] nodeGrid, int mask)
+	public static GridNode GetGridNode(Vector3 position, GridNode[] nodeGrid, int mask)
 	{
 		GridNode result = null;
 		var nearestDistance = float.MaxValue;
@@ -126,7 +126,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 		{
 			if (nodeGrid[i].IsClosedList(mask))
 				continue;
-			var currentDistance = Vector3.Distance(nodeGrid[i].Position, startPosition);
+			var currentDistance = Vector3.Distance(nodeGrid[i].Position, position);
 			if (currentDistance < nearestDistance)
 			{
 				result = nodeGrid[i];
@@ -406,10 +406,10 @@ public class ColliderDestroyRequest : IPathfindingTask
 					{
 						PathFindingManager.CollidersPerLayer[node].Remove(_layer);
 						var layerMask = 0;
-						foreach (var i1 in PathFindingManager.CollidersPerLayer[node])
+						foreach (var layerColliders in PathFindingManager.CollidersPerLayer[node])
 						{
 							// Rebuilds the mask from the remaining layers (keys are layer indexes).
-							layerMask |= 1 << i1.Key;
+							layerMask |= 1 << layerColliders.Key;
 						}
 						node.CollisionMask = layerMask;
 						if (PathFindingManager.CollidersPerLayer[node].Count == 0)

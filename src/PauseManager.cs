@@ -12,7 +12,7 @@ public class PauseManager : MenuScreen<PauseManager> {
 	[SerializeField] private float _timescaleFadeSpeed = 3;
 
 	private bool _pause;
-	private bool _controllerDisconnectedPanel;
+	private bool _controllerDisconnectedPanelShown;
 	private Tween _timeTween;
 
 	protected override void Awake() {
@@ -63,13 +63,13 @@ public class PauseManager : MenuScreen<PauseManager> {
 	}
 
 	private void ShowControllerDisconnectedPanel() {
-		_controllerDisconnectedPanel = true;
+		_controllerDisconnectedPanelShown = true;
 		// Panel fades also use unscaled time so they play while paused.
 		_disconnectedControllerPannel.DOFade(1, 0.4f).SetUpdate(true);
 	}
 
-	private void HideDisconnededPanel() {
-		_controllerDisconnectedPanel = false;
+	private void HideDisconnectedPanel() {
+		_controllerDisconnectedPanelShown = false;
 		_disconnectedControllerPannel.DOFade(0, 1f).SetUpdate(true);
 	}
 
@@ -91,13 +91,13 @@ public class PauseManager : MenuScreen<PauseManager> {
 		// Losing the controller pauses the game after the first second of the level. The panel
 		// flag stops this from repeating every frame. Reconnecting only hides the panel; the game
 		// stays paused until Continue.
-		if (GvrController.State != GvrConnectionState.Connected && !_controllerDisconnectedPanel && Time.timeSinceLevelLoad > 1) {
+		if (GvrController.State != GvrConnectionState.Connected && !_controllerDisconnectedPanelShown && Time.timeSinceLevelLoad > 1) {
 			SetPause(true);
 			ShowControllerDisconnectedPanel();
 		}
 
-		if (_controllerDisconnectedPanel && GvrController.State == GvrConnectionState.Connected) {
-			HideDisconnededPanel();
+		if (_controllerDisconnectedPanelShown && GvrController.State == GvrConnectionState.Connected) {
+			HideDisconnectedPanel();
 		}
 	}
 

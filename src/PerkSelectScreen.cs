@@ -54,11 +54,11 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
     {
         CheckSetupTutorial();
 
-        Sequence btnF = DOTween.Sequence();
+        Sequence buttonSequence = DOTween.Sequence();
         // Each button appears on its own step: with the default interval of 0.2, the calls fire at
         // 0.1, 0.3, 0.5 and so on, and each button turns on 0.3 later, after its spawn effect has
         // started.
-        btnF.AppendInterval(0.1f);
+        buttonSequence.AppendInterval(0.1f);
 
         for (int i = 0; i < randomPerks.Count; i++)
         {
@@ -68,7 +68,7 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
             // A copy of the loop index, so each callback uses its own button and not the final
             // value of i.
             int lambdaIndex = i;
-            btnF.AppendCallback(() =>
+            buttonSequence.AppendCallback(() =>
             {
                 SpawnParticle(_perkUIButtons[lambdaIndex], THResources.Effects.FXRuneTeleportation.Load().GetComponent<ParticleSystem>(), true);
                 
@@ -77,12 +77,12 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
                     _perkUIButtons[lambdaIndex].gameObject.SetActive(true);
                 }, true);
             });
-            btnF.AppendInterval(_buttonSpawnInterval);
+            buttonSequence.AppendInterval(_buttonSpawnInterval);
         }
 
         // Runs on unscaled time so the buttons still appear while the game is slowed or paused.
-        btnF.SetUpdate(true);
-        btnF.Play();
+        buttonSequence.SetUpdate(true);
+        buttonSequence.Play();
 
 
         UpdateSelectedPerks(selectedPerks);

@@ -71,9 +71,9 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
   private float _jetpackIdleTime;
   private float _jetpackDeactivatedTime;
   private bool _lastJetpackActivationFromCrater;
-  private bool _debugInvicible;
+  private bool _debugInvincible;
   private float _noMovementHeight;
-  private float _deactiveAcidBurnParticlesDelay;
+  private float _deactivateAcidBurnParticlesDelay;
   private int _inCrater;
   private bool _combatJetpackEnabled;
   private Collider[] _plantColliders = new Collider[20];
@@ -214,11 +214,11 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
 
   private void Update()
   {
-    if (_deactiveAcidBurnParticlesDelay > 0)
+    if (_deactivateAcidBurnParticlesDelay > 0)
     {
-      _deactiveAcidBurnParticlesDelay -= Time.deltaTime;
+      _deactivateAcidBurnParticlesDelay -= Time.deltaTime;
 
-      if (_deactiveAcidBurnParticlesDelay <= 0)
+      if (_deactivateAcidBurnParticlesDelay <= 0)
       {
         _acidBurnParticles.Stop();
       }
@@ -493,7 +493,7 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
 
   public void Damage(float damage, Vector3 damageOrigin, DamageType damageType, bool continuous = false, Vector3 direction = new Vector3())
   {
-    if (BlockInput || _debugInvicible || _dead)
+    if (BlockInput || _debugInvincible || _dead)
     {
       return;
     }
@@ -549,7 +549,7 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
         _acidBurnParticles.Play();
         // Each acid hit extends the burn effect by 0.2 s; Update stops the particles once hits
         // stop arriving.
-        _deactiveAcidBurnParticlesDelay = 0.2f;
+        _deactivateAcidBurnParticlesDelay = 0.2f;
       }
 
       _currentHealth -= damage;

@@ -103,10 +103,10 @@ public partial class Player : Singleton<Player>
 		}
 
 		// Turning is slower while the shotgun is reloading.
-		bool Shotgunreload = Singleton<PhysicsPlayer>.Instance.ActiveWeapon != null &&
+		bool shotgunReloading = Singleton<PhysicsPlayer>.Instance.ActiveWeapon != null &&
 								  Singleton<PhysicsPlayer>.Instance.ActiveWeapon.IsReloading &&
 								  Singleton<PhysicsPlayer>.Instance.ActiveWeapon.WeaponType == GSWeapons.rowIds.Shotgun;
-		float turnSpeed = Shotgunreload ? _shotgunTurnSpeed : _turnSpeedFactor;
+		float turnSpeed = shotgunReloading ? _shotgunTurnSpeed : _turnSpeedFactor;
 
 		// The step fraction is capped at 1 so a long frame cannot overshoot the target. For
 		// example, with a factor of 5 at 0.02 s per frame, it moves 10% of the way each frame.
@@ -209,13 +209,13 @@ public partial class Player : Singleton<Player>
 			var indicator = _rangeIndicator[newWeapon.WeaponType];
 			
 			float range = newWeapon.Range;
-			Vector2 intsct_1 = Vector2.zero;
-			Vector2 intsct_2 = Vector2.zero;
+			Vector2 intersection1 = Vector2.zero;
+			Vector2 intersection2 = Vector2.zero;
 			// Intersects the planet circle with a circle of weapon range around the top point,
 			// giving where the range meets the surface; x is the half-width and y the height.
 			CircleHelper.FindCircleCircleIntersections(0f, 0f,
 				PlanetMarker.Radius, 0f, PlanetMarker.Radius, range,
-				out intsct_1, out intsct_2);
+				out intersection1, out intersection2);
 			
 			if (drawGizmos)
 			{
@@ -223,13 +223,13 @@ public partial class Player : Singleton<Player>
 				Gizmos.DrawSphere(Vector3.up * PlanetMarker.Radius, range);
 			
 				Gizmos.color = Color.blue;
-				Gizmos.DrawSphere(intsct_1, 1f);
-				Gizmos.DrawSphere(intsct_2, 1f);
+				Gizmos.DrawSphere(intersection1, 1f);
+				Gizmos.DrawSphere(intersection2, 1f);
 			}
 
-			float width = Mathf.Abs(intsct_1.x);
+			float width = Mathf.Abs(intersection1.x);
 			// Lowers the indicator from the top of the planet down to the intersection height.
-			indicator.transform.localPosition = Vector3.up * (intsct_1.y - PlanetMarker.Radius);
+			indicator.transform.localPosition = Vector3.up * (intersection1.y - PlanetMarker.Radius);
 			indicator.transform.localScale = THUtils.UnityUtils.ToVector3(width);
 
 			if (newWeapon.WeaponType != GSWeapons.rowIds.Shotgun)

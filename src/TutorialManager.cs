@@ -19,7 +19,7 @@ public class TutorialManager : Singleton<TutorialManager>
     private Vector3 _respawnPosition;
     private Quaternion _respawnRotation;
     private Transform _waypointMarkerInstance;
-    private bool _updateDroneContinously;
+    private bool _updateDroneContinuously;
     private Dialog _afterRespawnDialog;
     private bool _allowPickups;
     private bool _outroFinished;

@@ -11,7 +11,7 @@ public class UiCursor : THUtils.Singleton<UiCursor>
     private Transform _rectileTransform = null;
     public bool Shown => _shown;
 
-    public Transform RectileTransform => _rectileTransform;
+    public Transform ReticleTransform => _rectileTransform;
 
     void Start()
     {

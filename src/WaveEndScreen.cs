@@ -96,7 +96,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
     }
 	protected override void OnShow()
 	{ 
-		bool waveisBossWave = WaveManager.Instance.CurrentIsBossWave;
+		bool isBossWave = WaveManager.Instance.CurrentIsBossWave;
 		_newTop10Score.SetActive(false);
 		_newHighscore.SetActive(false);
 		THUtils.UnityUtils.SetActiveAll(_perksMaxedOutText, false);
@@ -117,7 +117,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
         // Unscaled time, so the tally plays even if the game time scale is zero behind this menu.
         _sequence = DOTween.Sequence().SetUpdate(true);
       
-		if (waveisBossWave)
+		if (isBossWave)
 		{
 			EnableObjects(true);
 		}
@@ -136,7 +136,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
 		}
         // A perk is announced after a clean wave or any boss wave, unless all perks are already
         // maxed out.
-        if (BombSpawner.Instance.DefusedBombs == BombSpawner.Instance.TotalBombs || waveisBossWave)
+        if (BombSpawner.Instance.DefusedBombs == BombSpawner.Instance.TotalBombs || isBossWave)
         { 
             if (PerkManager.Instance.PerksMaxedOut == false)
             {
@@ -158,7 +158,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
             _holder.StabilityLeft.text = stability + "%";
 		}, newStability, _fadeTime));
 		_sequence = _sequence.AppendInterval(_stepPauseTime);
-		if(!waveisBossWave)
+		if(!isBossWave)
 		{
 			float waveTime = 0;
 			_sequence.Append(DOTween.To(() => waveTime, (x) =>

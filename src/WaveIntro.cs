@@ -218,7 +218,7 @@ public class WaveIntro : THUtils.Singleton<WaveIntro>
     /// </summary>
     private void FadeText(TextMesh waveText, bool setVisible, float duration)
     {
-        float targetColor = setVisible ? 1 : 0;
+        float targetAlpha = setVisible ? 1 : 0;
 
         if (setVisible)
         {
@@ -228,7 +228,7 @@ public class WaveIntro : THUtils.Singleton<WaveIntro>
         DOTween.ToAlpha(() => waveText.color, (value) =>
         {
             waveText.color = value;
-        }, targetColor, duration).SetUpdate(true).OnComplete(() =>
+        }, targetAlpha, duration).SetUpdate(true).OnComplete(() =>
         {
             if (!setVisible)
             {

@@ -93,22 +93,22 @@ public class WaveOutro : MiveRix.Singleton<WaveOutro>
 		}
 	}
 
-    private void FadeText(TextMesh waveText, bool setVisible, float duration)
+    private void FadeText(TextMesh text, bool setVisible, float duration)
     {
         float endValue = setVisible ? 1 : 0;
 
         // The object must be active before fading in, and it is deactivated only once a fade-out
         // completes.
         if (setVisible)
-            waveText.gameObject.SetActive(true);
+            text.gameObject.SetActive(true);
 
-        DOTween.ToAlpha(() => waveText.color, value => waveText.color = value,
+        DOTween.ToAlpha(() => text.color, value => text.color = value,
                      endValue, duration)
             .SetUpdate(true)
             .OnComplete(() => 
             { 
                 if(!setVisible)
-                    waveText.gameObject.SetActive(false); 
+                    text.gameObject.SetActive(false); 
             });
     }
 }

@@ -71,10 +71,10 @@ public class WaveTimeLeftBombDisplay : Singleton<WaveTimeLeftBombDisplay>
             _sb.Append(seconds);
             _sb.Append(":");
             // This field is hundredths of a second, 0–99, always written as two digits.
-            int milliseconds = (int)(waveTimeLeft % 1 * 100);
-            if (milliseconds < 10)
+            int hundredths = (int)(waveTimeLeft % 1 * 100);
+            if (hundredths < 10)
                 _sb.Append("0");
-            _sb.Append(milliseconds);
+            _sb.Append(hundredths);
 
             for (int i = 0; i < _texts.Length; i++)
             {

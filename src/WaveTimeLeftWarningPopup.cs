@@ -68,10 +68,10 @@ public class WaveTimeLeftWarningPopup : MiveRix.Singleton<WaveTimeLeftWarningPop
 		}
 	}
 
-	private void Show(GameObject gameObject, TextMesh[] texts, MeshRenderer box, AudioClip sound)
+	private void Show(GameObject popup, TextMesh[] texts, MeshRenderer box, AudioClip sound)
 	{
         MiveRix.Singleton<AudioManager>.Instance.PlayEffect(sound, Vector3.zero);
-	    gameObject.SetActive(true);
+	    popup.SetActive(true);
 		for (int i = 0; i < texts.Length; i++)
 		{
 			FadeText(texts[i], true);
@@ -87,15 +87,15 @@ public class WaveTimeLeftWarningPopup : MiveRix.Singleton<WaveTimeLeftWarningPop
 			{
 				FadeText(texts[i], false);
 			}
-			box.material.DOFade(0, _fadeDuration).SetUpdate(false).OnComplete(() => gameObject.SetActive(false));
+			box.material.DOFade(0, _fadeDuration).SetUpdate(false).OnComplete(() => popup.SetActive(false));
 		});
 	}
 
-	private void FadeText(TextMesh waveText, bool setVisible)
+	private void FadeText(TextMesh text, bool setVisible)
 	{
 		float endValue = setVisible ? 1 : 0;
 
-		DOTween.ToAlpha(() => waveText.color, value => waveText.color = value,
+		DOTween.ToAlpha(() => text.color, value => text.color = value,
 					 endValue, _fadeDuration).SetUpdate(false);
 	}
 }

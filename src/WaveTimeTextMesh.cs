@@ -69,10 +69,10 @@ public class WaveTimeTextMesh : MiveRix.Singleton<WaveTimeTextMesh>
 				_sb.Append("0");
 			_sb.Append(seconds);
 			_sb.Append(":");
-			int milliseconds = (int)(waveTimeLeft % 1 * 100);
-			if (milliseconds < 10)
+			int hundredths = (int)(waveTimeLeft % 1 * 100);
+			if (hundredths < 10)
 				_sb.Append("0");
-			_sb.Append(milliseconds);
+			_sb.Append(hundredths);
 
 			for (int i = 0; i < _texts.Length; i++)
 			{

@@ -38,7 +38,7 @@ namespace RALVONO.Pickup
 			_collected = false;
 			_allowCollection = false;
 			StartCoroutine(CheckDistance());
-			StartCoroutine(CheckVelocity());
+			StartCoroutine(EnableCollectionAfterDelay());
 		}
 
 		public void SetVelocity(Vector3 normalizedVelocity)
@@ -67,7 +67,7 @@ namespace RALVONO.Pickup
 			THUtils.Singleton<AudioManager>.Instance.PlayEffect(_onCollectSound, transform.position);
 		}
 		
-		private IEnumerator CheckVelocity()
+		private IEnumerator EnableCollectionAfterDelay()
 		{
 			// Collection becomes possible NotPickupTime seconds after enable (0.7 s by default),
 			// so a dropped item is not taken the moment it spawns.

@@ -19,9 +19,9 @@ namespace RALVONO.Pickup
 				return;
 
 			// Searched from the parent so colliders on child objects of the pickup still resolve.
-			PickupBase coll = other.GetComponentInParent<PickupBase>();
-			if (coll != null)
-				coll.DoCollect();
+			PickupBase pickup = other.GetComponentInParent<PickupBase>();
+			if (pickup != null)
+				pickup.DoCollect();
 		}
 	}
 }

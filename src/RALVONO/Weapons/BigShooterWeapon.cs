@@ -21,9 +21,9 @@ namespace RALVONO.Weapons
             }
         }
 
-        private float MagazinSize => CustomValue[0];
+        private float MagazineSize => CustomValue[0];
         
-        private float MagazinReloadTime => CustomValue[1];
+        private float MagazineReloadTime => CustomValue[1];
         protected override ParticleSystem MuzzleFlash => THResources.Effects.FXMuzzleFlashBotRedLarge.Load().GetComponent<ParticleSystem>();
 
         protected override void OnDespawn()
@@ -36,7 +36,7 @@ namespace RALVONO.Weapons
             _shotIndex++;
             // On every multiple of the magazine size the rate becomes 1 / reload time, e.g. a 4 s
             // reload gives 0.25 shots per second, i.e. one 4 s gap; other shots use the base rate.
-            _currentFireRate = Math.Abs(_shotIndex % MagazinSize) < 0.0001f ? (1 / MagazinReloadTime) : base.FireRate;
+            _currentFireRate = Math.Abs(_shotIndex % MagazineSize) < 0.0001f ? (1 / MagazineReloadTime) : base.FireRate;
             return base.DoFire(lookRotation, target, owner);
         }
     }

@@ -41,8 +41,8 @@ namespace RALVONO.Weapons
             var fired = base.DoFire(lookRotation, target, owner);
             // Projectiles also ignore the player's collider, since the drone's owner is not the
             // player body.
-            var selfColllider = Singleton<PhysicsPlayer>.Instance.GetComponent<Collider>();
-            Physics.IgnoreCollision(selfColllider, fired.GetComponent<Collider>(), true);
+            var playerCollider = Singleton<PhysicsPlayer>.Instance.GetComponent<Collider>();
+            Physics.IgnoreCollision(playerCollider, fired.GetComponent<Collider>(), true);
 
             return fired;
         }

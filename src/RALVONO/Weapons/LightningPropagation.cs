@@ -16,7 +16,7 @@ namespace RALVONO.Weapons
         private Transform _to;
         private float _range;
         private LightningPropagation _prefab;
-        private List<LightningPropagation> _childs;
+        private List<LightningPropagation> _children;
         private bool _isOriginal;
         private ElectroWeapon _electroWeapon;
         private Action<bool> _onStop;
@@ -27,12 +27,12 @@ namespace RALVONO.Weapons
         /// </summary>
         public float Length {
             get {
-                float l = Vector3.Distance(_from.position, _to.position);
+                float length = Vector3.Distance(_from.position, _to.position);
                 if (Parent != null)
                 {
-                    l += Parent.Length;
+                    length += Parent.Length;
                 }
-                return l;
+                return length;
             }
         }
 
@@ -71,8 +71,8 @@ namespace RALVONO.Weapons
                     // keeps chains from looping.
                     if (alreadyConnected && lightningPropagation != this)
                     {
-                        float l = Length + Vector3.Distance(_to.position, item.position);
-                        if (l < lightningPropagation.Length && !lightningPropagation.IsParent(this))
+                        float pathLength = Length + Vector3.Distance(_to.position, item.position);
+                        if (pathLength < lightningPropagation.Length && !lightningPropagation.IsParent(this))
                         {
                             lightningPropagation.Stop();
                             SpawnChild(item);
@@ -98,7 +98,7 @@ namespace RALVONO.Weapons
             _to = to;
             _range = range;
             ElectroWeapon.RegisterConnection(this, _to);
-            _childs = new List<LightningPropagation>();
+            _children = new List<LightningPropagation>();
             _prefab = prefab;
             Parent = parent;
             _isOriginal = Parent == null;
@@ -145,13 +145,13 @@ namespace RALVONO.Weapons
                 enemy.SetSpeedModifier(1);
             }
 
-            foreach (var child in _childs.ToList())
+            foreach (var child in _children.ToList())
             {
                 child.Stop();
             }
             if (Parent != null)
             {
-                Parent._childs.Remove(this);
+                Parent._children.Remove(this);
             }
             if (this != null)
             {
@@ -184,9 +184,9 @@ namespace RALVONO.Weapons
             if (damagable != null && !damagable.IsDead)
             {
                 damagable.Damage(damage, _from.position, DamageType.Continuous);
-                for (int i = 0; i < _childs.Count; i++)
+                for (int i = 0; i < _children.Count; i++)
                 {
-                    _childs[i].ApplyDamage(damage);
+                    _children[i].ApplyDamage(damage);
                 }
             }
             else
@@ -202,7 +202,7 @@ namespace RALVONO.Weapons
         {
             var inst = Instantiate(_prefab);
             inst.Init(_to, enemy.transform, _secondaryRange, _prefab, _electroWeapon, this, 0);
-            _childs.Add(inst);
+            _children.Add(inst);
             _electroWeapon.OnFocussingAdditionalTarget(enemy);
         }
     }

@@ -22,9 +22,9 @@ namespace RALVONO.Weapons
             var colliders = owner.GetComponentsInChildren<Collider>();
             if (colliders != null)
             {
-                foreach (var selfColliders in colliders)
+                foreach (var selfCollider in colliders)
                 {
-                    Physics.IgnoreCollision(selfColliders, projectileTransform.GetComponent<Collider>(), true);
+                    Physics.IgnoreCollision(selfCollider, projectileTransform.GetComponent<Collider>(), true);
                 }
             }
 

@@ -12,7 +12,7 @@ namespace RALVONO.Weapons
         [SerializeField] private ParticleSystem _particle;
         [SerializeField] private ParticleSystem _enemyHitParticle;
 
-        private Quaternion _l = Quaternion.identity;
+        private Quaternion _lastLookRotation = Quaternion.identity;
 
         public override bool ContinuousShooting => false;
         public override Google2u.GSWeapons.rowIds WeaponType => Google2u.GSWeapons.rowIds.Shotgun;
@@ -26,7 +26,7 @@ namespace RALVONO.Weapons
 
         protected override Transform DoFire(Quaternion lookRotation, Transform target, Transform owner)
         {
-            _l = lookRotation;
+            _lastLookRotation = lookRotation;
             List<Tuple<EnemyBase, float>> hits = new List<Tuple<EnemyBase, float>>();
             for (int i = 0; i < Singleton<EnemySpawn>.Instance.ActiveEnemies.Count; i++)
             {
@@ -41,24 +41,24 @@ namespace RALVONO.Weapons
 
             for (int i = 0; i < hits.Count; i++)
             {
-                var v = hits[i]; 
-                float d = 0;
+                var hit = hits[i]; 
+                float damage = 0;
                 // Full damage up to CustomValue[1], then mapped linearly to CustomValue[2] at full
                 // range; e.g. range 10, near 2, damage 40 to 10 gives 25 at distance 6.
-                if (v.Item2 < CustomValue[1])
+                if (hit.Item2 < CustomValue[1])
                 {
-                    d = Damage;
+                    damage = Damage;
                 }
                 else
                 {
-                    d = UnityUtils.Map(v.Item2, CustomValue[1], Range, Damage, CustomValue[2]);
+                    damage = UnityUtils.Map(hit.Item2, CustomValue[1], Range, Damage, CustomValue[2]);
                 }
-                v.Item1.Damage(d, transform.position, DamageType.ProjectileHit, false, v.Item1.transform.position - transform.position);
+                hit.Item1.Damage(damage, transform.position, DamageType.ProjectileHit, false, hit.Item1.transform.position - transform.position);
 
                 // Pushback with force CustomValue[3] is applied only to survivors.
-                if (!v.Item1.IsDead)
+                if (!hit.Item1.IsDead)
                 {
-                    v.Item1.DoPushback(CustomValue[3]);
+                    hit.Item1.DoPushback(CustomValue[3]);
                 }
             }
 
