@@ -12,7 +12,7 @@ using UnityEngine;
 public abstract class EnemyBase : MonoBehaviour, IDamagable
 {
     /// <summary>
-    /// Squared once in Awake, but the loop in DoPathfinding uses the literal 7.
+    /// Squared once in Awake for the check in OnReceivePath; DoPathfinding compares the plain distance.
     /// </summary>
     protected const float NextWaypointThreshold = 7f;
     protected const float DirectPathDistance = 35f;
@@ -737,7 +737,7 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         if (_path != null && _currentWaypointIndex < _waypoints.Length)
         {
             // Skips any waypoints already within 7 units, several per step if needed.
-            while (_currentWaypointIndex < _waypoints.Length && Vector3.Distance(_waypoints[_currentWaypointIndex], transform.position) < 7)
+            while (_currentWaypointIndex < _waypoints.Length && Vector3.Distance(_waypoints[_currentWaypointIndex], transform.position) < NextWaypointThreshold)
             {
                 _currentWaypointIndex++;
                 if (_waypoints.Length == _currentWaypointIndex)

@@ -10,7 +10,7 @@ public class EnemyJetpack : EnemyShooter
 {
     public override LayerMask PathfindingLayers
     {
-        get { return (1 << 27) | (1 << 9); }
+        get { return (1 << (int)THLayers.EnemyCollision) | (1 << (int)THLayers.CollisionObjects); }
     }
 
     protected override ParticleSystem DeathParticlePrefab

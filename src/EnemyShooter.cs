@@ -60,7 +60,7 @@ public class EnemyShooter : EnemyBase
 
     protected virtual LayerMask ShootingBlockerLayers
     {
-        get { return (1 << 9); }
+        get { return (1 << (int)THLayers.CollisionObjects); }
     }
 
     protected override ParticleSystem DeathParticlePrefab
@@ -259,8 +259,8 @@ public class EnemyShooter : EnemyBase
         {
             return false;
         }
-        // Beyond 35 units it keeps going unless already inside StopDistanceMin.
-        if (distToTarget > 35 && distToTarget > StopDistanceMin)
+        // Beyond DirectPathDistance it keeps going unless already inside StopDistanceMin.
+        if (distToTarget > DirectPathDistance && distToTarget > StopDistanceMin)
         {
             return false;
         }

@@ -5,13 +5,13 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 /// <summary>
-/// Tank variant that can also path through layer 11 and leaves acid where it dies.
+/// Tank variant whose paths also avoid the Craters layer, and that leaves acid where it dies.
 /// </summary>
 public class EnemySpitter : EnemyTank
 {
     public override LayerMask PathfindingLayers
     {
-        get { return base.PathfindingLayers | (1 << 11); }
+        get { return base.PathfindingLayers | (1 << (int)THLayers.Craters); }
     }
 
     protected override ParticleSystem DeathParticlePrefab

@@ -77,8 +77,8 @@ public class EnemyWorm : EnemyBase
 
     public override LayerMask PathfindingLayers
     {
-        // Clears layer 11 from the base pathfinding mask.
-        get { return base.PathfindingLayers & ~(1 << 11); }
+        // Clears the Craters layer from the base pathfinding mask.
+        get { return base.PathfindingLayers & ~(1 << (int)THLayers.Craters); }
     }
 
     protected override ParticleSystem ProjectileHit

@@ -89,8 +89,8 @@ public class PerkManager : Singleton<PerkManager> {
 			AfterPerkSelectionCallback();
 			return;
 		}
-		// Offers up to three random pickable perks; this literal matches PerkSelectionCount.
-		var perks = _allPerks.Where(p => p.CanBePicked).GetRandomAmount(3);
+		// Offers up to PerkSelectionCount random pickable perks.
+		var perks = _allPerks.Where(p => p.CanBePicked).GetRandomAmount(PerkSelectionCount);
 		if (_debugForceShowInPerkSelection != null) {
 			// The debug perk replaces the first offer only once, then is cleared.
 			perks[0] = _debugForceShowInPerkSelection;

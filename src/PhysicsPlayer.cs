@@ -792,9 +792,9 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
     {
       var inPlant = false;
       var size = 0f;
-      // Layer bit 18 is queried; only the first 20 colliders fit the buffer and the first with a
+      // The Destroyable layer is queried; only the first 20 colliders fit the buffer and the first with a
       // PlantMarker sets particle size.
-      var colliderCount = Physics.OverlapSphereNonAlloc(transform.position, 2, _plantColliders, 1 << 18);
+      var colliderCount = Physics.OverlapSphereNonAlloc(transform.position, 2, _plantColliders, 1 << (int)THLayers.Destroyable);
 
       for (var i = 0; i < colliderCount; i++)
       {

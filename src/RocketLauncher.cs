@@ -33,7 +33,7 @@ public class RocketLauncher : ProjectileWeapon
             return false;
         }
         var playerPos = Singleton<Player>.Instance.transform.position;
-        Collider[] gottenHits = Physics.OverlapSphere(playerPos, Range, 813760512);
+        Collider[] gottenHits = Physics.OverlapSphere(playerPos, Range, Mask.RocketTarget);
         for (int i = 0; i < gottenHits.Length; i++)
         {
             if (CurrentAvailableTime <= 0)
