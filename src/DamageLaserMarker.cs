@@ -61,7 +61,7 @@ public class DamageLaserMarker : ObjectCollectionBase<DamageLaserMarker>
                 _collisionParticleInstance.Play();
             }
 
-            //make laser collide with close obsticle
+            //make laser collide with close obstacle
             transform.localScale = new Vector3(1, 1, Vector3.Distance(transform.position, hit.point) / _length);
 
             var damagable = hit.transform.GetComponentInParent<IDamagable>();

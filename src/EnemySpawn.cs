@@ -221,7 +221,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
     /// <summary>
     ///     Returns the enemy closest to the player
     /// </summary>
-    /// <returns>EnemyAI for closest AI, can be null if none found</returns>
+    /// <returns>The closest enemy, can be null if none found</returns>
     public EnemyBase GetNearestEnemy(Vector3 playerPosition, float maxLockDistance, EnemyBase lastlockedEnemy = null)
     {
         EnemyBase nearestEnemy = null;
@@ -470,7 +470,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
                 // serves at most one group per tick.
                 if(specialSpawns.Count > 0 && Random.value < count * 0.0116f + 0.3f)
                 {
-                    //with a certain probability start spawning at enviro smawn points
+                    //with a certain probability start spawning at enviro spawn points
                     specialSpawnPoints.AddRange(specialSpawns.PopRandom().GetSpawnPoints());
                     specialSpawn = true;
                     check = false;
@@ -485,7 +485,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
                         !Physics.CheckSphere(spawnposition, 15, EnemyAndPlanetSurfaceLayerMask
                         ))
                 {
-                    //crater might be on enemies required position, chek if crater bool is set
+                    //crater might be on enemies required position, check if crater bool is set
                     inCrater = Physics.CheckSphere(spawnposition, 15, CratersLayerMask);
                     if (!inCrater)
                     {
@@ -499,7 +499,7 @@ public class EnemySpawn : Singleton<EnemySpawn>
                         if (_probabilityItems.Any(o => o.Item.CanSpawnInCrater && o.Probability > 0))
                         {
                             //try around 50 times, after 55 just stop to avoid endless looping
-                            //also do this with a probability propotional to the amount of enmemies left to spawn
+                            //also do this with a probability proportional to the amount of enemies left to spawn
                             //this is for edge cases where there is only one group of enemies that can only spawn in craters. 
                             if (count > 55 || _lavaSpawnProbability > UnityEngine.Random.value)
                             {

@@ -53,7 +53,7 @@ public class EnemyWalkingBomb : EnemyBase
     private GameObject[] _footstepTrigger;
 
     /// <summary>
-    /// Sets the maxium health under which the enemy switches to a new attack type
+    /// Sets the maximum health under which the enemy switches to a new attack type
     /// </summary>
     private int[] _useAttackWhenHealthLower;
 
@@ -505,7 +505,7 @@ public class EnemyWalkingBomb : EnemyBase
     }
 
     /// <summary>
-    /// Checks if a leg is placed in a crater an starts kicking dust up if it is
+    /// Checks if a leg is placed in a crater and starts kicking dust up if it is
     /// </summary>
     private IEnumerator CheckLegs()
     {
@@ -657,5 +657,5 @@ public class EnemyWalkingBomb : EnemyBase
     }
 
     public override void DoPushback(float force){}
+    #endregion
 }
-#endregion

@@ -3,7 +3,7 @@ using ProceduralToolkit;
 using UnityEngine;
 
 /// <summary>
-/// This component is for easy environQment objects variation, like lava cracks
+/// This component is for easy environment objects variation, like lava cracks
 /// </summary>
 public class EnviObjectPosition : MonoBehaviour
 {

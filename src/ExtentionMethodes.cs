@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class ExtentionMethodes
 {
-    //Methode Extention Transform
+    //Transform extension methods
     public static void PlaceOnPlanetSurface(this Transform t, bool alsoRotation = false)
     {
 		// Pushes the point out to the planet radius along its direction from the origin; a point

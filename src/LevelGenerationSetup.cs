@@ -310,7 +310,7 @@ public class LevelGenerationSetup : ScriptableSingleton<LevelGenerationSetup>
 
         LevelStructure levelStructure = structureInstance.GetComponent<LevelStructure>();
 
-        // Now translate the parrent object to the position as well.
+        // Now translate the parent object to the position as well.
         levelStructure.PlacementObject.position = spawnPosition;
         // Faces outward from the planet centre with a random up vector, giving a random spin
         // around the normal.

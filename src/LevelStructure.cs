@@ -29,7 +29,7 @@ public class LevelStructure : MonoBehaviour
 
     /// <summary>
     /// Sphere colliders blocking the placement of other structures.
-    /// The surface of the structure will be ~ sum(sphereCollider.Radiu * sphereCollider.Radius * PI
+    /// The surface of the structure will be ~ sum(sphereCollider.Radius * sphereCollider.Radius * PI)
     /// </summary>
     [SerializeField] private SphereCollider[] _placementBlocker;
 
@@ -73,7 +73,7 @@ public class LevelStructure : MonoBehaviour
     }
 
     /// <summary>
-    /// How much surface does this structure occupates?
+    /// How much surface does this structure occupy?
     /// </summary>
     public float Surface
     {

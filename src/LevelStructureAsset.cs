@@ -14,7 +14,7 @@ public class LevelStructureAsset : ScriptableObject
     [SerializeField] private int _partsPerSubset;
 
     /// <summary>
-    /// SubstructureCount, if multiple structures are apllied
+    /// SubstructureCount, if multiple structures are applied
     /// </summary>
     public int SubsetCount
     {

@@ -58,7 +58,7 @@ public class LevelStructureManager : THUtils.ScriptableSingleton<LevelStructureM
         List<MeshFilter> enabledMeshFilters = new List<MeshFilter>();
         foreach (MeshFilter meshFilter in meshFilters)
         {
-            // Enable only meshFilters whichs gameObject is child of an enabled destructible
+            // Enable only meshFilters whose gameObject is child of an enabled destructible
             foreach (DestructibleMarker destructibleMarker in enabledMarker)
             {
                 // A filter under nested markers is added once, for the first of them.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Perk that will be shown after destroying bombs.
-/// Doesnt derive from SingularScriptableObject because this will be used as a variant of perks that will only occure once.
+/// Doesnt derive from SingularScriptableObject because this will be used as a variant of perks that will only occur once.
 /// </summary>
 public abstract class PerkBase : ScriptableObject {
 	[SerializeField] private Mesh _mesh;

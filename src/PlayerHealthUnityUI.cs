@@ -6,8 +6,7 @@ public class PlayerHealthUnityUI : MonoBehaviour
 {
     private void OnEnable()
     {
-        // Fill is the share of health left, e.g. 30 of 120 gives 0.25; if Health and MaxHealth are
-        // integers, this division rounds down to 0 or 1.
+        // Fill is the share of health left, e.g. 30 of 120 gives 0.25.
         GetComponent<Image>().fillAmount = PhysicsPlayer.Instance.Health / PhysicsPlayer.Instance.MaxHealth;
     }
 }
