@@ -228,7 +228,7 @@ public class CraterManager : Singleton<CraterManager>
     {
         // This is true only when the distance is near twice the radius. With a radius of 26 it is
         // true when 52 ± 15.6 apart, roughly 36.4 to 67.6. Overlapping or far-apart centres pass.
-        return Mathf.Abs(Vector3.Distance(craterA, craterB) - CraterManager.Instance.CraterRadius * 2) < (CraterRadius * 0.6f);
+        return Mathf.Abs(Vector3.Distance(craterA, craterB) - CraterRadius * 2) < (CraterRadius * 0.6f);
     }
 
     public void SpawnCraterInstant(Vector3 position)

@@ -180,18 +180,14 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 
 	private Thread _thread;
 	private bool _initialized;
-	public PathFindingManager()
-	{
-	}
 
 	private void Update()
 	{
 		var movingBlockers = _movingBlockers;
 		for (var i = 0; i < movingBlockers.Count; i++)
 		{
-			var movingBlocker = movingBlockers[i];
 			// Copies transform positions here because the worker must not touch Unity objects.
-			movingBlocker.UpdatePosition();
+			movingBlockers[i].UpdatePosition();
 		}
 
 		IPathfindingTask doneRequest;
@@ -326,8 +322,7 @@ public class PathFindingManager : ScriptableSingleton<PathFindingManager>
 	public void DestroyCollider(Collider collider)
 	{
 		// Queued as a task so grid masks only change on the worker, between searches.
-		IPathfindingTask request = new ColliderDestroyRequest(collider.gameObject.layer, collider);
-		PathFindingManager.Instance.ScheduleRequest(request);
+		PathFindingManager.Instance.ScheduleRequest(new ColliderDestroyRequest(collider.gameObject.layer, collider));
 	}
 
 	private void StopPathfinding()
@@ -424,6 +419,5 @@ public class ColliderDestroyRequest : IPathfindingTask
 
 	public void DoOnFinishedEvent()
 	{
-		return;
 	}
 }

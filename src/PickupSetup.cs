@@ -14,9 +14,6 @@ public class PickupSetup : ScriptableSingleton<PickupSetup>
 	[Serializable]
 	public class HealthPickupDictionary : UDictionary<int, RALVONO.Pickup.HealthPickup>
 	{
-		public HealthPickupDictionary()
-		{
-		}
 	}
 
 	[SerializeField]
@@ -45,10 +42,6 @@ public class PickupSetup : ScriptableSingleton<PickupSetup>
 	/// </summary>
 	[SerializeField]
 	private float _pickupSpawnForceUp = 30f;
-
-	public PickupSetup()
-	{
-	}
 
 	public EnergyPickup EnergyPickupPrefab
 	{

@@ -48,7 +48,7 @@ public class SystemVolumeVisualizer : MonoBehaviour
 
         // get a reference to the audio service
         int current = 0;
-        using (var audioManager = (AndroidJavaObject)context.Call<AndroidJavaObject>("getSystemService", AUDIO_SERVICE))
+        using (var audioManager = context.Call<AndroidJavaObject>("getSystemService", AUDIO_SERVICE))
         {
             // The slider range matches the device's step count, so the stream volume can be
             // assigned to it directly.
@@ -95,7 +95,6 @@ public class SystemVolumeVisualizer : MonoBehaviour
             {
                 MenuManager.Instance.PanelDisabled(_menuDummy);
             }
-            return;
         });
     }
 }

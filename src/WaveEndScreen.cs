@@ -172,7 +172,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
 			{
 				defuseTime = x;
                 if (_holder.DefusalBonus != null)
-                    _holder.DefusalBonus.text = defuseTime.ToString("N3") + string.Empty;
+                    _holder.DefusalBonus.text = defuseTime.ToString("N3");
 			}, WaveManager.Instance.DefuseBonusTime, _fadeTime));
 			_sequence = _sequence.AppendInterval(_stepPauseTime);
 		}
@@ -189,7 +189,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
         _sequence.Append(DOTween.To(() => score, (x) =>
         {
             score = x;
-            _holder.TotalScore.text = score.ToString("N3") + string.Empty;
+            _holder.TotalScore.text = score.ToString("N3");
         }, WaveManager.Instance.TotalScoreTime, _fadeTime));
 
 
@@ -253,8 +253,7 @@ public class WaveEndScreen : MenuScreen<WaveEndScreen>
 		List<PerkBase> activePerks = PerkManager.Instance.ActivePerks;
 		for (int i = 0; i < activePerks.Count; i++)
 		{
-			var perk = activePerks[i];
-			_selectedPerkUIButtons[i].SetPerk(perk);
+			_selectedPerkUIButtons[i].SetPerk(activePerks[i]);
 			_selectedPerkUIButtons[i].SetSelectedMode();
 		}
 	}

@@ -5,10 +5,6 @@ namespace RALVONO.Pickup
 	[RequireComponent(typeof (SphereCollider))]
 	public class PickupCollector : MonoBehaviour
 	{
-		public PickupCollector()
-		{
-		}
-
 		/// <summary>
 		/// Runs every physics step while overlapping; DoCollect itself guards against collecting
 		/// twice.

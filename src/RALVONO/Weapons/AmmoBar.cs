@@ -22,7 +22,7 @@ namespace RALVONO.Weapons
         private void Start()
         {
             _bgAlpha = _backgroundImage.color.a;
-            ShortcutExtensions43.DOFade(_backgroundImage, 0, 0);
+            _backgroundImage.DOFade(0, 0);
 
             _barImage.SetColor(Color.clear);
             Singleton<PhysicsPlayer>.Instance.OnEquipWeapon += DoFade;
@@ -37,7 +37,7 @@ namespace RALVONO.Weapons
             gameObject.SetActive(visible);
             // The bar is refilled on every equip, as a new weapon starts with full availability.
             _barImage.DOFade(visible ? 1 : 0, 0.1f).SetEase(Ease.InOutSine);
-            ShortcutExtensions43.DOFade(_backgroundImage, visible ? _bgAlpha : 0, 0.1f).SetEase(Ease.InOutSine);
+            _backgroundImage.DOFade(visible ? _bgAlpha : 0, 0.1f).SetEase(Ease.InOutSine);
             _barImage.FillAmount = 1;
         }
 
