@@ -14,8 +14,7 @@ public struct BinaryHelper
 
         for (int iLength = 0; iLength < length; iLength++)
         {
-            var b = i % 2 == 1;
-            l.Add(b);
+            l.Add(i % 2 == 1);
 
             i -= i % 2;
             i /= 2;

@@ -274,7 +274,6 @@ public class BombSpawner : Singleton<BombSpawner>
         {
             Vector3 checkPosition = default(Vector3);
             bool check = true;
-            float distance = transform.position.magnitude;
             int retry = 0;
 
             int nodeGridLength = PathFindingManager.Instance.NodeGrid.Length;

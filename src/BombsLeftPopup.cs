@@ -93,11 +93,10 @@ public class BombsLeftPopup : Singleton<BombsLeftPopup>
     private void FadeText(TextMesh text, bool setVisible)
     {
         float targetAlpha = setVisible ? 1f : 0f;
-        float duration = this._fadeDuration;
         DOTween.ToAlpha(() => text.color, delegate (Color value)
         {
             text.color = value;
-        }, targetAlpha, duration)
+        }, targetAlpha, _fadeDuration)
             .SetUpdate(isIndependentUpdate: true);
     }
 

@@ -127,8 +127,6 @@ public class CommanderShip : Singleton<CommanderShip>
         float target = 0;
         float distance = _moveAlongPath.distance % _moveAlongPath.path.length;
 
-        GazeTrigger gaze = null;
-
         yield return null;
 
         // Outside the window the ship flies on, across the path start if needed, until it is

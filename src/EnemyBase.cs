@@ -615,9 +615,8 @@ public abstract class EnemyBase : MonoBehaviour, IDamagable
         var dirToTarget = RotateToTarget(targetWaypointPosition);
         var vel = dirToTarget;
 
-        float deltaTime = Time.deltaTime;
         // The target speed is scaled by deltaTime, so MaxSpeed is in units per step-time.
-        float movementSpeed = MaxSpeed * _speedModifier * deltaTime;
+        float movementSpeed = MaxSpeed * _speedModifier * Time.deltaTime;
         vel = vel.normalized * movementSpeed;
 
         Debug.DrawRay(transform.position, _rigidbody.velocity, Color.red);

@@ -61,8 +61,7 @@ public class EnemyJetpack : EnemyShooter
         randomCirclePoint += _target.position;
         // Snaps the point back onto the planet sphere, since the rotated offset lies on a tangent
         // plane off the surface.
-        randomCirclePoint = (randomCirclePoint.normalized*PlanetMarker.Radius);
-        return randomCirclePoint;
+        return randomCirclePoint.normalized*PlanetMarker.Radius;
     }
 
     protected override void DoMovement(Vector3 targetWaypointPosition)

@@ -76,8 +76,7 @@ public class LavaParticle : MonoBehaviour
         var craterPositions = new List<Vector3>();
         for(int i = 0; i < CraterManager.Instance.ActiveCraterEnemyCollider.Count; i++)
         {
-            var col = CraterManager.Instance.ActiveCraterEnemyCollider[i];
-            craterPositions.Add(col.transform.position);
+            craterPositions.Add(CraterManager.Instance.ActiveCraterEnemyCollider[i].transform.position);
         }
 
         // The bucket is rebuilt each wave. Particles start only once at least one crater exists,

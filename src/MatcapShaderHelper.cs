@@ -9,8 +9,7 @@ public class MatcapShaderHelper : MonoBehaviour {
 	private static void UpdateMatcapMatrix(Quaternion rotation) {
 		// Spins about Z by 3 degrees per second of Time.time, plus a start offset from -45 to 44.
 		rotation *= Quaternion.Euler(0,0, Time.time*3+_startRotationOffset);
-		Matrix4x4 inverseTrs = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one).inverse;
-		WorldToMatcapSpace = inverseTrs;
+		WorldToMatcapSpace = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one).inverse;
 		WorldToMatcapSpace *= Matrix4x4.TRS(Vector3.one, Quaternion.identity, Vector3.one * 0.5f);
 		Shader.SetGlobalMatrix("_MatCapProjection", WorldToMatcapSpace);
 	}

@@ -122,8 +122,7 @@ public class MineSpawner : Singleton<MineSpawner> {
 
 	private void DespawnActiveMines() {
 		for (int i = 0; i < _activeMines.Count; i++) {
-			var mine = _activeMines[i];
-			mine.BeamOut();
+			_activeMines[i].BeamOut();
 		}
 		_activeMines.Clear();
 	}

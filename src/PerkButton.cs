@@ -114,8 +114,7 @@ public class PerkButton : MonoBehaviour, IPointerClickHandler, IPointerExitHandl
     {
         for (int i = 0; i < _selectedPerkActivateObjects.Length; i++)
         {
-            var obj = _selectedPerkActivateObjects[i];
-            obj.SetActive(true);
+            _selectedPerkActivateObjects[i].SetActive(true);
         }
 
 

@@ -37,8 +37,7 @@ public class PerkManager : Singleton<PerkManager> {
 	
 	private void Update() {
 		for (int i = 0; i < ActivePerks.Count; i++) {
-			var perk = ActivePerks[i];
-			perk.Update();
+			ActivePerks[i].Update();
 		}
 	}
 

@@ -62,8 +62,7 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
 
         for (int i = 0; i < randomPerks.Count; i++)
         {
-            var perk = randomPerks[i];
-            _perkUIButtons[i].SetPerk(perk);
+            _perkUIButtons[i].SetPerk(randomPerks[i]);
             _perkUIButtons[i].gameObject.SetActive(false);
             // A copy of the loop index, so each callback uses its own button and not the final
             // value of i.
@@ -96,8 +95,7 @@ public class PerkSelectScreen : MenuScreen<PerkSelectScreen>
     {
         for (int i = 0; i < selectedPerks.Count; i++)
         {
-            var perk = selectedPerks[i];
-            _selectedPerkUIButtons[i].SetPerk(perk);
+            _selectedPerkUIButtons[i].SetPerk(selectedPerks[i]);
             _selectedPerkUIButtons[i].SetSelectedMode();
         }
     }

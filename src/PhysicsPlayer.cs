@@ -147,8 +147,7 @@ public class PhysicsPlayer : Singleton<PhysicsPlayer>, IDamagable
   {
     get
     {
-      var heightDistance = transform.position.magnitude;
-      return heightDistance > _noMovementHeight;
+      return transform.position.magnitude > _noMovementHeight;
     }
   }
 

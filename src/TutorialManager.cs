@@ -94,8 +94,7 @@ public class TutorialManager : Singleton<TutorialManager>
     {
         if (playParticleEffect)
         {
-            var playerPosition = Singleton<PhysicsPlayer>.Instance.transform.position;
-            SpawnTeleportParticle(playerPosition);
+            SpawnTeleportParticle(Singleton<PhysicsPlayer>.Instance.transform.position);
         }
         
         Singleton<CameraAbovePlayer>.Instance.PauseCameraMovement(0.5f);

@@ -283,8 +283,6 @@ public class WaveManager : Singleton<WaveManager>
                         LookIndicator.Instance.HideIndicators(false);
                     }
 
-                    var setting = _specialDestructibleEvents[_specialEventIndex];
-
                     // The animation object at this index is expected to call
                     // SpecialWaveExplosionTrigger and later SpecialWaveFinished, which ends the
                     // animation state.
@@ -860,8 +858,7 @@ public class WaveManager : Singleton<WaveManager>
             // The defuse bonus is the remaining wave time times the multiplier. Example: 12
             // seconds left with a multiplier of 2 adds 24.
             _defuseBonusTime = WaveTimeLeft * _defusalScoreMultiplier;
-            var bonusScore = DefuseBonusTime;
-            _totalScoreTime += bonusScore;
+            _totalScoreTime += DefuseBonusTime;
         }
 
         if (_waveEndSound != null)

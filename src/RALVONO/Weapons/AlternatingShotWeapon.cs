@@ -118,8 +118,7 @@ namespace RALVONO.Weapons
 
         protected override Transform DoFire(Quaternion lookRotation, Transform target, Transform owner)
         {
-            var projectileTransform = SpawnProjectile(lookRotation, owner, ProjectileSpawnPoint.position);
-            return projectileTransform;
+            return SpawnProjectile(lookRotation, owner, ProjectileSpawnPoint.position);
         }
 
         /// <summary>

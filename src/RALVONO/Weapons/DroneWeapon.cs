@@ -27,8 +27,7 @@ namespace RALVONO.Weapons
 
                 var look = Quaternion.LookRotation(dir, _owner.up);
 
-                var success = TryShoot(look, nearestEnemy.transform, _owner);
-                if (success)
+                if (TryShoot(look, nearestEnemy.transform, _owner))
                 {
                     return true;
                 }

@@ -23,8 +23,7 @@ namespace RALVONO.Weapons
                 dir = rb.transform.InverseTransformDirection(dir);
                 // A fixed upward component gives the arc, scaled by target distance with up to 10
                 // % random extra.
-                float length = 0.4f;
-                dir.y = length;
+                dir.y = 0.4f;
                 dir *= (target.position - owner.position).magnitude * Random.Range(1f, 1.1f);
                 rb.AddRelativeForce(dir
                     , ForceMode.Impulse);
